@@ -1,0 +1,58 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+
+/// <summary>
+/// Fades every sprite, sliced sprite, tiled sprite and UI Text under this object from transparent
+/// up to full opacity.
+/// </summary>
+public class EndScreen : MonoBehaviour 
+{
+    protected void AnimateEnding()
+    {
+        float toAlpha = 1f;
+        float delay = 0f;
+        float fromAlpha = 0f;
+        // Passing true also collects inactive children, so hidden elements are zeroed too and fade
+        // in when later shown.
+        Transform[] childs = transform.GetComponentsInChildren<Transform>(true);
+        foreach (Transform child in childs)
+        {
+            tk2dSprite s = child.GetComponent<tk2dSprite>();
+            tk2dSlicedSprite sl = child.GetComponent<tk2dSlicedSprite>();
+            tk2dTiledSprite ts = child.GetComponent<tk2dTiledSprite>();
+            Text txt = child.GetComponent<Text>();
+            if (s != null)
+            {
+                // The alpha read here is only the tween's start value; the next line forces it to
+                // zero, and the tween ends at toAlpha.
+                fromAlpha = s.color.a;
+                s.color = new Color(s.color.r, s.color.g, s.color.b, 0f);
+                // The lambdas capture this iteration's component, so each tween drives its own
+                // child.
+                DOTween.ToAlpha(() => s.color, x => s.color = x, fromAlpha, toAlpha).SetEase(Ease.OutCubic).SetDelay(delay);
+            }
+            if (sl != null)
+            {
+                fromAlpha = sl.color.a;
+                sl.color = new Color(sl.color.r, sl.color.g, sl.color.b, 0f);
+                DOTween.ToAlpha(() => sl.color, x => sl.color = x, fromAlpha, toAlpha).SetEase(Ease.OutCubic).SetDelay(delay);
+            }
+            if (ts != null)
+            {
+                fromAlpha = ts.color.a;
+                ts.color = new Color(ts.color.r, ts.color.g, ts.color.b, 0f);
+                DOTween.ToAlpha(() => ts.color, x => ts.color = x, fromAlpha, toAlpha).SetEase(Ease.OutCubic).SetDelay(delay);
+            }
+            if (txt != null)
+            {
+                fromAlpha = txt.color.a;
+                txt.color = new Color(txt.color.r, txt.color.g, txt.color.b, 0f);
+                DOTween.ToAlpha(() => txt.color, x => txt.color = x, fromAlpha, toAlpha).SetEase(Ease.OutCubic).SetDelay(delay);
+            }
+        }
+        // Activating after all tweens are set up means the first frame already renders at zero
+        // alpha.
+        gameObject.SetActive(true);
+    }
+}

@@ -1,0 +1,46 @@
+using UnityEngine;
+using DG.Tweening;
+
+public class KeycardSpawner : MonoBehaviour
+{
+    public GameObject ArrowPrefab;
+
+    private float startX;
+    private float offsetX = 100;
+
+    private void OnEnable()
+    {
+        startX = transform.localPosition.x;
+    }
+
+    private void Update()
+    {
+        float dist = transform.localPosition.x - startX;
+
+        // Uses the absolute distance, yet each arrow is placed ahead of startX at +100 and startX
+        // only grows, so arrows step right.
+        if (Mathf.Abs(dist) >= offsetX)
+        {
+            SpawnArrow(startX + offsetX);
+            startX += offsetX;
+        }
+    }
+
+    private void SpawnArrow(float xPos)
+    {
+        GameObject obj = Instantiate(ArrowPrefab) as GameObject;
+        obj.name = "Arrow";
+        obj.transform.SetParent(transform.parent);
+        // Pushed 0.1 further in z so the arrow sorts behind the card.
+        obj.transform.localPosition = new Vector3(xPos, transform.localPosition.y, transform.localPosition.z + 0.1f);
+        obj.transform.localScale = Vector3.one;
+
+        // Each arrow shrinks to nothing over half a second and then destroys itself.
+        obj.transform.DOScale(Vector3.zero, 0.5f).SetEase(Ease.InOutCubic).OnComplete(() => DestroyObject(obj));
+    }
+
+    private void DestroyObject(GameObject obj)
+    {
+        Destroy(obj);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker entry with no data; its type alone says keys are spent.
+/// </summary>
+public class SpendDropsQueue : BaseQueue {
+    public SpendDropsQueue() {
+    }
+}

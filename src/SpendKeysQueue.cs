@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker entry with no data; its type alone says drops are spent.
+/// </summary>
+public class SpendKeysQueue : BaseQueue {
+    public SpendKeysQueue() {
+    }
+}
