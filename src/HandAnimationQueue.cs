@@ -25,4 +25,7 @@ public class HandAnimationQueue : AnimationQueue {
 		rightSide = _rightSide;
 		is3D = _is3D;
 	}
+	// Points at a 3D object with no offset or movement, the other values at their defaults.
+	public HandAnimationQueue(string _voName,Transform _target) : this(_voName,_target,Vector3.zero,Vector3.zero,0f,0f,0f,true,true) {
+	}
 }

@@ -58,7 +58,7 @@ public class LazloArmFollow : MonoBehaviour
     /// <summary>
     /// The offset is in uiCam world units and is added after conversion.
     /// </summary>
-    public void SetNewTarget(Transform target, Vector3 offset, bool _is3D)
+    public void SetNewTarget(Transform target, Vector3 offset, bool _is3D = false)
     {
         currTarget = target;
         currOffset = offset;

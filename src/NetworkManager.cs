@@ -194,7 +194,7 @@ public class NetworkManager : MonoBehaviour {
 	
 	void Awake () 
 	{
-		baseURL = "https://levels-api.example/";
+		baseURL = Environment.GetEnvironmentVariable("LEVELS_API_URL") ?? "http://127.0.0.1:5080/";
 
 		// singleton
 		if( _instance == null )

@@ -1,0 +1,12 @@
+// Stand-in for the game's own TileData (not in the sources): one board cell as GenerateLevel/GenerateEditor keep it; a struct, so callers copy it and store it back.
+using UnityEngine;
+
+public struct TileData
+{
+	public int x;
+	public int y;
+	public int objectLayer;
+	public int optionsLayer;
+	public GameObject grid;
+	public GameObject obj;
+}

@@ -1,0 +1,10 @@
+// Stand-in for Unity's UnityEngine.ExecuteInEditMode (not the engine): there is no edit mode here.
+using System;
+
+namespace UnityEngine
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ExecuteInEditMode : Attribute
+	{
+	}
+}

@@ -1,0 +1,24 @@
+// Stand-in for Unity's UnityEngine.Behaviour (not the engine): a component that can be enabled and disabled.
+namespace UnityEngine
+{
+	public class Behaviour : Component
+	{
+		internal bool isEnabled = true;
+
+		public bool enabled
+		{
+			get { return isEnabled; }
+			set
+			{
+				if (isEnabled == value)
+					return;
+				isEnabled = value;
+				MonoBehaviour mb = this as MonoBehaviour;
+				if (mb != null)
+					Lifecycle.EnabledChanged(mb);
+			}
+		}
+
+		public bool isActiveAndEnabled { get { return isEnabled && go.activeInHierarchy; } }
+	}
+}

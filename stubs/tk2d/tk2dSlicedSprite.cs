@@ -1,0 +1,7 @@
+// Stand-in for 2D Toolkit's tk2dSlicedSprite (not the library): a sprite holding its dimensions.
+using UnityEngine;
+
+public class tk2dSlicedSprite : tk2dBaseSprite
+{
+	public Vector2 dimensions = new Vector2(50, 50);
+}

@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.Text;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+public class CoreTests
+{
+	[Fact]
+	public void SimpleAESRoundTripsAndHashes()
+	{
+		SimpleAES aes = new SimpleAES(Encoding.UTF8.GetBytes("0123456789abcdef0123456789abcdef"));
+		string secret = aes.Encrypt("hunter2");
+		Assert.NotEqual("hunter2", secret);
+		Assert.Equal("hunter2", aes.Decrypt(secret));
+		Assert.Equal("900150983cd24fb0d6963f7d28e17f72", SimpleAES.MD5Sum("abc"));
+	}
+
+	[Fact]
+	public void SaveGameIsReadBackByLoadGame()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			NetworkManager net = world.Network();
+			Assert.NotNull(world.Call<JSONNode>(net.Create("saver", "secret1", "saver@example.com"), a => net.OnCreateSuccess += a));
+			SaveManager.ResetGame();
+			SaveManager.ThemeColor = new Color(1f, 0.5f, 0f, 1f);
+			SaveManager.Form = "Cube";
+			SaveManager.Blocks[SaveManager.BlockTarpit] = 7;
+			SaveManager.PurchasedForms.Add("Cube");
+			SaveManager.ShareFriends = new List<string> { "pal" };
+			SaveManager.CompletedStoryLevels["level3"] = 2;
+			bool saved = false;
+			net.OnCloudSaveSuccess += r => saved = true;
+			SaveManager.SaveGame();
+			Assert.True(Engine.RunUntil(() => saved, 30f));
+
+			SaveManager.ResetGame();
+			JSONNode loaded = world.Call<JSONNode>(net.CloudLoud(), a => net.OnCloudLoadSuccess += a);
+			SaveManager.LoadGame(loaded["savedata"]);
+			Assert.Equal(CuriousUtilities.ColorToHex(new Color(1f, 0.5f, 0f, 1f)), CuriousUtilities.ColorToHex(SaveManager.ThemeColor));
+			Assert.Equal("Cube", SaveManager.Form);
+			Assert.Equal(7, SaveManager.Blocks[SaveManager.BlockTarpit]);
+			Assert.Contains("Cube", SaveManager.PurchasedForms);
+			Assert.Equal(new List<string> { "pal" }, SaveManager.ShareFriends);
+			Assert.Equal(2, SaveManager.CompletedStoryLevels["level3"]);
+		}
+	}
+
+	[Fact]
+	public void UploadedLevelComesBackFromItsBase64Form()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			NetworkManager net = world.Network();
+			world.Call<JSONNode>(net.Create("maker", "secret1", "maker@example.com"), a => net.OnCreateSuccess += a);
+			JSONNode level = JSON.Parse("{\"name\":\"mine\",\"time\":5,\"width\":3,\"height\":2,\"par\":4,\"objects\":[1,0,2,0,0,3],\"options\":[0,0,0,0,0,0]}");
+			JSONNode uploaded = world.Call<JSONNode>(net.UploadLevel(level), a => net.OnUploadLevelSuccess += a);
+			Assert.NotNull(uploaded);
+
+			JSONNode page = world.Call<JSONNode>(net.LatestLevels(0, 10), a => net.OnLatestLevelsSuccess += a);
+			JSONNode data = JSONNode.LoadFromBase64(page[0]["file"].Value);
+			Assert.Equal(4, page[0]["par"].AsInt);
+			Assert.Equal(3, data["width"].AsInt);
+			Assert.Equal(3, data["objects"][5].AsInt);
+			Assert.True(data["name"] == null);
+		}
+	}
+}
