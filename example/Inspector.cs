@@ -4,10 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 public static class Inspector
 {
-	// Prefab fields by name: the project components each prefab carries.
+	// Prefab fields by "Class.Field": the project components each prefab carries.
 	public static readonly Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]>();
 
 	static readonly HashSet<Component> filled = new HashSet<Component>();
@@ -29,6 +30,16 @@ public static class Inspector
 		return Add<T>(go);
 	}
 
+	// Puts the named fields' objects under a parent, as the scene nests them.
+	public static void Place(Component c, Transform parent, params string[] fields)
+	{
+		foreach (string name in fields)
+		{
+			FieldInfo f = c.GetType().GetField(name);
+			f.SetValue(c, Value(f.FieldType, name, parent, c.GetType().Name + "." + name));
+		}
+	}
+
 	public static void Fill(Component c)
 	{
 		if (!filled.Add(c))
@@ -46,13 +57,13 @@ public static class Inspector
 				object value = f.GetValue(c);
 				if (value == null || (value is Object && (Object)value == null))
 				{
-					f.SetValue(c, Value(f.FieldType, f.Name, c.transform));
+					f.SetValue(c, Value(f.FieldType, f.Name, c.transform, t.Name + "." + f.Name));
 				}
 			}
 		}
 	}
 
-	static object Value(Type type, string name, Transform holder)
+	static object Value(Type type, string name, Transform holder, string key)
 	{
 		if (type == typeof(string))
 		{
@@ -64,7 +75,7 @@ public static class Inspector
 		}
 		if (type == typeof(GameObject))
 		{
-			return name.EndsWith("Prefab") ? Prefab(name) : Child(name, holder).gameObject;
+			return name.EndsWith("Prefab") ? Prefab(key) : Child(name, holder).gameObject;
 		}
 		if (typeof(Transform).IsAssignableFrom(type))
 		{
@@ -74,7 +85,13 @@ public static class Inspector
 		{
 			if (type.Assembly == typeof(Component).Assembly || type.IsAbstract)
 			{
-				return Child(name, holder).gameObject.GetComponent(type);
+				Component blank = Child(name, holder).gameObject.GetComponent(type);
+				tk2dUIScrollableArea area = blank as tk2dUIScrollableArea;
+				if (area != null)
+				{
+					area.contentContainer = Child("Content", area.transform).gameObject;
+				}
+				return blank;
 			}
 			Object existing = Object.FindObjectOfType(type);
 			return existing != null ? existing : Add(Child(name, holder).gameObject, type);
@@ -104,19 +121,27 @@ public static class Inspector
 		return go.transform;
 	}
 
-	// A prefab asset: registered outside the scene, carrying the components the code takes from it.
-	public static GameObject Prefab(string name)
+	// A prefab made by the scene: its fields filled, then kept as an asset.
+	public static GameObject Asset(Component root)
 	{
-		GameObject go = new GameObject(name);
+		Fill(root);
+		Engine.RegisterResource("Prefabs/" + root.name, root.gameObject);
+		return root.gameObject;
+	}
+
+	// A prefab asset: registered outside the scene, carrying the components the code takes from it.
+	public static GameObject Prefab(string key)
+	{
+		GameObject go = new GameObject(key.Substring(key.IndexOf('.') + 1));
 		Type[] types;
-		if (Prefabs.TryGetValue(name, out types))
+		if (Prefabs.TryGetValue(key, out types))
 		{
 			foreach (Type t in types)
 			{
 				Add(go, t);
 			}
 		}
-		Engine.RegisterResource("Prefabs/" + name, go);
+		Engine.RegisterResource("Prefabs/" + key, go);
 		return go;
 	}
 }

@@ -132,9 +132,14 @@ public class LoginUIManager : MonoBehaviour
         // Set logging in text
         DisplayAutoLoginText(CuriousLocalization.GetLocalizedString("login/loading"));
 
-        // Setup login if needed
+        // Setup login if needed, else the splash step: seen once, then the same setup
         if (SaveManager.DidSeeSplash)
             instance.Setup();
+        else
+        {
+            SaveManager.DidSeeSplash = true;
+            instance.Setup();
+        }
     }
 
     private void HandleBack()

@@ -148,6 +148,8 @@ public class PersistantUI : MonoBehaviour
         // Make sure offset size is right
         Offset.dimensions = new Vector2(Offset.dimensions.x, FindOffset());
 
+        // The shared sets and the first scene's own; they load before the crossfade's fade-out ends.
+        CuriousSound.instance.LoadSounds(new[] { "All", Application.loadedLevelName });
         PlayMusic(Application.loadedLevelName);
 
         // Load volume levels from preferences

@@ -21,6 +21,7 @@ public class CoreTests
 	{
 		using (TestWorld world = new TestWorld())
 		{
+			world.Boot();
 			NetworkManager net = world.Network();
 			Assert.NotNull(world.Call<JSONNode>(net.Create("saver", "secret1", "saver@example.com"), a => net.OnCreateSuccess += a));
 			SaveManager.ResetGame();
@@ -52,6 +53,7 @@ public class CoreTests
 	{
 		using (TestWorld world = new TestWorld())
 		{
+			world.Boot();
 			NetworkManager net = world.Network();
 			world.Call<JSONNode>(net.Create("maker", "secret1", "maker@example.com"), a => net.OnCreateSuccess += a);
 			JSONNode level = JSON.Parse("{\"name\":\"mine\",\"time\":5,\"width\":3,\"height\":2,\"par\":4,\"objects\":[1,0,2,0,0,3],\"options\":[0,0,0,0,0,0]}");

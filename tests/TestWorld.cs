@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection.Emit;
 using UnityEngine;
 using Xunit;
 
@@ -17,9 +18,61 @@ public class TestWorld : IDisposable
 		Directory.CreateDirectory(DataPath);
 		Engine.DataPath = DataPath;
 		Engine.Reset();
+		ResetStatics();
 		Server = new LevelServer.LevelServer(0);
 		Server.Start();
 		Environment.SetEnvironmentVariable("LEVELS_API_URL", "http://127.0.0.1:" + Server.Port + "/");
+	}
+
+	// Each test starts as a fresh launch: the game's static fields back at their first values.
+	static void ResetStatics()
+	{
+		foreach (Type t in typeof(SaveManager).Assembly.GetTypes())
+		{
+			if (t.ContainsGenericParameters)
+			{
+				continue;
+			}
+			foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+			{
+				if (!f.IsLiteral && !f.IsInitOnly)
+				{
+					f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+				}
+			}
+			if (t.TypeInitializer != null)
+			{
+				DynamicMethod rerun = new DynamicMethod("Rerun" + t.Name, null, Type.EmptyTypes, t.Module, true);
+				ILGenerator il = rerun.GetILGenerator();
+				il.Emit(OpCodes.Call, t.TypeInitializer);
+				il.Emit(OpCodes.Ret);
+				((Action)rerun.CreateDelegate(typeof(Action)))();
+			}
+		}
+	}
+
+	// The start: the scenes registered and the first scene loaded.
+	public void Boot()
+	{
+		Scenes.RegisterAll();
+		Engine.LoadScene("Login");
+		Engine.Run(1f);
+	}
+
+	public void SaveLogin(string username, string password)
+	{
+		PlayerPrefs.SetString("lastUsername", username);
+		PlayerPrefs.SetString("lastPassword", password);
+	}
+
+	public bool WaitScene(string name, float seconds = 30f)
+	{
+		return Engine.RunUntil(() => Engine.LoadedScenes.Contains(name), seconds);
+	}
+
+	public static T Field<T>(object owner, string name)
+	{
+		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 	}
 
 	public NetworkManager Network()
@@ -35,6 +88,7 @@ public class TestWorld : IDisposable
 	public T Call<T>(System.Collections.IEnumerator call, Action<Action<T>> success) where T : class
 	{
 		T result = null;
+		Network();
 		bool done = false;
 		success(r => { result = r; done = true; });
 		Network().StartCoroutine(Wrap(call, () => done = true));
@@ -51,6 +105,10 @@ public class TestWorld : IDisposable
 
 	public void Dispose()
 	{
+		if (Environment.GetEnvironmentVariable("GAME_TEST_LOG") != null)
+		{
+			File.WriteAllLines(Environment.GetEnvironmentVariable("GAME_TEST_LOG"), Engine.Log);
+		}
 		Engine.Reset();
 		Server.Stop();
 		try

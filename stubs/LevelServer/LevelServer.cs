@@ -104,6 +104,15 @@ namespace LevelServer
 			}
 		}
 
+		// Seeds an account for tests, as user/create would make it.
+		public Account AddUser(string username, string password, string email)
+		{
+			lock (sync)
+			{
+				return NewAccount(username, password, email, false);
+			}
+		}
+
 		public string GetRecoverCode(string username)
 		{
 			Account a = FindUser(username);

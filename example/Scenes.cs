@@ -1,0 +1,87 @@
+// The saved scenes' content, as the engine would load it: each scene's project components with
+// their inspector fields filled (blank objects stand in for art).
+using System;
+using UnityEngine;
+
+public static class Scenes
+{
+	public static void RegisterAll()
+	{
+		Inspector.Prefabs["SettingsDialogManager.MenuItemPrefab"] = new[] { typeof(tk2dUIItem), typeof(ThemeMenuItem) };
+		Inspector.Prefabs["PersistantUI.ShopDialogPrefab"] = new[] { typeof(ShopDialogManager) };
+		Inspector.Prefabs["PersistantUI.PurchaseKeyDialogPrefab"] = new[] { typeof(PurchaseKeyDialogManager) };
+		Inspector.Prefabs["PersistantUI.ShareDialogPrefab"] = new[] { typeof(ShareDialogManager) };
+		Inspector.Prefabs["PersistantUI.RateDialogPrefab"] = new[] { typeof(RateDialogManager) };
+		Inspector.Prefabs["TitleUIManager.LeakDialogPrefab"] = new[] { typeof(LeakDialogManager) };
+
+		Engine.RegisterScene("Login", Login);
+		Engine.RegisterScene("Migrate", Migrate);
+		Engine.RegisterScene("Title", Title);
+		Engine.RegisterScene("Play", PlayScene.Build);
+		Engine.RegisterScene("Make", MakeScene.Build);
+		Engine.RegisterScene("Create", CreateScene.Build);
+		Engine.RegisterScene("Game", GameScene.Build);
+		Engine.RegisterScene("Achievements", AchievementsScene.Build);
+		Engine.RegisterScene("Credits", CreditsScene.Build);
+	}
+
+	// The objects that live across scenes; a second copy destroys itself on Awake.
+	static void Persistent()
+	{
+		PersistantUI ui = new GameObject("PersistantUI").AddComponent<PersistantUI>();
+		ui.Pulldown = new[] { ui.transform.Find("Pulldown") };
+		SettingsDialogManager settings = new GameObject("SettingsDialog").AddComponent<SettingsDialogManager>();
+		settings.items = Buttons(settings.transform.Find("Dialog"), "CloseButton", "LogoutButton", "MigrateButton");
+		ui.SettingsDialogPrefab = Inspector.Asset(settings);
+		ConfirmDialogManager confirm = new GameObject("ConfirmDialog").AddComponent<ConfirmDialogManager>();
+		confirm.items = Buttons(confirm.transform.Find("Dialog"), "CloseButton", "ConfirmButton", "CancelButton");
+		ui.ConfirmDialogPrefab = Inspector.Asset(confirm);
+		Inspector.Fill(ui);
+		FateBake.Bake(ui.fateLoader, "loading");
+		Inspector.Make<NetworkManager>("NetworkManager");
+		Inspector.Make<PushManager>("PushManager");
+	}
+
+	static void Login()
+	{
+		Persistent();
+		LoginUIManager login = new GameObject("LoginUIManager").AddComponent<LoginUIManager>();
+		Inspector.Place(login, login.transform, "AutoLoginPanel", "LoginPanel", "CreatePanel", "RecoverPanel", "RecoverCodePanel", "TopPanel");
+		Inspector.Place(login, login.AutoLoginPanel, "AutoLoginInformation", "AutoLoginCheckmark");
+		Inspector.Place(login, login.LoginPanel, "LoginInputName", "LoginInputPass", "SubmitButton", "GuestButton", "RecoverPasswordButton");
+		Inspector.Place(login, login.SubmitButton.transform, "LoginCheckmark");
+		Inspector.Place(login, login.CreatePanel, "CreateInputName", "CreateInputPass", "CreateInputEmail", "CreateButton");
+		Inspector.Place(login, login.CreateButton.transform, "CreateCheckmark");
+		Inspector.Place(login, login.RecoverPanel, "RecoverInputEmail", "RecoverButton", "RecoverBackButton");
+		Inspector.Place(login, login.RecoverCodePanel, "RecoverInputCode", "RecoverInputPass", "RecoverCodeButton", "RecoverCodeBackButton");
+		Inspector.Place(login, login.RecoverCodeButton.transform, "RecoverCodeCheckmark");
+		Inspector.Place(login, login.TopPanel, "LoginButton", "SignupButton", "LoginToggle");
+		Inspector.Fill(login);
+		login.InputFields = new[] { login.LoginInputName, login.LoginInputPass, login.CreateInputName, login.CreateInputPass, login.CreateInputEmail, login.RecoverInputEmail, login.RecoverInputCode, login.RecoverInputPass };
+	}
+
+	static void Migrate()
+	{
+		MigrateUIManager migrate = Inspector.Make<MigrateUIManager>("MigrateUIManager");
+		migrate.InputFields = new[] { migrate.MigrateInputName, migrate.MigrateInputPass, migrate.MigrateInputEmail };
+	}
+
+	static void Title()
+	{
+		TitleUIManager title = new GameObject("TitleUIManager").AddComponent<TitleUIManager>();
+		SoundDialogManager sound = Inspector.Make<SoundDialogManager>("SoundDialog", title.transform);
+		sound.transform.Find("Dialog");
+		title.SoundDialog = sound.gameObject;
+		title.items = Buttons(title.transform, "PlayButton", "StoryButton", "MakeButton", "SettingsButton", "SoundButton", "ShopButton", "AchievementsButton", "CreditsButton", "MoreAppsButton");
+		Array.Resize(ref title.items, title.items.Length + 1);
+		title.items[title.items.Length - 1] = Buttons(sound.transform, "SoundCloseButton")[0];
+		sound.gameObject.SetActive(false);
+		Inspector.Fill(title);
+	}
+
+	// Named buttons, as a scene holds them.
+	public static tk2dUIItem[] Buttons(Transform parent, params string[] names)
+	{
+		return Array.ConvertAll(names, n => Inspector.Make<tk2dUIItem>(n, parent));
+	}
+}
