@@ -36,6 +36,8 @@ public static class Scenes
 		ConfirmDialogManager confirm = new GameObject("ConfirmDialog").AddComponent<ConfirmDialogManager>();
 		confirm.items = Buttons(confirm.transform.Find("Dialog"), "CloseButton", "ConfirmButton", "CancelButton");
 		ui.ConfirmDialogPrefab = Inspector.Asset(confirm);
+		ShopDialogs.Build(ui);
+		ShareDialogs.Build(ui);
 		Inspector.Fill(ui);
 		FateBake.Bake(ui.fateLoader, "loading");
 		Inspector.Make<NetworkManager>("NetworkManager");
