@@ -1,4 +1,4 @@
-// Stand-in for the game's own CuriousCardData (not in the sources): what CuriousMoreApps keeps for one app card.
+// What CuriousMoreApps keeps for one app card.
 using System;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Stand-in for the game's own CuriousLocalization (not in the sources): English strings from Resources/Localization/en.json, looked up by "section/name" paths.
+// English strings from Resources/Localization/en.json, looked up by "section/name" paths.
 using UnityEngine;
 using SimpleJSON;
 

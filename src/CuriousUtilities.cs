@@ -1,4 +1,4 @@
-// Stand-in for the game's own CuriousUtilities (not in the sources): colour, transform, text-width, time and request-header helpers, written from their callers.
+// Colour, transform, text-width, time and request-header helpers.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

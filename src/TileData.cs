@@ -1,4 +1,4 @@
-// Stand-in for the game's own TileData (not in the sources): one board cell as GenerateLevel/GenerateEditor keep it; a struct, so callers copy it and store it back.
+// One board cell as GenerateLevel/GenerateEditor keep it; a struct, so callers copy it and store it back.
 using UnityEngine;
 
 public struct TileData

@@ -1,4 +1,4 @@
-// Stand-in for the game's own VariableManager (not in the sources): the mechanic ids, equal to SaveManager's Block* constants.
+// The mechanic ids, equal to SaveManager's Block* constants.
 public static class VariableManager
 {
 	public enum MechanicEnum
