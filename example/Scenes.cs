@@ -8,8 +8,6 @@ public static class Scenes
 	public static void RegisterAll()
 	{
 		Inspector.Prefabs["SettingsDialogManager.MenuItemPrefab"] = new[] { typeof(tk2dUIItem), typeof(ThemeMenuItem) };
-		Inspector.Prefabs["PersistantUI.ShopDialogPrefab"] = new[] { typeof(ShopDialogManager) };
-		Inspector.Prefabs["PersistantUI.PurchaseKeyDialogPrefab"] = new[] { typeof(PurchaseKeyDialogManager) };
 		Inspector.Prefabs["PersistantUI.ShareDialogPrefab"] = new[] { typeof(ShareDialogManager) };
 		Inspector.Prefabs["PersistantUI.RateDialogPrefab"] = new[] { typeof(RateDialogManager) };
 		Inspector.Prefabs["TitleUIManager.LeakDialogPrefab"] = new[] { typeof(LeakDialogManager) };
