@@ -9,8 +9,6 @@ public static class Scenes
 	{
 		Inspector.Prefabs["SettingsDialogManager.MenuItemPrefab"] = new[] { typeof(tk2dUIItem), typeof(ThemeMenuItem) };
 		Inspector.Prefabs["PersistantUI.ShareDialogPrefab"] = new[] { typeof(ShareDialogManager) };
-		Inspector.Prefabs["PersistantUI.RateDialogPrefab"] = new[] { typeof(RateDialogManager) };
-		Inspector.Prefabs["TitleUIManager.LeakDialogPrefab"] = new[] { typeof(LeakDialogManager) };
 
 		Engine.RegisterScene("Login", Login);
 		Engine.RegisterScene("Migrate", Migrate);
@@ -34,6 +32,11 @@ public static class Scenes
 		ConfirmDialogManager confirm = new GameObject("ConfirmDialog").AddComponent<ConfirmDialogManager>();
 		confirm.items = Buttons(confirm.transform.Find("Dialog"), "CloseButton", "ConfirmButton", "CancelButton");
 		ui.ConfirmDialogPrefab = Inspector.Asset(confirm);
+		RateDialogManager rate = new GameObject("RateDialog").AddComponent<RateDialogManager>();
+		rate.items = Buttons(rate.transform.Find("Dialog"), "CloseButton");
+		rate.rateButton = Inspector.Make<tk2dUIItem>("RateButton", rate.transform.Find("Dialog"));
+		rate.ratingBox = Inspector.Make<tk2dUIItem>("RatingBox", rate.transform.Find("Dialog"));
+		ui.RateDialogPrefab = Inspector.Asset(rate);
 		ShopDialogs.Build(ui);
 		ShareDialogs.Build(ui);
 		Inspector.Fill(ui);
@@ -69,14 +72,32 @@ public static class Scenes
 	static void Title()
 	{
 		TitleUIManager title = new GameObject("TitleUIManager").AddComponent<TitleUIManager>();
-		SoundDialogManager sound = Inspector.Make<SoundDialogManager>("SoundDialog", title.transform);
-		sound.transform.Find("Dialog");
+		title.items = Buttons(title.transform, "PlayButton", "StoryButton", "MakeButton", "SettingsButton", "SoundButton", "ShopButton", "AchievementsButton", "CreditsButton", "MoreAppsButton", "SoundCloseButton");
+		Inspector.Place(title, title.items[0].transform, "PlayAlert");
+		SoundDialogManager sound = new GameObject("SoundDialog").AddComponent<SoundDialogManager>();
+		sound.transform.SetParent(title.transform, false);
+		Transform box = sound.transform.Find("Dialog");
+		title.items[9].transform.SetParent(box, false);
+		Inspector.Place(sound, box, "SFXStripe", "MusicStripe");
+		Inspector.Place(sound, sound.SFXStripe, "SFXBar", "SFXSlider");
+		Inspector.Place(sound, sound.MusicStripe, "MusicBar", "MusicSlider");
+		sound.items = new[] { Inspector.Make<tk2dUIItem>("SFXIcon", sound.SFXStripe), Inspector.Make<tk2dUIItem>("BarFill-SFX", sound.SFXStripe),
+			Inspector.Make<tk2dUIItem>("MusicIcon", sound.MusicStripe), Inspector.Make<tk2dUIItem>("BarFill-Music", sound.MusicStripe) };
+		Inspector.Fill(sound);
 		title.SoundDialog = sound.gameObject;
-		title.items = Buttons(title.transform, "PlayButton", "StoryButton", "MakeButton", "SettingsButton", "SoundButton", "ShopButton", "AchievementsButton", "CreditsButton", "MoreAppsButton");
-		Array.Resize(ref title.items, title.items.Length + 1);
-		title.items[title.items.Length - 1] = Buttons(sound.transform, "SoundCloseButton")[0];
 		sound.gameObject.SetActive(false);
+		LeakDialogManager leak = new GameObject("LeakDialog").AddComponent<LeakDialogManager>();
+		Transform sheet = leak.transform.Find("Dialog");
+		leak.closeItem = Inspector.Make<tk2dUIItem>("CloseButton", sheet);
+		leak.days = Array.ConvertAll(new[] { "Day1", "Day2", "Day3", "Day4", "Day5" }, n => sheet.Find(n).gameObject);
+		title.LeakDialogPrefab = Inspector.Asset(leak);
 		Inspector.Fill(title);
+		FateAnimator fate = Inspector.Add<FateAnimator>(new GameObject("Lazlo"));
+		FateBake.Bake(fate, "welcome");
+		LazloController lazlo = fate.gameObject.AddComponent<LazloController>();
+		Inspector.Place(lazlo, title.transform, "LazloArmContainer", "anchor", "Vignette");
+		Inspector.Place(lazlo, lazlo.LazloArmContainer.transform, "LazloArm");
+		Inspector.Fill(lazlo);
 	}
 
 	// Named buttons, as a scene holds them.

@@ -4,8 +4,8 @@ using SimpleJSON;
 using UnityEngine;
 
 /// <summary>
-/// Title hub: the menu buttons, the daily leak after a login, the rate prompt, the Play alert
-/// badge and the mascot's welcome.
+/// Title hub: the menu buttons, the daily leak, the rate prompt, the Play alert badge and the
+/// mascot's welcome.
 /// </summary>
 public class TitleUIManager : MonoBehaviour
 {
@@ -38,13 +38,10 @@ public class TitleUIManager : MonoBehaviour
 
         PersistantUI.instance.ShowRateDialog();
 
-        // The leak sheet is shown once a login, on the first Title after the Login scene.
-        if (PersistantUI.instance.prevLoadScene == "Login")
-        {
-            NetworkManager.instance.OnLeakSuccess += HandleLeakSuccess;
-            NetworkManager.instance.OnLeakFailed += HandleLeakFailed;
-            NetworkManager.instance.StartCoroutine(NetworkManager.instance.Leak());
-        }
+        // The leak sheet shows on every entry; the server pays the keys once a day.
+        NetworkManager.instance.OnLeakSuccess += HandleLeakSuccess;
+        NetworkManager.instance.OnLeakFailed += HandleLeakFailed;
+        NetworkManager.instance.StartCoroutine(NetworkManager.instance.Leak());
     }
 
     private void OnEnable()
