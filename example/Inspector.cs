@@ -71,7 +71,7 @@ public static class Inspector
 		}
 		if (type.IsArray)
 		{
-			return Array.CreateInstance(type.GetElementType(), 0);
+			return Array.CreateInstance(type.GetElementType(), new int[type.GetArrayRank()]);
 		}
 		if (type == typeof(GameObject))
 		{

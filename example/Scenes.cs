@@ -10,6 +10,7 @@ public static class Scenes
 		Inspector.Prefabs["SettingsDialogManager.MenuItemPrefab"] = new[] { typeof(tk2dUIItem), typeof(ThemeMenuItem) };
 		Inspector.Prefabs["PersistantUI.ShareDialogPrefab"] = new[] { typeof(ShareDialogManager) };
 
+		MoreAppsPrefabs.Build();
 		Engine.RegisterScene("Login", Login);
 		Engine.RegisterScene("Migrate", Migrate);
 		Engine.RegisterScene("Title", Title);
@@ -28,7 +29,9 @@ public static class Scenes
 		ui.Pulldown = new[] { ui.transform.Find("Pulldown") };
 		SettingsDialogManager settings = new GameObject("SettingsDialog").AddComponent<SettingsDialogManager>();
 		settings.items = Buttons(settings.transform.Find("Dialog"), "CloseButton", "LogoutButton", "MigrateButton");
+		Inspector.Make<TintObject>("MenuStripe", settings.transform.Find("Dialog"));
 		ui.SettingsDialogPrefab = Inspector.Asset(settings);
+		Inspector.Make<TintObject>("CheckIcon", settings.MenuItemPrefab.transform);
 		ConfirmDialogManager confirm = new GameObject("ConfirmDialog").AddComponent<ConfirmDialogManager>();
 		confirm.items = Buttons(confirm.transform.Find("Dialog"), "CloseButton", "ConfirmButton", "CancelButton");
 		ui.ConfirmDialogPrefab = Inspector.Asset(confirm);
@@ -40,6 +43,10 @@ public static class Scenes
 		ShopDialogs.Build(ui);
 		ShareDialogs.Build(ui);
 		Inspector.Fill(ui);
+		Inspector.Make<KeycardSpawner>("Keycard", ui.SpendKeys.transform).enabled = false;
+		Camera uiCamera = ui.gameObject.AddComponent<Camera>();
+		uiCamera.orthographic = true;
+		uiCamera.orthographicSize = 1024;
 		FateBake.Bake(ui.fateLoader, "loading");
 		Inspector.Make<NetworkManager>("NetworkManager");
 		Inspector.Make<PushManager>("PushManager");

@@ -5,12 +5,14 @@ using System;
 
 public class CuriousMoreApps_Init : MonoBehaviour
 {
+  // The content host comes from the server setting; it serves the manifests under moreapps/.
+  static string ContentURL { get { return (Environment.GetEnvironmentVariable("LEVELS_API_URL") ?? "http://127.0.0.1:5080/") + "moreapps/"; } }
   [HideInInspector]
-  public string manifestURL = "https://content.studio.example/more-apps/localization/Manifest.json";
+  public string manifestURL = ContentURL + "Manifest.json";
   [HideInInspector]
-  public string linkmanifestURL = "https://content.studio.example/more-apps/localization/LinkManifest.json";
+  public string linkmanifestURL = ContentURL + "LinkManifest.json";
   [HideInInspector]
-  public string stringFolderURL = "https://content.studio.example/more-apps/localization/strings";
+  public string stringFolderURL = ContentURL + "strings";
 
   [HideInInspector]
   public string facebookURL = "https://www.facebook.com/ExampleStudio/";

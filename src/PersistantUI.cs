@@ -978,7 +978,7 @@ public class PersistantUI : MonoBehaviour
 
         #region Skin / Theme Box
         var unlockedItem = SaveManager.GetJSONUnlockedItem(value);
-        var localizedTitle = CuriousLocalization.GetLocalizedString(unlockedItem.category.ToLower(), unlockedItem.value["id"].AsInt);
+        var localizedTitle = unlockedItem.value == null ? string.Empty : CuriousLocalization.GetLocalizedString(unlockedItem.category.ToLower(), unlockedItem.value["id"].AsInt);
 
         var spriteBG = LevelUp.transform.Find("Mechanic").GetComponent<tk2dSlicedSprite>();
         var spriteIcon = LevelUp.transform.Find("Mechanic/Icon").GetComponent<tk2dSprite>();

@@ -68,8 +68,8 @@ public class StoryLevelSelect : MonoBehaviour
     private Transform currViewObj;
 
     /// <summary>
-    /// Maps a 1-based level number to a barrier name. Nothing in this class adds entries, so with
-    /// an empty map no level is ever treated as locked.
+    /// Maps a 1-based level number to a barrier name: the first level of each world that the
+    /// items data's Story section gates.
     /// </summary>
     private Dictionary<int, string> barriers = new Dictionary<int, string>();
     private List<GameObject> levels = new List<GameObject>();
@@ -334,6 +334,14 @@ public class StoryLevelSelect : MonoBehaviour
         for (int i = 1; i <= 5; i++)
         {
             TextAsset[] curr = Resources.LoadAll<TextAsset>("Levels/World" + i).OrderBy(x => System.Int32.Parse(x.name.Replace("level", string.Empty).Replace(".json", string.Empty))).ToArray();
+
+            foreach (KeyValuePair<string, JSONNode> barrier in SaveManager.GetJSONData("Story").GetChilds())
+            {
+                if (barrier.Value["world"].AsInt == i && curr.Length > 0)
+                {
+                    barriers[currLevel] = barrier.Key;
+                }
+            }
 
             foreach (var file in curr)
             {

@@ -139,6 +139,10 @@ namespace LevelServer
 
 		void Answer(HttpListenerContext ctx)
 		{
+			if (ServeFile(ctx))
+			{
+				return;
+			}
 			JsonObject result;
 			try
 			{
