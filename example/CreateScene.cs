@@ -83,10 +83,7 @@ public static class CreateScene
 		{
 			Tinted(item.transform.Find("Icon"));
 		}
-		// A two-dimensional array is not saved with a scene: the map stays unset for Start to make.
-		editor.TileMap = new TileData[0, 0];
 		Inspector.Fill(editor);
-		editor.TileMap = null;
 		Inspector.Fill(manager);
 	}
 
