@@ -3,9 +3,6 @@ using UnityEngine;
 
 public static class PlayScene
 {
-	// The mechanic icons of a card's preview and the search window's filters, named as the code matches them.
-	static readonly string[] Mechanics = { "Mechanic-down", "Mechanic-up", "Mechanic-updown", "Mechanic-seesaw", "Mechanic-tarpit", "Mechanic-teleporter", "Mechanic-rebound", "Mechanic-boost", "Mechanic-paintgrate", "Mechanic-flipflop", "Mechanic-pusher", "Mechanic-pather", "Mechanic-patrol", "Mechanic-breakaway", "Mechanic-laser" };
-
 	public static void Build()
 	{
 		Inspector.Prefabs["TabManager.MissionBGPrefab"] = new[] { typeof(MissionUIBG) };
@@ -16,7 +13,7 @@ public static class PlayScene
 		cam.tag = "MainCamera";
 		cam.orthographic = true;
 		cam.orthographicSize = 1024f;
-		GameObject card = LevelItem();
+		GameObject card = Card();
 		ShareItem share = new GameObject("ShareItem").AddComponent<ShareItem>();
 		share.gameObject.AddComponent<TintObject>();
 		GameObject shareItem = Inspector.Asset(share);
@@ -32,7 +29,7 @@ public static class PlayScene
 		play.items = Scenes.Buttons(play.transform, "BackButton", "SearchButton");
 		Inspector.Fill(play);
 
-		Lazlo(cam);
+		MakeScene.Lazlo("tutorial-idle", "tutorial-fly-in", "tutorial-fly-off");
 	}
 
 	// A scroll area's background item, which takes the drags.
@@ -42,24 +39,11 @@ public static class PlayScene
 		return area;
 	}
 
-	// The level card: its buttons on the card face, the level preview built from BlockPrefab.
-	static GameObject LevelItem()
+	// The level card, as the Make screen's; the heart under a closed card likes it.
+	static GameObject Card()
 	{
-		LevelItem item = new GameObject("LevelItem").AddComponent<LevelItem>();
-		item.gameObject.AddComponent<tk2dUIItem>();
-		Transform card = item.transform.Find("Card");
-		item.items = Scenes.Buttons(card, "PlayButton", "UnlockButton", "LikeButton", "ShareButton", "FlagButton");
-		item.closeButton = Inspector.Make<tk2dUIItem>("CloseButton", card);
+		LevelItem item = MakeScene.Card<LevelItem>("LevelItem", "PlayButton", "UnlockButton", "LikeButton", "ShareButton", "FlagButton");
 		item.likeButton = Inspector.Make<tk2dUIItem>("Like", item.transform);
-		item.mechanicScroller = Scroll(Inspector.Make<tk2dUIScrollableArea>("MechanicScroller", card));
-		item.mechanicScroller.contentContainer = new GameObject("Content");
-		item.mechanicScroller.contentContainer.transform.SetParent(item.mechanicScroller.transform, false);
-		foreach (string name in Mechanics)
-		{
-			new GameObject(name).transform.SetParent(item.mechanicScroller.contentContainer.transform, false);
-		}
-		item.BlockPrefab = Inspector.Prefab("CardBase.BlockPrefab");
-		Inspector.Make<TintObject>("Bar", item.transform.Find("Loader"));
 		Engine.RegisterResource("Prefabs/LevelItem", item.gameObject);
 		return item.gameObject;
 	}
@@ -89,25 +73,12 @@ public static class PlayScene
 		Transform content = window.transform.Find("Content");
 		window.items = Scenes.Buttons(content, "SearchButton");
 		window.toggles = Scenes.Buttons(content, "NewToggle", "PopularToggle");
-		window.mechanics = Scenes.Buttons(content, Mechanics);
+		window.mechanics = Scenes.Buttons(content, System.Array.ConvertAll(MakeScene.Mechanics, m => "Mechanic-" + m));
 		Inspector.Place(window, content, "KeywordField", "keywordErase", "slider", "leftBar", "rightBar");
 		Inspector.Fill(window);
 		Scroll(window.scrollArea);
 		window.leftBar.localPosition = new Vector3(-500f, 0f, 0f);
 		window.rightBar.localPosition = new Vector3(500f, 0f, 0f);
 		return Inspector.Asset(window);
-	}
-
-	// The tutorial mascot and its pointing arm, drawn by the scene's camera.
-	static void Lazlo(Camera cam)
-	{
-		LazloArmFollow arm = new GameObject("LazloArmContainer").AddComponent<LazloArmFollow>();
-		arm.uiCam = cam;
-		arm.gameCam = cam;
-		GameObject lazlo = new GameObject("Lazlo");
-		FateBake.Bake(Inspector.Add<FateAnimator>(lazlo), new[] { "jet base under", "jet base over", "screen", "antennea ball" }, "tutorial-idle", "tutorial-fly-in", "tutorial-fly-off");
-		LazloController controller = lazlo.AddComponent<LazloController>();
-		Inspector.Place(controller, arm.transform, "LazloArm");
-		Inspector.Fill(controller);
 	}
 }

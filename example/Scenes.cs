@@ -8,7 +8,6 @@ public static class Scenes
 	public static void RegisterAll()
 	{
 		Inspector.Prefabs["SettingsDialogManager.MenuItemPrefab"] = new[] { typeof(tk2dUIItem), typeof(ThemeMenuItem) };
-		Inspector.Prefabs["PersistantUI.ShareDialogPrefab"] = new[] { typeof(ShareDialogManager) };
 
 		MoreAppsPrefabs.Build();
 		Engine.RegisterScene("Login", Login);
