@@ -107,7 +107,7 @@ public class EndTests
 	}
 
 	[Fact]
-	public void LikeTakesTheServersAnswer()
+	public void LikeAndFlagTakeTheServersAnswer()
 	{
 		using (TestWorld world = new TestWorld())
 		{
@@ -118,17 +118,6 @@ public class EndTests
 			Assert.True(Engine.RunUntil(() => SaveManager.LevelData.liked, 10f));
 			Assert.Equal(1, SaveManager.LevelData.likes);
 			Assert.Equal("1", Level.EndUI.transform.Find("Info/Likes/Text").GetComponent<Text>().text);
-		}
-	}
-
-	[Fact]
-	public void FlagTakesTheServersAnswer()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			world.Server.AddUser("pia", "pw", "pia@example.com");
-			PlayOnline(world, Upload("World1/level1", 1));
-			Win();
 			Button("FlagButton").Press();
 			Assert.True(Engine.RunUntil(() => SaveManager.LevelData.flagged, 10f));
 		}
