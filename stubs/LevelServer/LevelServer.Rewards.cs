@@ -12,7 +12,7 @@ namespace LevelServer
 		// Reward id -> { drops, keys } for user/reward.
 		public Dictionary<string, int[]> Rewards = new Dictionary<string, int[]> { ["ad.video"] = new[] { 0, 1 } };
 
-		// Nothing in the client creates missions; tests and POST /debug/mission do. Returns the mission's unique id.
+		// Nothing in the client creates missions; tests do through AddMission. Returns the mission's unique id.
 		public int AddMission(string username, int missionId, string type, int required, int reward, int keyReward = 0, string progressEvent = "score")
 		{
 			lock (sync)

@@ -217,10 +217,6 @@ namespace LevelServer
 		JsonObject Route(Req r)
 		{
 			string[] s = r.Segments;
-			if (s[0] == "debug")
-			{
-				return Debug(r);
-			}
 			int version;
 			if (!int.TryParse(r.Headers["client-version"], out version) || version < MinClientVersion)
 			{
@@ -449,32 +445,6 @@ namespace LevelServer
 		}
 
 		#endregion
-
-		JsonObject Debug(Req r)
-		{
-			string[] s = r.Segments;
-			if (s.Length == 3 && s[1] == "recovercode")
-			{
-				Account a = ByName(s[2]) ?? throw new Fail("user-not-found");
-				return new JsonObject { ["username"] = a.Username, ["code"] = a.RecoverCode };
-			}
-			if (s.Length == 3 && s[1] == "user")
-			{
-				Account a = ByName(s[2]) ?? throw new Fail("user-not-found");
-				JsonObject result = UserData(a);
-				result["purchases"] = new JsonArray(a.Purchases.Select(p => (JsonNode)p).ToArray());
-				return result;
-			}
-			if (s.Length == 2 && s[1] == "mission")
-			{
-				JsonObject m = JsonNode.Parse(r.Body) as JsonObject ?? throw new Fail("invalid-request");
-				Account a = (m["username"] != null ? ByName((string)m["username"]) : ById(Num(m["userid"], -1))) ?? throw new Fail("user-not-found");
-				int id = AddMissionFor(a, Num(m["missionid"], 0), m["type"] == null ? "daily" : (string)m["type"], Num(m["required"], 1),
-					Num(m["reward"], 0), Num(m["keyreward"], 0), m["event"] == null ? "score" : (string)m["event"]);
-				return new JsonObject { ["id"] = id };
-			}
-			throw new Fail("not-found");
-		}
 
 		static int Num(JsonNode node, int fallback)
 		{
