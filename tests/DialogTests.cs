@@ -231,7 +231,7 @@ public class DialogTests
 		using (TestWorld world = new TestWorld())
 		{
 			string host = "http://127.0.0.1:" + world.Server.Port + "/moreapps/";
-			world.Server.AddFile("moreapps/Manifest.json", Encoding.UTF8.GetBytes("[" + App("smooshlabs", host + "self.png", "self-text") + ","
+			world.Server.AddFile("moreapps/Manifest.json", Encoding.UTF8.GetBytes("[" + App("paint-puzzle", host + "self.png", "self-text") + ","
 				+ App("Alpha", host + "alpha.png", "alpha-text") + "," + App("Beta", host + "missing.png", "beta-text") + "," + App("Gamma", host + "gamma.png", "gamma-text") + "]"));
 			world.Server.AddFile("moreapps/LinkManifest.json", Encoding.UTF8.GetBytes("{\"facebookURL\":\"https://social.example/studio\"}"));
 			world.Server.AddFile("moreapps/strings/en_strings.json", Encoding.UTF8.GetBytes("{\"all-apps\":\"Every app\",\"alpha-text\":\"Paint with Alpha\",\"gamma-text\":\"Paint with Gamma\"}"));
