@@ -7,7 +7,7 @@ public static class CreateScene
 {
 	public static void Build()
 	{
-		MakeScene.Lazlo("tutorial-idle", "tutorial-fly-in", "tutorial-fly-off");
+		Scenes.Lazlo("tutorial-idle", "tutorial-fly-in", "tutorial-fly-off");
 		Inspector.Make<LazloCamera>("LazloCamera");
 
 		// The UI camera looks at the tool bars along the top; the game camera looks down on the grid.

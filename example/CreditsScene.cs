@@ -13,7 +13,6 @@ public static class CreditsScene
 		CreditsUIManager ui = cam.gameObject.AddComponent<CreditsUIManager>();
 		ui.items = Scenes.Buttons(ui.transform, "BackButton");
 		Inspector.Place(ui, ui.transform, "scrollableArea");
-		ui.scrollableArea.backgroundUIItem = Inspector.Make<tk2dUIItem>("Background", ui.scrollableArea.transform);
 		Inspector.Place(ui, ui.scrollableArea.contentContainer.transform, "CreditsText");
 		Inspector.Fill(ui);
 	}

@@ -86,10 +86,9 @@ public static class Inspector
 			if (type.Assembly == typeof(Component).Assembly || type.IsAbstract)
 			{
 				Component blank = Child(name, holder).gameObject.GetComponent(type);
-				tk2dUIScrollableArea area = blank as tk2dUIScrollableArea;
-				if (area != null)
+				if (blank is tk2dUIScrollableArea)
 				{
-					area.contentContainer = Child("Content", area.transform).gameObject;
+					ScrollArea((tk2dUIScrollableArea)blank);
 				}
 				return blank;
 			}
@@ -105,6 +104,14 @@ public static class Inspector
 			return Activator.CreateInstance(type);
 		}
 		return null;
+	}
+
+	// A scroll area as the scene holds it: its content, and the background item that takes the drags.
+	public static tk2dUIScrollableArea ScrollArea(tk2dUIScrollableArea area)
+	{
+		area.contentContainer = Child("Content", area.transform).gameObject;
+		area.backgroundUIItem = Make<tk2dUIItem>("Background", area.transform);
+		return area;
 	}
 
 	static Component Add(GameObject go, Type type)

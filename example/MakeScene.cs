@@ -7,7 +7,7 @@ public static class MakeScene
 
 	public static void Build()
 	{
-		Lazlo("make-1");
+		Scenes.Lazlo("make-1");
 		Camera cam = new GameObject("Main Camera").AddComponent<Camera>();
 		cam.tag = "MainCamera";
 		cam.orthographic = true;
@@ -18,7 +18,7 @@ public static class MakeScene
 		Inspector.Fill(ui);
 
 		MakeManager make = new GameObject("MakeManager").AddComponent<MakeManager>();
-		make.Scroller = Scroller("Scroller", make.transform);
+		make.Scroller = Inspector.ScrollArea(Inspector.Make<tk2dUIScrollableArea>("Scroller", make.transform));
 		make.Content = make.Scroller.contentContainer.transform;
 
 		tk2dUIItem create = Inspector.Make<tk2dUIItem>("CreateItem");
@@ -38,15 +38,6 @@ public static class MakeScene
 		return prefab;
 	}
 
-	// A scroll area with its content and the background item that takes the drag.
-	public static tk2dUIScrollableArea Scroller(string name, Transform parent)
-	{
-		tk2dUIScrollableArea area = Inspector.Make<tk2dUIScrollableArea>(name, parent);
-		area.contentContainer = area.transform.Find("Content").gameObject;
-		area.backgroundUIItem = Inspector.Make<tk2dUIItem>("Background", area.transform);
-		return area;
-	}
-
 	// A level card: its buttons on the Card, the close button, the screenshot loader and the mechanics strip.
 	public static T Card<T>(string name, params string[] buttons) where T : CardBase
 	{
@@ -61,7 +52,7 @@ public static class MakeScene
 		go.transform.Find("Loader/Bar").gameObject.AddComponent<TintObject>();
 		go.transform.Find("Screenshot");
 		go.transform.Find("DeleteMask").gameObject.AddComponent<tk2dUIMask>();
-		card.mechanicScroller = Scroller("Mechanics", top);
+		card.mechanicScroller = Inspector.ScrollArea(Inspector.Make<tk2dUIScrollableArea>("Mechanics", top));
 		foreach (string mechanic in Mechanics)
 		{
 			new GameObject("Mechanic-" + mechanic).transform.SetParent(card.mechanicScroller.contentContainer.transform, false);
@@ -70,19 +61,5 @@ public static class MakeScene
 		card.BlockPrefab.AddComponent<tk2dSprite>();
 		Register(card.BlockPrefab);
 		return card;
-	}
-
-	// Lazlo, the tutorial mascot, with the sequences this scene plays; his arm and vignette sit on the UI.
-	public static LazloController Lazlo(params string[] sequences)
-	{
-		GameObject go = new GameObject("Lazlo");
-		FateAnimator fate = go.AddComponent<FateAnimator>();
-		LazloController lazlo = go.AddComponent<LazloController>();
-		Transform ui = new GameObject("LazloUI").transform;
-		Inspector.Place(lazlo, ui, "LazloArmContainer", "anchor", "Vignette");
-		Inspector.Place(lazlo, lazlo.LazloArmContainer.transform, "LazloArm");
-		Inspector.Fill(lazlo);
-		FateBake.Bake(fate, sequences);
-		return lazlo;
 	}
 }

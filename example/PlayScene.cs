@@ -23,20 +23,13 @@ public static class PlayScene
 		search.SearchWindowPrefab = Window();
 		tabs.SearchManagerPrefab = Uploads(search, card, shareItem);
 		Inspector.Fill(tabs);
-		Scroll(tabs.TabScroller).scrollAxes = tk2dUIScrollableArea.Axes.XAxis;
+		tabs.TabScroller.scrollAxes = tk2dUIScrollableArea.Axes.XAxis;
 
 		PlayUIManager play = new GameObject("PlayUIManager").AddComponent<PlayUIManager>();
 		play.items = Scenes.Buttons(play.transform, "BackButton", "SearchButton");
 		Inspector.Fill(play);
 
-		MakeScene.Lazlo("tutorial-idle", "tutorial-fly-in", "tutorial-fly-off");
-	}
-
-	// A scroll area's background item, which takes the drags.
-	public static tk2dUIScrollableArea Scroll(tk2dUIScrollableArea area)
-	{
-		area.backgroundUIItem = Inspector.Make<tk2dUIItem>("Background", area.transform);
-		return area;
+		Scenes.Lazlo("tutorial-idle", "tutorial-fly-in", "tutorial-fly-off");
 	}
 
 	// The level card, as the Make screen's; the heart under a closed card likes it.
@@ -53,7 +46,7 @@ public static class PlayScene
 		manager.LevelItemPrefab = card;
 		manager.SharedItemPrefab = share;
 		Inspector.Fill(manager);
-		Scroll(manager.Scroller).contentContainer = manager.Content.gameObject;
+		manager.Scroller.contentContainer = manager.Content.gameObject;
 		return Inspector.Asset(manager);
 	}
 
@@ -62,7 +55,6 @@ public static class PlayScene
 		MissionUIManager missions = new GameObject("MissionManager").AddComponent<MissionUIManager>();
 		missions.MissionItemPrefab = Inspector.Asset(new GameObject("MissionItem").AddComponent<tk2dUIItem>());
 		Inspector.Fill(missions);
-		Scroll(missions.scrollArea);
 		return Inspector.Asset(missions);
 	}
 
@@ -76,7 +68,6 @@ public static class PlayScene
 		window.mechanics = Scenes.Buttons(content, System.Array.ConvertAll(MakeScene.Mechanics, m => "Mechanic-" + m));
 		Inspector.Place(window, content, "KeywordField", "keywordErase", "slider", "leftBar", "rightBar");
 		Inspector.Fill(window);
-		Scroll(window.scrollArea);
 		window.leftBar.localPosition = new Vector3(-500f, 0f, 0f);
 		window.rightBar.localPosition = new Vector3(500f, 0f, 0f);
 		return Inspector.Asset(window);

@@ -98,12 +98,21 @@ public static class Scenes
 		leak.days = Array.ConvertAll(new[] { "Day1", "Day2", "Day3", "Day4", "Day5" }, n => sheet.Find(n).gameObject);
 		title.LeakDialogPrefab = Inspector.Asset(leak);
 		Inspector.Fill(title);
-		FateAnimator fate = Inspector.Add<FateAnimator>(new GameObject("Lazlo"));
-		FateBake.Bake(fate, "welcome");
-		LazloController lazlo = fate.gameObject.AddComponent<LazloController>();
-		Inspector.Place(lazlo, title.transform, "LazloArmContainer", "anchor", "Vignette");
+		Lazlo("welcome");
+	}
+
+	// Lazlo, the tutorial mascot, with the sequences this scene plays; his arm and vignette sit on the UI.
+	public static LazloController Lazlo(params string[] sequences)
+	{
+		GameObject go = new GameObject("Lazlo");
+		FateAnimator fate = go.AddComponent<FateAnimator>();
+		LazloController lazlo = go.AddComponent<LazloController>();
+		Transform ui = new GameObject("LazloUI").transform;
+		Inspector.Place(lazlo, ui, "LazloArmContainer", "anchor", "Vignette");
 		Inspector.Place(lazlo, lazlo.LazloArmContainer.transform, "LazloArm");
 		Inspector.Fill(lazlo);
+		FateBake.Bake(fate, sequences);
+		return lazlo;
 	}
 
 	// Named buttons, as a scene holds them.

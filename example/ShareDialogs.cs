@@ -16,7 +16,6 @@ public static class ShareDialogs
 		share.sharePullout = dialog.Find("SharePullout");
 		share.addButton = Inspector.Make<tk2dUIItem>("AddButton", share.sharePullout);
 		Inspector.Place(share, share.sharePullout, "shareScroller");
-		PlayScene.Scroll(share.shareScroller);
 		ui.ShareDialogPrefab = Inspector.Asset(share);
 	}
 }
