@@ -11,9 +11,7 @@ public class DialogTests
 	static void ToTitle(TestWorld world, string save = null)
 	{
 		world.Server.AddUser("ann", "pw", "ann@example.com").Save = save;
-		world.SaveLogin("ann", "pw");
-		world.Boot();
-		Assert.True(world.WaitScene("Title"));
+		world.EnterTitle("ann", "pw");
 		Engine.Run(2f);
 	}
 

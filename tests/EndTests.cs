@@ -20,19 +20,10 @@ public class EndTests
 	// opens the first of them from the latest list, as its card does.
 	static void PlayOnline(TestWorld world, params JSONNode[] levels)
 	{
-		world.Server.AddUser("max", "pw", "max@example.com");
 		world.Boot();
+		world.UploadAs("max", levels);
+		world.LogIn("pia");
 		NetworkManager net = world.Network();
-		world.Call<JSONNode>(net.Login("max", "pw"), a => net.OnLoginSuccess += a);
-		foreach (JSONNode level in levels)
-		{
-			world.Call<JSONNode>(net.UploadLevel(level), a => net.OnUploadLevelSuccess += a);
-		}
-		LoginUIManager.instance.LoginInputName.text = "pia";
-		LoginUIManager.instance.LoginInputPass.text = "pw";
-		LoginUIManager.instance.SubmitButton.Press();
-		Assert.True(world.WaitScene("Title"));
-		Engine.Run(1f);
 		JSONNode latest = world.Call<JSONNode>(net.LatestLevels(0, 10), a => net.OnLatestLevelsSuccess += a);
 		JSONNode card = latest[latest.Count - 1];
 		SaveManager.MakePlayingLevel = false;

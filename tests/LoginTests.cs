@@ -164,9 +164,7 @@ public class LoginTests
 		using (TestWorld world = new TestWorld())
 		{
 			world.Server.AddUser("fay", "pw", "fay@example.com");
-			world.SaveLogin("fay", "pw");
-			world.Boot();
-			Assert.True(world.WaitScene("Title"));
+			world.EnterTitle("fay", "pw");
 			Engine.Run(2f);
 			PersistantUI.instance.ShowSettingsDialog();
 			Engine.Run(1f);

@@ -14,9 +14,7 @@ public class ShopTests
 		LevelServer.Account ann = world.Server.AddUser("ann", "pw1", "ann@example.com");
 		ann.Drops = drops;
 		ann.XP = 700;
-		world.SaveLogin("ann", "pw1");
-		world.Boot();
-		Assert.True(world.WaitScene("Title"));
+		world.EnterTitle("ann", "pw1");
 		Engine.Run(2f);
 		return ann;
 	}

@@ -12,9 +12,7 @@ public class StoryTests
 	// The player logs in and takes Title's Story entry to the level map.
 	static void EnterStory(TestWorld world)
 	{
-		world.SaveLogin("pia", "pw");
-		world.Boot();
-		Assert.True(world.WaitScene("Title"));
+		world.EnterTitle("pia", "pw");
 		Assert.True(Engine.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 10f));
 		System.Array.Find(TitleUIManager.instance.items, i => i.name == "StoryButton").Press();
 		Assert.True(world.WaitScene("Game"));

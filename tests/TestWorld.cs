@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection.Emit;
+using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
@@ -63,6 +64,33 @@ public class TestWorld : IDisposable
 	{
 		PlayerPrefs.SetString("lastUsername", username);
 		PlayerPrefs.SetString("lastPassword", password);
+	}
+
+	// A saved login's auto-login, through to Title.
+	public void EnterTitle(string username, string password)
+	{
+		SaveLogin(username, password);
+		Boot();
+		Assert.True(WaitScene("Title"));
+	}
+
+	// Another player logs in through the game's own calls and uploads levels; hands back their ids.
+	public int[] UploadAs(string maker, params JSONNode[] levels)
+	{
+		Server.AddUser(maker, "pw", maker + "@example.com");
+		NetworkManager net = Network();
+		Call<JSONNode>(net.Login(maker, "pw"), a => net.OnLoginSuccess += a);
+		return Array.ConvertAll(levels, l => Call<JSONNode>(net.UploadLevel(l), a => net.OnUploadLevelSuccess += a)["id"].AsInt);
+	}
+
+	// The player logs in on the Login screen and reaches the Title.
+	public void LogIn(string name)
+	{
+		LoginUIManager.instance.LoginInputName.text = name;
+		LoginUIManager.instance.LoginInputPass.text = "pw";
+		LoginUIManager.instance.SubmitButton.Press();
+		Assert.True(WaitScene("Title"));
+		Engine.Run(1f);
 	}
 
 	public bool WaitScene(string name, float seconds = 30f)

@@ -13,9 +13,7 @@ public class TitleTests
 	static void EnterTitle(TestWorld world)
 	{
 		world.Server.AddUser("ann", "pw1", "ann@example.com");
-		world.SaveLogin("ann", "pw1");
-		world.Boot();
-		Assert.True(world.WaitScene("Title"));
+		world.EnterTitle("ann", "pw1");
 		Assert.True(Engine.RunUntil(() => Leak != null && Idle(), 10f));
 	}
 
