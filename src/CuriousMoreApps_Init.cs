@@ -6,7 +6,7 @@ using System;
 public class CuriousMoreApps_Init : MonoBehaviour
 {
   // The content host comes from the server setting; it serves the manifests under moreapps/.
-  static string ContentURL { get { return (Environment.GetEnvironmentVariable("LEVELS_API_URL") ?? "http://127.0.0.1:5080/") + "moreapps/"; } }
+  static string ContentURL { get { return NetworkManager.ServerURL + "moreapps/"; } }
   [HideInInspector]
   public string manifestURL = ContentURL + "Manifest.json";
   [HideInInspector]

@@ -49,6 +49,8 @@ public class NetworkManager : MonoBehaviour {
 	private string tokenKey = "YOUR_TOKEN_KEY";
 	
 	private string baseURL = "https://levels-api.example/";
+	// The server address setting; this machine's stand-in when it is not set.
+	public static string ServerURL { get { return Environment.GetEnvironmentVariable("LEVELS_API_URL") ?? "http://127.0.0.1:5080/"; } }
 	
 	private string createURL = "user/create";
 	private string createGuestURL = "user/createguest";
@@ -194,7 +196,7 @@ public class NetworkManager : MonoBehaviour {
 	
 	void Awake () 
 	{
-		baseURL = Environment.GetEnvironmentVariable("LEVELS_API_URL") ?? "http://127.0.0.1:5080/";
+		baseURL = ServerURL;
 
 		// singleton
 		if( _instance == null )
