@@ -1202,6 +1202,7 @@ public class PersistantUI : MonoBehaviour
         {
             if (SaveManager.CheckTutorialSeen(item.tutorialTag))
             {
+                yield return null;
                 StartCoroutine(EndQueue());
                 yield break;
             }

@@ -130,7 +130,7 @@ public class EndTests
 	}
 
 	[Fact]
-	public void ReplayPlaysTheSameLevelAgain()
+	public void ReplayPlaysTheSameLevelAgainAndMenuAfterTheRepeatWinGoesToPlay()
 	{
 		using (TestWorld world = new TestWorld())
 		{
@@ -143,16 +143,6 @@ public class EndTests
 			Assert.False(Level.EndUI.activeSelf);
 			Assert.NotNull(GameTests.PainterAt(1, 1));
 			Assert.Equal(0, Level.TotalMoves);
-		}
-	}
-
-	[Fact]
-	public void MenuGoesBackToPlay()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			world.Server.AddUser("pia", "pw", "pia@example.com");
-			PlayOnline(world, Upload("World1/level1", 1));
 			Win();
 			Button("MenuButton").Press();
 			Assert.True(world.WaitScene("Play"));
