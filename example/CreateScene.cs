@@ -7,7 +7,7 @@ public static class CreateScene
 {
 	public static void Build()
 	{
-		Scenes.Lazlo("tutorial-idle", "tutorial-fly-in", "tutorial-fly-off");
+		LazloArmFollow arm = Scenes.Lazlo("tutorial-idle", "tutorial-fly-in", "tutorial-fly-off").LazloArmContainer;
 		Inspector.Make<LazloCamera>("LazloCamera");
 
 		// The UI camera looks at the tool bars along the top; the game camera looks down on the grid.
@@ -24,8 +24,8 @@ public static class CreateScene
 		GenerateEditor editor = new GameObject("GenerateEditor").AddComponent<GenerateEditor>();
 		CreateUIManager manager = new GameObject("CreateUIManager").AddComponent<CreateUIManager>();
 		manager.transform.position = new Vector3(0, 1024, 0);
-		editor.UICam = manager.UICam = ui;
-		editor.GameCam = manager.GameCam = game;
+		editor.UICam = manager.UICam = arm.uiCam = ui;
+		editor.GameCam = manager.GameCam = arm.gameCam = game;
 
 		editor.GridPrefab = Piece("Grid");
 		editor.PainterPrefab = Piece("Painter", typeof(PainterEditor));

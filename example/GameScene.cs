@@ -50,8 +50,9 @@ public static class GameScene
 		end.flagButton = Inspector.Make<tk2dUIItem>("FlagButton", end.transform);
 		end.shuffleButton = Inspector.Make<tk2dUIItem>("ShuffleButton", end.transform);
 		level.EndUI = Hidden(end);
-		EditorWinManager win = new GameObject("EditorWinUI").AddComponent<EditorWinManager>();
+		EditorWinManager win = new GameObject("Editor_Pass").AddComponent<EditorWinManager>();
 		win.items = Scenes.Buttons(win.transform, "BackButton", "MenuButton", "ReplayButton", "ShareButton");
+		win.submitButton = Inspector.Make<tk2dUIItem>("SubmitButton", win.transform);
 		level.EditorWinUI = Hidden(win);
 		EditorLoseManager lose = new GameObject("EditorLoseUI").AddComponent<EditorLoseManager>();
 		lose.items = Scenes.Buttons(lose.transform, "MenuButton", "ReplayButton", "EditButton");
@@ -98,7 +99,11 @@ public static class GameScene
 		}
 		level.TarpitPrefab = Asset("Tarpit", typeof(Tarpit));
 		level.TeleporterPrefab = Asset("Teleporter", typeof(Teleport));
-		level.ReboundPrefab = Asset("Rebound", typeof(Rebound), typeof(BoxCollider));
+		level.ReboundPrefab = Asset("Rebound", typeof(Rebound));
+		// Its reflecting face, turned 45 degrees on the laid-flat mesh (whose up is its z) and named as the beam looks for it.
+		BoxCollider face = Child("Rebound", level.ReboundPrefab.transform).gameObject.AddComponent<BoxCollider>();
+		face.transform.localRotation = Quaternion.Euler(0f, 0f, -45f);
+		face.size = new Vector3(0.1f, 1.4f, 1f);
 		level.BoostPrefab = Asset("Boost", typeof(Boost));
 		Boost boost = level.BoostPrefab.GetComponent<Boost>();
 		boost.Arrows = new GameObject[6];

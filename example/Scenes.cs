@@ -42,6 +42,7 @@ public static class Scenes
 		ShopDialogs.Build(ui);
 		ShareDialogs.Build(ui);
 		Inspector.Fill(ui);
+		ui.Blocker.SetActive(false);
 		Inspector.Make<KeycardSpawner>("Keycard", ui.SpendKeys.transform).enabled = false;
 		Camera uiCamera = ui.gameObject.AddComponent<Camera>();
 		uiCamera.orthographic = true;
@@ -87,6 +88,10 @@ public static class Scenes
 		Inspector.Place(sound, box, "SFXStripe", "MusicStripe");
 		Inspector.Place(sound, sound.SFXStripe, "SFXBar", "SFXSlider");
 		Inspector.Place(sound, sound.MusicStripe, "MusicBar", "MusicSlider");
+		foreach (Component c in new Component[] { sound.SFXBar, sound.SFXSlider, sound.MusicBar, sound.MusicSlider })
+		{
+			c.gameObject.AddComponent<TintObject>();
+		}
 		sound.items = new[] { Inspector.Make<tk2dUIItem>("SFXIcon", sound.SFXStripe), Inspector.Make<tk2dUIItem>("BarFill-SFX", sound.SFXStripe),
 			Inspector.Make<tk2dUIItem>("MusicIcon", sound.MusicStripe), Inspector.Make<tk2dUIItem>("BarFill-Music", sound.MusicStripe) };
 		Inspector.Fill(sound);

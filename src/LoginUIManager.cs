@@ -132,14 +132,9 @@ public class LoginUIManager : MonoBehaviour
         // Set logging in text
         DisplayAutoLoginText(CuriousLocalization.GetLocalizedString("login/loading"));
 
-        // Setup login if needed, else the splash step: seen once, then the same setup
-        if (SaveManager.DidSeeSplash)
-            instance.Setup();
-        else
-        {
-            SaveManager.DidSeeSplash = true;
-            instance.Setup();
-        }
+        // The splash step is seen once; setup login
+        SaveManager.DidSeeSplash = true;
+        instance.Setup();
     }
 
     private void HandleBack()

@@ -35,6 +35,19 @@ public class ShopDialogManager : MonoBehaviour
         editorManager = _editorManager;
 
         ShowTab(tab, scroll);
+
+        // The tutorial is marked seen before the hints play, so it shows only once.
+        if (!SaveManager.CheckTutorialSeen("shop-intro"))
+        {
+            SaveManager.AddTutorialSeen("shop-intro");
+            List<AnimationQueue> queue = new List<AnimationQueue>
+            {
+                new HandAnimationQueue("shop-1", items[0].transform, Vector3.zero, Vector3.zero, 0, 0, -25, true),
+                new HandAnimationQueue("shop-2", items[1].transform, Vector3.zero, Vector3.zero, 0, 0, -25, true),
+                new HandAnimationQueue("shop-3", items[2].transform, Vector3.zero, Vector3.zero, 0, 0, -25, true)
+            };
+            LazloController.instance.PlayAnimationQueue(queue);
+        }
     }
 
     void OnEnable()

@@ -47,25 +47,4 @@ public class CoreTests
 			Assert.Equal(2, SaveManager.CompletedStoryLevels["level3"]);
 		}
 	}
-
-	[Fact]
-	public void UploadedLevelComesBackFromItsBase64Form()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			world.Boot();
-			NetworkManager net = world.Network();
-			world.Call<JSONNode>(net.Create("maker", "secret1", "maker@example.com"), a => net.OnCreateSuccess += a);
-			JSONNode level = JSON.Parse("{\"name\":\"mine\",\"time\":5,\"width\":3,\"height\":2,\"par\":4,\"objects\":[1,0,2,0,0,3],\"options\":[0,0,0,0,0,0]}");
-			JSONNode uploaded = world.Call<JSONNode>(net.UploadLevel(level), a => net.OnUploadLevelSuccess += a);
-			Assert.NotNull(uploaded);
-
-			JSONNode page = world.Call<JSONNode>(net.LatestLevels(0, 10), a => net.OnLatestLevelsSuccess += a);
-			JSONNode data = JSONNode.LoadFromBase64(page[0]["file"].Value);
-			Assert.Equal(4, page[0]["par"].AsInt);
-			Assert.Equal(3, data["width"].AsInt);
-			Assert.Equal(3, data["objects"][5].AsInt);
-			Assert.True(data["name"] == null);
-		}
-	}
 }

@@ -64,7 +64,6 @@ public class EndTests
 		using (TestWorld world = new TestWorld())
 		{
 			LevelServer.Account pia = world.Server.AddUser("pia", "pw", "pia@example.com");
-			world.Server.AddMission("pia", 0, "play", 1, 5);
 			PlayOnline(world, Upload("World1/level1", 2));
 			GameTests.Swipe(GameTests.PainterAt(1, 1), 1, 0);
 			Assert.True(Engine.RunUntil(() => PersistantUI.instance.EarnedDrops.activeSelf, 20f));
@@ -81,15 +80,22 @@ public class EndTests
 	}
 
 	[Fact]
-	public void ALevelUpThatUnlocksNothingShowsItsBannerAndTheQueueCarriesOn()
+	public void ALevelUpThatUnlocksNothingShowsThenATapSkipsToTheNextBanner()
 	{
 		using (TestWorld world = new TestWorld())
 		{
 			world.Server.AddUser("pia", "pw", "pia@example.com").XP = 9990;
 			PlayOnline(world, Upload("World1/level1", 1));
 			GameTests.Swipe(GameTests.PainterAt(1, 1), 1, 0);
-			Assert.True(Engine.RunUntil(() => PersistantUI.instance.LevelUp.activeSelf, 30f));
+			Assert.True(Engine.RunUntil(() => PersistantUI.instance.LevelUp.activeSelf && !PersistantUI.instance.EarnedDrops.activeSelf, 30f));
 			Assert.Equal(19, SaveManager.Level);
+			Assert.False(PersistantUI.instance.LevelUp.transform.Find("Mechanic/Icon").GetComponent<Renderer>().enabled);
+			Assert.False(tk2dUIManager.Instance.InputEnabled);
+			// A tap skips to the next banner.
+			Input.SetMouseButton(0, true);
+			Engine.Step();
+			Input.SetMouseButton(0, false);
+			Assert.True(Engine.RunUntil(() => !PersistantUI.instance.LevelUp.activeSelf, 1f));
 			Settle();
 			Assert.DoesNotContain(Engine.Log, l => l.Contains("Exception"));
 			Button("MenuButton").Press();

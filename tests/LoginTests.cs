@@ -142,6 +142,7 @@ public class LoginTests
 			world.Server.MinClientVersion = SaveManager.ClientVersion + 1;
 			world.Server.AddUser("eve", "pw", "eve@example.com");
 			world.Boot();
+			Assert.False(PersistantUI.instance.Blocker.activeSelf);
 			Ui.LoginInputName.text = "eve";
 			Ui.LoginInputPass.text = "pw";
 			Ui.SubmitButton.Press();
@@ -149,6 +150,7 @@ public class LoginTests
 			Assert.True(SaveManager.IsOutdated);
 			Assert.False(Ui.LoginPanel.gameObject.activeSelf);
 			Assert.True(PersistantUI.instance.Blocker.activeSelf);
+			Assert.Equal(CuriousLocalization.GetLocalizedString("error-codes/client-outdated"), PersistantUI.instance.Blocker.transform.Find("Text").GetComponent<Text>().text);
 			Assert.Equal("", PlayerPrefs.GetString("lastUsername"));
 		}
 	}

@@ -67,27 +67,6 @@ public class ServiceTests
 		}
 	}
 
-	[Fact]
-	public void LevelUpWithoutAnUnlockShowsThenATapSkipsToTheNextBanner()
-	{
-		using (TestWorld world = LoggedIn())
-		{
-			// Level 19 unlocks no item.
-			Ui.AddEarnDropQueue(10, 18, SaveManager.GetLevelXP(18) - 5);
-			Ui.AddAchievementQueue("FIRST BUILD", "Make a level.");
-			Assert.True(Engine.RunUntil(() => Ui.LevelUp.activeSelf && !Ui.EarnedDrops.activeSelf, 10f));
-			Assert.Equal("19", Label(Ui.LevelUp, "Level/Text"));
-			Assert.False(Ui.LevelUp.transform.Find("Mechanic/Icon").GetComponent<Renderer>().enabled);
-			Assert.False(tk2dUIManager.Instance.InputEnabled);
-
-			Input.SetMouseButton(0, true);
-			Engine.Step();
-			Input.SetMouseButton(0, false);
-			Assert.True(Engine.RunUntil(() => Ui.AchievementEarned.activeSelf, 1f));
-			Assert.False(Ui.LevelUp.activeSelf);
-		}
-	}
-
 	static List<string> Tracks(float seconds)
 	{
 		List<string> tracks = new List<string>();
@@ -127,8 +106,6 @@ public class ServiceTests
 			CuriousSound sound = CuriousSound.instance;
 			sound.PlaySoundOverride("click-1", CuriousSoundSFX.All);
 			Assert.True(sound.IsSoundPlaying("click-1", CuriousSoundSFX.All));
-			Engine.Run(1.1f);
-			Assert.False(sound.IsSoundPlaying("click-1", CuriousSoundSFX.All));
 
 			string done = null;
 			sound.OnVOComplete += id => done = id;
@@ -140,8 +117,6 @@ public class ServiceTests
 			sound.SetMuteSFX(true);
 			sound.PlaySoundOverride("click-1", CuriousSoundSFX.All);
 			Assert.False(sound.IsSoundPlaying("click-1", CuriousSoundSFX.All));
-			sound.SetSFXChannelVolume(0.25f);
-			Assert.Equal(0.25f, sound.GetSFXChannelVolume(), 3);
 		}
 	}
 

@@ -23,6 +23,12 @@ public class ShopTests
 	{
 		GameObject.Find("ShopButton").GetComponent<tk2dUIItem>().Press();
 		Engine.Run(1f);
+		WaitOutTutorial();
+	}
+
+	static void WaitOutTutorial()
+	{
+		Assert.True(Engine.RunUntil(() => tk2dUIManager.Instance.InputEnabled && !LazloController.instance.GetIsAnimating(), 30f));
 	}
 
 	static tk2dUIItem ShopButton(string name)
@@ -41,7 +47,10 @@ public class ShopTests
 		using (TestWorld world = new TestWorld())
 		{
 			LevelServer.Account ann = LogIn(world, 150);
-			OpenShopFromTitle();
+			GameObject.Find("ShopButton").GetComponent<tk2dUIItem>().Press();
+			// The first open points at each tab in turn, the supply tab last.
+			Assert.True(Engine.RunUntil(() => TestWorld.Hand() != null && TestWorld.Hand().name == "SupplyButton", 30f));
+			WaitOutTutorial();
 			FormMenuItem cube = Item<FormMenuItem>(f => f.Form == "cube");
 			Assert.False(cube.Locked);
 			Assert.True(Item<FormMenuItem>(f => f.Form == "cat").Locked);
@@ -96,6 +105,7 @@ public class ShopTests
 			editor.Manager.mechanicItems = new[] { down };
 			editor.CheckMechanic("4");
 			Engine.Run(1f);
+			WaitOutTutorial();
 			Item<MakeMenuItem>(m => m.Mechanic == 4).GetComponent<tk2dUIItem>().Press();
 			Assert.True(Engine.RunUntil(() => SaveManager.Blocks[4] == 5, 10f));
 			Assert.Equal("5", down.transform.Find("Counter/Text").GetComponent<Text>().text);

@@ -103,6 +103,12 @@ public class TestWorld : IDisposable
 		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 	}
 
+	// What the mascot's hand points at while a tutorial plays.
+	public static Transform Hand()
+	{
+		return Field<Transform>(LazloController.instance.LazloArmContainer, "currTarget");
+	}
+
 	public NetworkManager Network()
 	{
 		if (NetworkManager.instance == null)

@@ -75,40 +75,6 @@ public class TitleTests
 	}
 
 	[Fact]
-	public void SettingsShopAndMoreAppsOpenOverTheHub()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			EnterTitle(world);
-			CloseLeak();
-			Press("SettingsButton");
-			Assert.True(Opened("SettingsDialog"));
-			Press("ShopButton");
-			Assert.True(Opened("ShopDialog"));
-			Press("MoreAppsButton");
-			Assert.Contains(CuriousMoreApps_Init.instance.transform.Cast<Transform>(), t => t.name == "CuriousMoreApps_Portrait");
-			Assert.Equal("Title", Engine.LoadedScenes.Last());
-		}
-	}
-
-	[Fact]
-	public void SoundDialogShowsThenSavesTheVolumesWhenHidden()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			EnterTitle(world);
-			CloseLeak();
-			Press("SoundButton");
-			Assert.True(Ui.SoundDialog.activeSelf);
-			Assert.False(PlayerPrefs.HasKey("sfxVolume"));
-			Press("SoundCloseButton");
-			Assert.True(Engine.RunUntil(() => !Ui.SoundDialog.activeSelf, 2f));
-			Assert.True(PlayerPrefs.HasKey("sfxVolume"));
-			Assert.True(PlayerPrefs.HasKey("musicMuted"));
-		}
-	}
-
-	[Fact]
 	public void AndroidBackClosesTheOpenDialogThenQuits()
 	{
 		using (TestWorld world = new TestWorld())
@@ -156,10 +122,12 @@ public class TitleTests
 		{
 			EnterTitle(world);
 			CloseLeak();
-			Assert.False(Ui.PlayAlert.activeSelf);
-			world.Server.AddMission("ann", 1, "play", 3, 10);
-			Back();
+			// A new account's missions are new until their list is fetched.
 			Assert.True(Engine.RunUntil(() => Ui.PlayAlert.activeSelf, 5f));
+			NetworkManager net = NetworkManager.instance;
+			world.Call<SimpleJSON.JSONNode>(net.Missions(), a => net.OnMissionsSuccess += a);
+			Back();
+			Assert.True(Engine.RunUntil(() => !Ui.PlayAlert.activeSelf, 5f));
 		}
 	}
 

@@ -23,6 +23,7 @@ namespace LevelServer
 		{
 			Account a = new Account { Id = accounts.Count + 1, Username = username, Password = password, Email = email, Guest = guest, Keys = StartKeys };
 			accounts.Add(a);
+			GiveMissions(a);
 			return a;
 		}
 

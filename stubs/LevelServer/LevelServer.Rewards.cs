@@ -12,20 +12,13 @@ namespace LevelServer
 		// Reward id -> { drops, keys } for user/reward.
 		public Dictionary<string, int[]> Rewards = new Dictionary<string, int[]> { ["ad.video"] = new[] { 0, 1 } };
 
-		// Nothing in the client creates missions; tests do through AddMission. Returns the mission's unique id.
-		public int AddMission(string username, int missionId, string type, int required, int reward, int keyReward = 0, string progressEvent = "score")
+		// A new account gets a copy of each of Mission.Given.
+		void GiveMissions(Account a)
 		{
-			lock (sync)
+			foreach (Mission g in Mission.Given)
 			{
-				return AddMissionFor(ByName(username) ?? throw new ArgumentException("no user " + username), missionId, type, required, reward, keyReward, progressEvent);
+				missions.Add(new Mission { Id = (int)++seq, UserId = a.Id, MissionId = g.MissionId, Type = g.Type, Event = g.Event, Required = g.Required, Reward = g.Reward, KeyReward = g.KeyReward });
 			}
-		}
-
-		int AddMissionFor(Account a, int missionId, string type, int required, int reward, int keyReward, string progressEvent)
-		{
-			Mission m = new Mission { Id = (int)++seq, UserId = a.Id, MissionId = missionId, Type = type, Required = Math.Max(1, required), Reward = reward, KeyReward = keyReward, Event = progressEvent };
-			missions.Add(m);
-			return m.Id;
 		}
 
 		// Advances the user's open missions waiting for this event; report collects them as EndManager reads missiondata.

@@ -1,5 +1,6 @@
 // Stand-in for the game's level server (not the real service): command-line entry; serves until killed.
 using System;
+using System.IO;
 using System.Text;
 using System.Threading;
 
@@ -21,21 +22,19 @@ namespace LevelServer
 			Thread.Sleep(Timeout.Infinite);
 		}
 
-		// The More Apps screen's content: two apps with blank images and their strings.
+		// The More Apps screen's content, the data files under moreapps/ beside the server; "{host}" in them is this server's address.
 		static void AddMoreApps(LevelServer server)
 		{
-			string host = "http://127.0.0.1:" + server.Port + "/moreapps/";
-			string manifest = "";
-			foreach (string name in new[] { "Drops", "Tiles" })
+			string folder = Path.Combine(AppContext.BaseDirectory, "moreapps");
+			foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
 			{
-				manifest += (manifest == "" ? "" : ",") + "{\"name\":\"" + name + "\",\"image\":\"" + host + name + ".png\",\"text\":\"" + name + "-text\",\"ioslink\":\"" + host + name
-					+ "\",\"androidlink\":\"" + host + name + "\",\"bgcolor\":\"40,40,40\",\"fgcolor\":\"255,255,255\",\"fadecolor\":\"0,0,0\"}";
-				byte[] png = new byte[33];
-				new byte[] { 0x89, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 1, 0, 0, 0, 1, 0 }.CopyTo(png, 0);
-				server.AddFile("moreapps/" + name + ".png", png);
+				byte[] content = File.ReadAllBytes(file);
+				if (file.EndsWith(".json"))
+				{
+					content = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(content).Replace("{host}", "http://127.0.0.1:" + server.Port + "/moreapps/"));
+				}
+				server.AddFile("moreapps/" + Path.GetRelativePath(folder, file).Replace('\\', '/'), content);
 			}
-			server.AddFile("moreapps/Manifest.json", Encoding.UTF8.GetBytes("[" + manifest + "]"));
-			server.AddFile("moreapps/strings/en_strings.json", Encoding.UTF8.GetBytes("{\"Drops-text\":\"Fill every drop.\",\"Tiles-text\":\"Slide the tiles home.\"}"));
 		}
 
 		static string Option(string[] args, string name)

@@ -83,10 +83,10 @@ public class tk2dUIItem : MonoBehaviour
 		}
 	}
 
-	// Input reaches an item that is active and enabled, whose colliders are on, while the UI manager takes input.
+	// Input reaches an item that is active and enabled, whose colliders are on and not destroyed, while the UI manager takes input.
 	bool Touchable()
 	{
-		if (!isActiveAndEnabled || !tk2dUIManager.Instance.InputEnabled)
+		if (!isActiveAndEnabled || !tk2dUIManager.Instance.InputEnabled || gameObject.destroyedTypes.Exists(t => typeof(Collider2D).IsAssignableFrom(t) || typeof(Collider).IsAssignableFrom(t)))
 		{
 			return false;
 		}

@@ -7,6 +7,8 @@ namespace UnityEngine
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
+		// Types of components the code destroyed: GetComponent makes no blank one for them.
+		internal readonly List<Type> destroyedTypes = new List<Type>();
 		internal Transform tf;
 		internal bool selfActive = true;
 		internal bool isAsset;
@@ -109,7 +111,7 @@ namespace UnityEngine
 			if (type == typeof(RectTransform))
 				return tf.ToRect();
 			Type make = Lifecycle.Concrete(type);
-			return make != null ? AddComponent(make) : null;
+			return make != null && !destroyedTypes.Exists(type.IsAssignableFrom) ? AddComponent(make) : null;
 		}
 
 		public T GetComponent<T>()

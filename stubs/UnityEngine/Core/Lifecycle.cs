@@ -262,6 +262,7 @@ namespace UnityEngine
 				}
 				comp.destroyed = true;
 				comp.go.components.Remove(comp);
+				comp.go.destroyedTypes.Add(comp.GetType());
 			}
 			else
 				obj.destroyed = true;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.BoxCollider (not the engine): a box placed by its transform (position and lossyScale).
+// Stand-in for Unity's UnityEngine.BoxCollider (not the engine): a box placed by its transform (position, rotation and lossyScale).
 using System;
 
 namespace UnityEngine
@@ -19,13 +19,16 @@ namespace UnityEngine
 
 		internal override float Intersect(Ray ray, out Vector3 normal)
 		{
-			Bounds b = bounds;
+			// The ray is tested in the box's own frame, turned with its transform.
+			Quaternion rot = transform.rotation, inv = Quaternion.Inverse(rot);
+			Vector3 origin = inv * (ray.origin - transform.TransformPoint(center)), dir = inv * ray.direction;
+			Vector3 s = Vector3.Scale(size, transform.lossyScale);
 			normal = Vector3.zero;
 			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
 			int axis = -1;
 			for (int i = 0; i < 3; i++)
 			{
-				float o = ray.origin[i], d = ray.direction[i], lo = b.min[i], hi = b.max[i];
+				float o = origin[i], d = dir[i], hi = Math.Abs(s[i]) / 2f, lo = -hi;
 				if (Math.Abs(d) < 1e-8f)
 				{
 					if (o < lo || o > hi)
@@ -48,7 +51,8 @@ namespace UnityEngine
 			}
 			if (tmin > tmax || tmin < 0f || axis < 0)
 				return -1f;
-			normal[axis] = ray.direction[axis] > 0 ? -1f : 1f;
+			normal[axis] = dir[axis] > 0 ? -1f : 1f;
+			normal = rot * normal;
 			return tmin;
 		}
 	}
