@@ -14,7 +14,8 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 
 	public Color color = Color.white;
 	public Vector3 scale = Vector3.one;
-	public int spriteId;
+	// No sprite until one is set: the shared blank collection's first name is not this sprite's.
+	public int spriteId = -1;
 	tk2dSpriteCollectionData collection;
 
 	// Without an assigned collection the sprites share one blank collection that names sprites as they are set.
