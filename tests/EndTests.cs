@@ -48,7 +48,7 @@ public class EndTests
 
 	static void Settle()
 	{
-		Assert.True(Engine.RunUntil(() => tk2dUIManager.Instance.InputEnabled && !LazloController.instance.GetIsAnimating()
+		Assert.True(Engine.RunUntil(() => TestWorld.Idle()
 			&& TestWorld.Field<Coroutine>(PersistantUI.instance, "queueCoroutine") == null
 			&& TestWorld.Field<ICollection>(PersistantUI.instance, "queue").Count == 0, 40f));
 	}

@@ -23,12 +23,7 @@ public class ShopTests
 	{
 		GameObject.Find("ShopButton").GetComponent<tk2dUIItem>().Press();
 		Engine.Run(1f);
-		WaitOutTutorial();
-	}
-
-	static void WaitOutTutorial()
-	{
-		Assert.True(Engine.RunUntil(() => tk2dUIManager.Instance.InputEnabled && !LazloController.instance.GetIsAnimating(), 30f));
+		Assert.True(Engine.RunUntil(TestWorld.Idle, 30f));
 	}
 
 	static tk2dUIItem ShopButton(string name)
@@ -50,7 +45,7 @@ public class ShopTests
 			GameObject.Find("ShopButton").GetComponent<tk2dUIItem>().Press();
 			// The first open points at each tab in turn, the supply tab last.
 			Assert.True(Engine.RunUntil(() => TestWorld.Hand() != null && TestWorld.Hand().name == "SupplyButton", 30f));
-			WaitOutTutorial();
+			Assert.True(Engine.RunUntil(TestWorld.Idle, 30f));
 			FormMenuItem cube = Item<FormMenuItem>(f => f.Form == "cube");
 			Assert.False(cube.Locked);
 			Assert.True(Item<FormMenuItem>(f => f.Form == "cat").Locked);
@@ -105,7 +100,7 @@ public class ShopTests
 			editor.Manager.mechanicItems = new[] { down };
 			editor.CheckMechanic("4");
 			Engine.Run(1f);
-			WaitOutTutorial();
+			Assert.True(Engine.RunUntil(TestWorld.Idle, 30f));
 			Item<MakeMenuItem>(m => m.Mechanic == 4).GetComponent<tk2dUIItem>().Press();
 			Assert.True(Engine.RunUntil(() => SaveManager.Blocks[4] == 5, 10f));
 			Assert.Equal("5", down.transform.Find("Counter/Text").GetComponent<Text>().text);

@@ -103,6 +103,12 @@ public class TestWorld : IDisposable
 		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 	}
 
+	// Input is on and the mascot is not playing a tutorial.
+	public static bool Idle()
+	{
+		return tk2dUIManager.Instance.InputEnabled && !LazloController.instance.GetIsAnimating();
+	}
+
 	// What the mascot's hand points at while a tutorial plays.
 	public static Transform Hand()
 	{

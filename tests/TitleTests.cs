@@ -21,7 +21,7 @@ public class TitleTests
 	static void CloseLeak()
 	{
 		Leak.closeItem.Press();
-		Assert.True(Engine.RunUntil(() => Leak == null && Idle() && !LazloController.instance.GetIsAnimating(), 10f));
+		Assert.True(Engine.RunUntil(() => Leak == null && TestWorld.Idle(), 10f));
 	}
 
 	static bool Idle()

@@ -26,12 +26,13 @@ namespace LevelServer
 		static void AddMoreApps(LevelServer server)
 		{
 			string folder = Path.Combine(AppContext.BaseDirectory, "moreapps");
+			string host = "http://127.0.0.1:" + server.Port + "/moreapps/";
 			foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
 			{
 				byte[] content = File.ReadAllBytes(file);
 				if (file.EndsWith(".json"))
 				{
-					content = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(content).Replace("{host}", "http://127.0.0.1:" + server.Port + "/moreapps/"));
+					content = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(content).Replace("{host}", host));
 				}
 				server.AddFile("moreapps/" + Path.GetRelativePath(folder, file).Replace('\\', '/'), content);
 			}
