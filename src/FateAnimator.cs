@@ -374,7 +374,7 @@ public class FateAnimator : MonoBehaviour
 					}
 					else
 					{
-						this._currentSequenceTime = this.currentSequence.duration - this._currentSequenceTime % this.currentSequence.duration;
+						this._currentSequenceTime = this.currentSequence.duration + this._currentSequenceTime % this.currentSequence.duration;
 					}
 					break;
 				}
@@ -636,14 +636,14 @@ public class FateAnimator : MonoBehaviour
 			}
 		}
 
-		// Runs after the per-layer pass, so the component-wide visible flag overwrites the
-		// renderer state set from each frame's visible flag.
+		// Runs after the per-layer pass, so the component-wide visible flag hides every layer
+		// while each frame's visible flag still hides its own.
 		if(this.layers != null)
 		{
 			foreach(GameObject go in this.layers)
 			{
 				if(go.GetComponent<Renderer>() != null)
-					go.GetComponent<Renderer>().enabled = this.visible;
+					go.GetComponent<Renderer>().enabled &= this.visible;
 			}
 		}
 	}

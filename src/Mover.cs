@@ -326,7 +326,7 @@ public class Mover : MonoBehaviour
 
                 foreach (Painter painter in GenerateLevel.instance.Painters)
                 {
-                    if (painter.isDead) { continue; }
+                    if (painter.isExit || painter.isDead) { continue; }
 
                     if (painter.x == tData.x && painter.y == tData.y)
                     {

@@ -549,7 +549,7 @@ public class Painter : MonoBehaviour
     {
         TileData obj = GenerateLevel.instance.TileMap[currX + dx, currY + dy];
 
-        if(obj.obj.name == "Wall")
+        if(obj.obj.name == "Wall" || obj.obj.name == "Laser")
         {
             return true;
         }
@@ -1190,6 +1190,19 @@ public class Painter : MonoBehaviour
                     blockFlop = false;
                 }
 
+                // Check for Painters
+                foreach (Painter painter in GenerateLevel.instance.Painters)
+                {
+                    if (painter.isExit || painter.isDead)
+                        continue;
+
+                    if (painter.x == nextData.x && painter.y == nextData.y)
+                    {
+                        blockFlop = false;
+                        break;
+                    }
+                }
+
                 // Check for Pushers
                 foreach (Pusher p in GenerateLevel.instance.Pushers)
                 {
@@ -1448,9 +1461,9 @@ public class Painter : MonoBehaviour
 
     void AnticipateRebound(GameObject obj, string direction)
     {
-        // Casting to int can truncate values such as 89.99 to 89, and then no case matches and
-        // reboundDirection keeps its previous value.
-        switch ((int)obj.transform.localRotation.eulerAngles.y)
+        // Rounded, so a rotation that reads back as 89.99 still counts as 90.
+        int angle = Mathf.RoundToInt(obj.transform.localRotation.eulerAngles.y) % 360;
+        switch (angle)
         {
             case 0:
                 reboundDirection = -135;
@@ -1470,7 +1483,7 @@ public class Painter : MonoBehaviour
 
         if (rebound.Directions.ContainsKey(direction))
         {
-            Blop.GetComponent<PaintDeform>().DeformMeshRebound((int)obj.transform.localRotation.eulerAngles.y);
+            Blop.GetComponent<PaintDeform>().DeformMeshRebound(angle);
         }
     }
 

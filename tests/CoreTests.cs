@@ -47,4 +47,20 @@ public class CoreTests
 			Assert.Equal(2, SaveManager.CompletedStoryLevels["level3"]);
 		}
 	}
+
+	[Fact]
+	public void AKeyframeMarkedHiddenIsNotDrawn()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			string frame = "{\"frameIndex\":0,\"id\":1,\"loop\":\"single\",\"firstFrame\":0,\"alpha\":1,\"x\":0,\"y\":0,\"scaleX\":1,\"scaleY\":1,\"skewX\":0,\"skewY\":0,\"visible\":";
+			FateAnimator fate = new GameObject("Fate").AddComponent<FateAnimator>();
+			fate.jsonText = new TextAsset("{\"library\":[{\"id\":1,\"name\":\"blank\",\"frames\":1,\"offsetX\":0,\"offsetY\":0}],\"sequences\":[{\"name\":\"blink\",\"fps\":24,\"frames\":12,"
+				+ "\"layers\":[{\"name\":\"open\",\"frames\":[" + frame + "true}]},{\"name\":\"shut\",\"frames\":[" + frame + "false}]}]}]}");
+			fate.Rebuild();
+			Engine.Run(0.1f);
+			Assert.True(fate.transform.Find("0-open").GetComponent<Renderer>().enabled);
+			Assert.False(fate.transform.Find("1-shut").GetComponent<Renderer>().enabled);
+		}
+	}
 }
