@@ -108,7 +108,7 @@ public class LoginUIManager : MonoBehaviour
 
         // Check for autologin
         string lastUsername = PlayerPrefs.GetString("lastUsername");
-        string lastPassword = PlayerPrefs.GetString("lastPassword");
+        string lastPassword = NetworkManager.LoadPassword();
         if (SaveManager.IsOutdated)
         {
             EnableBlank();
@@ -713,7 +713,7 @@ public class LoginUIManager : MonoBehaviour
     private void HandleCreateSuccess(JSONNode response)
     {
         DisplayAutoLoginText(CuriousLocalization.GetLocalizedString("login/cloud-save-new"));
-        DisplayLoginText(CuriousLocalization.GetLocalizedString("login/cloud-save-new"));
+        DisplayCreateText(CuriousLocalization.GetLocalizedString("login/cloud-save-new"));
         NetworkManager.instance.OnCloudSaveSuccess += HandleCreateCloudSaveSuccess;
         NetworkManager.instance.OnCloudSaveFailed += HandleCreateCloudSaveFailed;
         SaveManager.SaveGame();
@@ -864,6 +864,7 @@ public class LoginUIManager : MonoBehaviour
         else
         {
             EnableLogin();
+            AnimateLogin();
             LoginState(true);
             string newError = CuriousLocalization.GetLocalizedString("error-codes/" + error);
             DisplayLoginText(string.IsNullOrEmpty(newError) ? error : newError);
@@ -878,6 +879,7 @@ public class LoginUIManager : MonoBehaviour
     private void HandleLoginCloudSaveFailed(string error)
     {
         EnableLogin();
+        AnimateLogin();
         LoginState(true);
         string newError = CuriousLocalization.GetLocalizedString("error-codes/" + error);
         DisplayLoginText(string.IsNullOrEmpty(newError) ? error : newError);

@@ -320,6 +320,35 @@ public class NetworkManager : MonoBehaviour {
 		
 		return headers;
 	}
+	
+	// The saved login's password is kept sealed with a key from this device, its IV in lastIV.
+	public static void SavePassword(string password)
+	{
+		var aes = new SimpleAES(Encoding.UTF8.GetBytes(SimpleAES.MD5Sum(SystemInfo.deviceUniqueIdentifier)));
+		PlayerPrefs.SetString("lastIV", aes.encodedIV);
+		PlayerPrefs.SetString("lastPassword", aes.Encrypt(password));
+	}
+	
+	// Empty after a logout; one saved before sealing (no IV) reads as it is.
+	public static string LoadPassword()
+	{
+		string password = PlayerPrefs.GetString("lastPassword");
+		if (string.IsNullOrEmpty(password) || string.IsNullOrEmpty(PlayerPrefs.GetString("lastIV")))
+			return password;
+		
+		var aes = new SimpleAES(Encoding.UTF8.GetBytes(SimpleAES.MD5Sum(SystemInfo.deviceUniqueIdentifier)));
+		aes.encodedIV = PlayerPrefs.GetString("lastIV");
+		aes.GenerateAES();
+		try
+		{
+			return aes.Decrypt(password);
+		}
+		catch (CryptographicException)
+		{
+			// Sealed on another device, as after a backup is restored: no saved login.
+			return string.Empty;
+		}
+	}
 
     private bool CheckVersionError(string error)
     {
@@ -1008,7 +1037,7 @@ public class NetworkManager : MonoBehaviour {
 	    var headers = new Dictionary<string, string>();
 	    CuriousUtilities.AddClientVersion(headers);
 
-		var request = new WWW(baseURL + existsURL + "/" + username, null, headers);
+		var request = new WWW(baseURL + existsURL + "/" + Uri.EscapeDataString(username), null, headers);
 		
 		yield return request;
 		
@@ -1134,7 +1163,7 @@ public class NetworkManager : MonoBehaviour {
 					PersistantUI.instance.UpdateStats();
 					
 					PlayerPrefs.SetString("lastUsername", username);
-					PlayerPrefs.SetString("lastPassword", password);
+					SavePassword(password);
 					PlayerPrefs.SetString("lastToken", json["token"].Value);
 
 					if (OnLoginSuccess != null)
@@ -1223,7 +1252,7 @@ public class NetworkManager : MonoBehaviour {
 					PersistantUI.instance.UpdateStats();
 					
 					PlayerPrefs.SetString("lastUsername", username);
-					PlayerPrefs.SetString("lastPassword", password);
+					SavePassword(password);
 					PlayerPrefs.SetString("lastToken", json["token"].Value);
 
 					if (OnCreateSuccess != null)
@@ -1312,7 +1341,7 @@ public class NetworkManager : MonoBehaviour {
 					PersistantUI.instance.UpdateStats();
 					
 					PlayerPrefs.SetString("lastUsername", loggedInUsername);
-					PlayerPrefs.SetString("lastPassword", password);
+					SavePassword(password);
 					PlayerPrefs.SetString("lastToken", json["token"].Value);
 
 					if (OnCreateGuestSuccess != null)
@@ -1402,7 +1431,7 @@ public class NetworkManager : MonoBehaviour {
 					PersistantUI.instance.UpdateStats();
 					
 					PlayerPrefs.SetString("lastUsername", username);
-					PlayerPrefs.SetString("lastPassword", password);
+					SavePassword(password);
 					PlayerPrefs.SetString("lastToken", json["token"].Value);
 
 					if (OnMigrateSuccess != null)
@@ -1566,7 +1595,7 @@ public class NetworkManager : MonoBehaviour {
 					PersistantUI.instance.UpdateStats();
 					
 					PlayerPrefs.SetString("lastUsername", json["userdata"]["username"].Value);
-					PlayerPrefs.SetString("lastPassword", password);
+					SavePassword(password);
 					PlayerPrefs.SetString("lastToken", json["token"].Value);
 
 					if (OnResetSuccess != null)
@@ -2727,7 +2756,7 @@ public class NetworkManager : MonoBehaviour {
 		{
 			if(i != 0)
 				query = query + "&";
-			query = query + entry.Key + "=" + entry.Value;
+			query = query + entry.Key + "=" + Uri.EscapeDataString(entry.Value.Replace(" ", string.Empty));
 			i++;
 		}
 

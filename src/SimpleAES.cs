@@ -13,7 +13,7 @@ public class SimpleAES {
 
 	/// <summary>
 	/// Each instance gets a new random IV, exposed Base64 in encodedIV. Decrypting needs the same
-	/// key and this IV.
+	/// key and this IV: set encodedIV to it and call GenerateAES again.
 	/// </summary>
 	public SimpleAES(byte[] _key) {
 
@@ -26,6 +26,7 @@ public class SimpleAES {
 
 	public void GenerateAES() {
 
+		iv = Convert.FromBase64String(encodedIV);
 		RijndaelManaged rm = new RijndaelManaged ();
 
 		encryptor = rm.CreateEncryptor(key, iv);

@@ -59,6 +59,24 @@ public class LoginTests
 			Assert.True(world.WaitScene("Title"));
 			Assert.Equal("bob", NetworkManager.loggedInUsername);
 			Assert.NotNull(world.Server.FindUser("bob").Save);
+			Assert.NotEqual("pw2", PlayerPrefs.GetString("lastPassword"));
+			Assert.Equal("pw2", NetworkManager.LoadPassword());
+		}
+	}
+
+	[Fact]
+	public void AutoLoginWhoseCloudLoadFailsShowsTheLoginInPlace()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.Server.AddUser("hal", "pw", "hal@example.com");
+			world.Server.TokenKey = "another key";
+			world.SaveLogin("hal", "pw");
+			world.Boot();
+			Engine.Run(2f);
+			Assert.Equal(CuriousLocalization.GetLocalizedString("error-codes/invalid-signature"), Info(Ui.SubmitButton));
+			Assert.True(Ui.LoginPanel.gameObject.activeSelf);
+			Assert.Equal(850f, Ui.Title.localPosition.y);
 		}
 	}
 

@@ -63,7 +63,7 @@ public class TestWorld : IDisposable
 	public void SaveLogin(string username, string password)
 	{
 		PlayerPrefs.SetString("lastUsername", username);
-		PlayerPrefs.SetString("lastPassword", password);
+		NetworkManager.SavePassword(password);
 	}
 
 	// A saved login's auto-login, through to Title.
