@@ -34,7 +34,7 @@ public class MigrateUIManager : MonoBehaviour
 
 	private void Start()
     {
-        // Unlike the other screen, these subscriptions are made once in Start and never removed.
+        // Made once in Start: PersistantUI drops the back handler when it fires or a scene loads.
         PersistantUI.instance.OnAndroidBack += HandleBack;
 
         MigrateButton.OnDownUIItem              += HandleDown;
@@ -235,8 +235,8 @@ public class MigrateUIManager : MonoBehaviour
 		MigrateState(false);
 		DisplayMigrateText(CuriousLocalization.GetLocalizedString("login/migrating-account"));
 
-		// These handlers are added on every attempt and never removed, so a retry after a failure
-		// adds another copy of each.
+		// NetworkManager drops these handlers when the request ends, and PersistantUI.LoadScene
+		// when the screen is left, so each attempt holds one copy.
 		NetworkManager.instance.OnMigrateSuccess += HandleMigrateSuccess;
 		NetworkManager.instance.OnMigrateFailed += HandleMigrateFailed;
 
