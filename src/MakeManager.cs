@@ -175,7 +175,7 @@ public class MakeManager : MonoBehaviour {
 				t.transform.SetParent(Content);
 				t.transform.localPosition = new Vector3((startX + offsetX * col), (startY - offsetY * row), 0f);
 				t.transform.localScale = Vector3.zero;
-				t.transform.DOScale(Vector3.one * 0.5f, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.25f + 0.1f * i);
+				t.transform.DOScale(Vector3.one * 0.5f, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.25f + 0.1f * (i - (totalLoadedLocal - loadCount)));
 				t.GetComponent<tk2dUIItem>().OnDownUIItem += HandleDown;
 				t.GetComponent<tk2dUIItem>().OnReleaseUIItem += HandleRelease;
 				t.transform.Find("Card/CloseButton").GetComponent<tk2dUIItem>().OnReleaseUIItem += HandleClose;
@@ -213,7 +213,7 @@ public class MakeManager : MonoBehaviour {
 				t.transform.SetParent(Content);
 				t.transform.localPosition = new Vector3((startX + offsetX * col), (startY - offsetY * row), 0f);
 				t.transform.localScale = Vector3.zero;
-				t.transform.DOScale(Vector3.one * 0.5f, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.25f + 0.1f * i);
+				t.transform.DOScale(Vector3.one * 0.5f, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.25f + 0.1f * (i - (totalLoadedOnline - loadCount)));
 				t.GetComponent<tk2dUIItem>().OnReleaseUIItem += HandleRelease;
 				t.transform.Find("Card/CloseButton").GetComponent<tk2dUIItem>().OnReleaseUIItem += HandleClose;
 				t.GetComponent<LevelItem>().makeManager = this;

@@ -182,8 +182,8 @@ public class MissionUIManager : MonoBehaviour {
 
 		int i = 0;
 		// i restarts per section and names rows, so the first incomplete row is "MissionItem0"
-		// (first completed rows reuse the same names); count runs across both sections to stagger
-		// the "new" animations.
+		// (completed rows are "CompleteMissionItem" plus i); count runs across both sections to
+		// stagger the "new" animations.
 		int count = 0;
 
 		if (completeMissions > 0) {
@@ -225,7 +225,7 @@ public class MissionUIManager : MonoBehaviour {
 				GameObject obj = Instantiate(MissionItemPrefab) as GameObject;
 				// The cache key uses the server id while the GameObject name uses the section
 				// index; the tutorial looks rows up by name.
-				obj.name = "MissionItem" + i;
+				obj.name = "CompleteMissionItem" + i;
 				obj.transform.SetParent(scrollArea.contentContainer.transform);
 				obj.transform.localPosition = new Vector3(0f, yOffset, 0f);
 				obj.transform.localScale = Vector3.zero;
@@ -234,9 +234,9 @@ public class MissionUIManager : MonoBehaviour {
 
 				missionObjects.Add("MissionItem" + node["id"].AsInt, obj);
 
-				Sequence sequence = DOTween.Sequence();
-				// Completed rows shake forever to invite a tap; the tween is not killed when the
-				// row is removed.
+				Sequence sequence = DOTween.Sequence().SetId(obj.GetInstanceID());
+				// Completed rows shake forever to invite a tap; RemoveObject kills the shake by the
+				// row's instance id.
 				sequence.SetLoops(-1, LoopType.Restart);
 
 				sequence.AppendInterval(0.5f);
@@ -361,12 +361,12 @@ public class MissionUIManager : MonoBehaviour {
 		// Scrolling is only re-enabled once the length animation finishes.
 		contentTween = DOVirtual.Float(scrollArea.ContentLength, contentLength, moveAnimTime, UpdateContentLength).SetEase(Ease.OutCubic).OnComplete(StartScroll);
 
-		if (!SaveManager.CheckTutorialSeen("mission-intro")) {
+		if (incompleteMissions > 0 && !SaveManager.CheckTutorialSeen("mission-intro")) {
 
 			SaveManager.AddTutorialSeen("mission-intro");
 
-			// Assumes the incomplete header and an incomplete row named "MissionItem0" exist on
-			// first view.
+			// Waits for a view with the incomplete header and an incomplete row named
+			// "MissionItem0".
 			List<AnimationQueue> queue = new List<AnimationQueue>() {
 				new HandAnimationQueue("mission-1", GameObject.Find("IncompleteMissionHeader").transform, (Vector3.right * 800f) + (Vector3.up * 150f), Vector3.zero, 0f, 0f, -15f, true, false),
 				new HandAnimationQueue("mission-2", GameObject.Find("MissionItem0").transform, (Vector3.left * 500f) + (Vector3.up * 50f), Vector3.right * 900f, 0.5f, 0.5f, -15f, true, false),
@@ -621,6 +621,7 @@ public class MissionUIManager : MonoBehaviour {
 
 		movePercent = 0f;
 		manager.isInteracting = false;
+		isDeleting = false;
 
 		isDown = false;
 		// Cleared after MoveMissionElements has read downItem.
@@ -688,6 +689,7 @@ public class MissionUIManager : MonoBehaviour {
 
 		GameObject obj = missionObjects[name];
 		missionObjects.Remove(name);
+		DOTween.Kill(obj.GetInstanceID());
 
 		// The dictionary entry is removed at once so a relayout can't reuse an object that is
 		// still shrinking.

@@ -417,6 +417,11 @@ public class TabManager : MonoBehaviour {
   }
 
   public void ToggleSearch() {
+    // LoadTab would drop the load, so the current index is left as it is.
+    if(isLoading) {
+      return;
+    }
+
     // Search is taken to be the last entry in Tabs.
     if(CurrentTab != Tabs.Length - 1) {
       CurrentTab = Tabs.Length - 1;

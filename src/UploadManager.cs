@@ -123,6 +123,11 @@ public class UploadManager : MonoBehaviour {
 		}
 
 		NetworkManager.instance.StopAllCoroutines();
+		// A stopped request never answers, so its handlers and download flags are cleared here.
+		NetworkManager.instance.OnSearchLevelsSuccess -= HandleSearchLevelsSuccess;
+		NetworkManager.instance.OnSearchLevelsFailed -= HandleLevelsFailed;
+		isDownloading = false;
+		manager.isDownloading = false;
 
 		Scroller.Value = 0f;
 		files = new List<UploadData>();
@@ -299,7 +304,7 @@ public class UploadManager : MonoBehaviour {
 				card.transform.SetParent(Content);
 				card.transform.localPosition = new Vector3(startX + offsetX * col, startY - offsetY * row, 0f);
 				card.transform.localScale = Vector3.zero;
-				card.transform.DOScale(Vector3.one * 0.5f, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.25f + 0.1f * i);
+				card.transform.DOScale(Vector3.one * 0.5f, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.25f + 0.1f * (i - (totalLoaded - load2)));
 				card.GetComponent<tk2dUIItem>().OnReleaseUIItem += HandleRelease;
 				card.transform.Find("Card/CloseButton").GetComponent<tk2dUIItem>().OnReleaseUIItem += HandleClose;
 
@@ -314,7 +319,7 @@ public class UploadManager : MonoBehaviour {
 					share.transform.SetParent(Content);
 					share.transform.localPosition = card.transform.localPosition + new Vector3(-206f, 545f, -5f);
 					share.transform.localScale = Vector3.zero;
-					share.transform.DOScale(Vector3.one, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.4f + 0.1f * i);
+					share.transform.DOScale(Vector3.one, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.4f + 0.1f * (i - (totalLoaded - load2)));
 
 					UpdateShareAlert(share.transform, files[i].shareNew);
 
