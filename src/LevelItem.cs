@@ -64,7 +64,7 @@ public class LevelItem : CardBase
 		if (isLiking)
 			return;
 
-		// A handler is added on every attempt and never removed in the code shown.
+		// A handler is added on every attempt; NetworkManager drops both when the request ends.
 		isLiking = true;
 
 		NetworkManager.instance.OnRateSuccess += HandleRateSuccess;

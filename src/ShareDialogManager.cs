@@ -734,7 +734,7 @@ public class ShareDialogManager : MonoBehaviour
 		DOTween.Kill(sendButton.transform.Find("Load"));
 		sendButton.transform.Find("Load").DOLocalRotate(new Vector3(0f, 0f, -360f), 0.5f, RotateMode.LocalAxisAdd).SetLoops(-1).SetEase(Ease.Linear);
 
-		// These handlers are added on each send and never removed here.
+		// These handlers are added on each send; NetworkManager drops them when the send ends.
 		NetworkManager.instance.OnShareSuccess += HandleShareSuccess;
 		NetworkManager.instance.OnShareFailed += HandleShareFailed;
 
