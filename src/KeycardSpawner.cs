@@ -17,12 +17,12 @@ public class KeycardSpawner : MonoBehaviour
     {
         float dist = transform.localPosition.x - startX;
 
-        // Uses the absolute distance, yet each arrow is placed ahead of startX at +100 and startX
-        // only grows, so arrows step right.
+        // Uses the absolute distance, and each arrow is placed 100 further along the way the card
+        // moves, so arrows follow the card either way.
         if (Mathf.Abs(dist) >= offsetX)
         {
-            SpawnArrow(startX + offsetX);
-            startX += offsetX;
+            SpawnArrow(startX + Mathf.Sign(dist) * offsetX);
+            startX += Mathf.Sign(dist) * offsetX;
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
@@ -69,7 +70,14 @@ public class StoryTests
 			Assert.True(Engine.RunUntil(() => SaveManager.GetStoryBarrierUnlocked("barrier-world2"), 10f));
 			Assert.Equal(keys - SaveManager.GetJSONStoryBarrierCost("barrier-world2"), pia.Keys);
 			Assert.Equal(pia.Keys, SaveManager.Keys);
-			Assert.True(Engine.RunUntil(() => Map.levelText.gameObject.activeSelf && tk2dUIManager.Instance.InputEnabled, 20f));
+			// The spend banner's card slides 150 to the left here (its anchors stand at 0): one arrow.
+			int arrows = 0;
+			Assert.True(Engine.RunUntil(() =>
+			{
+				arrows = Mathf.Max(arrows, PersistantUI.instance.SpendKeys.transform.Cast<Transform>().Count(t => t.name == "Arrow"));
+				return Map.levelText.gameObject.activeSelf && tk2dUIManager.Instance.InputEnabled;
+			}, 20f));
+			Assert.Equal(1, arrows);
 			Map.screenItem.Press();
 			Assert.True(Engine.RunUntil(() => Level.levelJSON["name"].Value == "level8", 10f));
 		}
