@@ -120,6 +120,9 @@ public class LazloCamera : MonoBehaviour
         else
         {
             HideSkipButton();
+            // An animation that ends while the button is held leaves no release to skip.
+            isDown = false;
+            isSkipping = false;
             
         }
     }
