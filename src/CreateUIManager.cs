@@ -168,6 +168,7 @@ public class CreateUIManager : MonoBehaviour {
 	}
 
 	void SaveAndQuit() {
+		OnDisable();
 		CuriousSound.instance.PlaySound("click-2", CuriousSoundSFX.All);
 		SaveManager.SaveGame();
 		Editor.SaveLevel();

@@ -237,8 +237,8 @@ public class EndManager : EndScreen {
 		}
 
 		LazloController.instance.PlayAnimation(anim);
-		// The handler is added every time a reaction plays and is never removed here, so each
-		// added copy calls LazloComplete when an animation finishes.
+		// LazloController drops its finish handlers as it calls them, so LazloComplete runs once,
+		// when the playing animation finishes.
 		LazloController.instance.OnFinishAnimation += LazloComplete;
 
 		return true;

@@ -4,7 +4,7 @@ using DG.Tweening;
 
 /// <summary>
 /// Fades every sprite, sliced sprite, tiled sprite and UI Text under this object from transparent
-/// up to full opacity.
+/// back to its own alpha over one second, so elements kept transparent stay hidden.
 /// </summary>
 public class EndScreen : MonoBehaviour 
 {
@@ -24,8 +24,8 @@ public class EndScreen : MonoBehaviour
             Text txt = child.GetComponent<Text>();
             if (s != null)
             {
-                // The alpha read here is only the tween's start value; the next line forces it to
-                // zero, and the tween ends at toAlpha.
+                // The alpha read here is the tween's end value; the next line forces it to zero,
+                // and toAlpha is the tween's duration.
                 fromAlpha = s.color.a;
                 s.color = new Color(s.color.r, s.color.g, s.color.b, 0f);
                 // The lambdas capture this iteration's component, so each tween drives its own

@@ -642,10 +642,6 @@ public class GenerateEditor : MonoBehaviour {
     private void AddTile(GameObject obj, int tile, int option = 0, bool select = false, bool placed = false) {
         // Check if user can place
         if (tile == (int)VariableManager.MechanicEnum.SEESAW && AvailableSeesawLinks.Count <= 0) { return; }
-        // Placing a third teleporter first erases the oldest, keeping at most two.
-        if (tile == (int)VariableManager.MechanicEnum.TELEPORTER && TeleportsPlaced.Count >= 2) {
-            ClearTile(TeleportsPlaced[0]);
-        }
 
         // Change Tile
         for (int i = 0; i < mapWidth; i++)
@@ -733,23 +729,9 @@ public class GenerateEditor : MonoBehaviour {
                     // set by the placement tools.
                     if (currentTile.objectLayer != tile || currentTile.optionsLayer != option || placed) {
                        
-                        // The old tile's resources are returned before the new one is checked, so
-                        // a failed placement below leaves the seesaw link, teleporter and exit
-                        // counts already released while the tile is unchanged.
-                        if (currentTile.objectLayer == (int)VariableManager.MechanicEnum.SEESAW)
-                        {
-                            AvailableSeesawLinks.Add(currentTile.optionsLayer);
-                            SortSeesawLinks();
-                        }
-                        if (currentTile.objectLayer == (int)VariableManager.MechanicEnum.TELEPORTER)
-                        {
-                            TeleportsPlaced.Remove(currentTile.obj);
-                        }
-
-                        if (currentTile.objectLayer == (int)VariableManager.MechanicEnum.DROP)
-                        {
-                            maxExits++;
-                            UpdateExitCount();
+                        // Placing a third teleporter first erases the oldest, keeping at most two.
+                        if (tile == (int)VariableManager.MechanicEnum.TELEPORTER && !sameTile && TeleportsPlaced.Count >= 2) {
+                            ClearTile(TeleportsPlaced[0]);
                         }
 
                         // Values from BLOCKER_DOWN upward are stock-limited mechanics: placing a
@@ -784,6 +766,12 @@ public class GenerateEditor : MonoBehaviour {
                             }
                         }
 
+                        if (currentTile.objectLayer == (int)VariableManager.MechanicEnum.DROP)
+                        {
+                            maxExits++;
+                            UpdateExitCount();
+                        }
+
                         // At most six exits in total; with none left the placement stops.
                         if (tile == (int)VariableManager.MechanicEnum.DROP)
                         {
@@ -797,6 +785,18 @@ public class GenerateEditor : MonoBehaviour {
                                 print("Reached Max Exits!");
                                 return;
                             }
+                        }
+
+                        // The old tile's seesaw link and teleporter slot are returned only once the
+                        // new tile is allowed, so a failed placement leaves them as they were.
+                        if (currentTile.objectLayer == (int)VariableManager.MechanicEnum.SEESAW)
+                        {
+                            AvailableSeesawLinks.Add(currentTile.optionsLayer);
+                            SortSeesawLinks();
+                        }
+                        if (currentTile.objectLayer == (int)VariableManager.MechanicEnum.TELEPORTER)
+                        {
+                            TeleportsPlaced.Remove(currentTile.obj);
                         }
 
                         // Replacing a stock mechanic with a different type gives one back to
@@ -1196,7 +1196,7 @@ public class GenerateEditor : MonoBehaviour {
     /// <summary>
     /// Sets the link value of the selected seesaw. A one-digit value pairs with its doubled form (3
     /// with 33) and a two-digit value with its first digit (33 with 3). Any other seesaw already
-    /// holding the value is erased first, and its cell then gets the partner value if no cell holds
+    /// holding the value is erased first, and its cell then gets the partner value if no seesaw holds
     /// it.
     /// </summary>
     public void CheckSeesaw(string value)
@@ -1257,8 +1257,7 @@ public class GenerateEditor : MonoBehaviour {
 
                         TileData currentTile2 = TileMap[i, j];
 
-                        // Any interior cell with this options value counts, not only seesaws.
-                        if(currentTile2.optionsLayer == option2)
+                        if(currentTile2.objectLayer == (int)VariableManager.MechanicEnum.SEESAW && currentTile2.optionsLayer == option2)
                         {
                             foundSeesaw = true;
                             break;

@@ -20,7 +20,8 @@ public class PainterEditor : MonoBehaviour {
        
         Blop = transform.Find("Rotator/Blop");
         // The loaded mesh is instantiated so PaintDeform can change this copy without touching the
-        // shared asset.
+        // shared asset; the previous copy is destroyed.
+        Destroy(Blop.GetComponent<MeshFilter>().mesh);
         Blop.GetComponent<MeshFilter>().mesh = (Mesh)Instantiate( Resources.Load<Mesh>("Blop/Form/" + SaveManager.Form));
         // "blank" means no decal, so the pattern texture is cleared instead of loading a resource
         // by that name.
