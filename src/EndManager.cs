@@ -471,8 +471,7 @@ public class EndManager : EndScreen {
 		DOTween.Kill(item.transform,false);
 		item.transform.DOScale(Vector3.one * 1f,0.25f).SetEase(Ease.OutBack,5f);
 
-		// Rate handlers are added on every press and never removed here, so each later answer
-		// calls them once per added copy.
+		// Rate handlers are added on every press; NetworkManager drops them when the request ends.
 		NetworkManager.instance.OnRateSuccess += HandleRateSuccess;
 		NetworkManager.instance.OnRateFailed += HandleRateFailed;
 
