@@ -406,7 +406,7 @@ public class CuriousMoreApps : MonoBehaviour
       childPos++;
     }
 
-    // Needs at least one card. With none, keys[currentCard] throws.
+    // With no card (nothing downloaded), SetNewCard leaves the colours as they are.
     SetNewCard();
   }
 
@@ -461,6 +461,7 @@ public class CuriousMoreApps : MonoBehaviour
   void SetNewCard()
   {
     List<GameObject> keys = CardContent.Keys.ToList();
+    if (keys.Count == 0) return;
     GameObject key = keys[currentCard];
 
     offset = CardContent[key].homePos.x;

@@ -40,7 +40,7 @@ public class CuriousMoreApps_Init : MonoBehaviour
   [HideInInspector]
   public bool isContentPreloaded = false;
   [HideInInspector]
-  public SimpleJSON.JSONNode manifest;
+  public SimpleJSON.JSONNode manifest = new SimpleJSON.JSONArray();
   [HideInInspector]
   public Dictionary<string, Texture2D> ImageDownloads;
   [HideInInspector]
@@ -154,6 +154,7 @@ public class CuriousMoreApps_Init : MonoBehaviour
       {
         ImageDownloads.Add(child["name"].Value, imageDownload.texture);
       }
+      imageDownload.Dispose();
     }
 
     print("Content Preloaded!");

@@ -383,7 +383,10 @@ public class CuriousSound : MonoBehaviour
 		StoredMusicSets[setPath].Add(fileSplit, null);
 		AssetBundleRequest request = BundleMusic.LoadAssetAsync<AudioClip>(path);
 		yield return (object)request;
-		StoredMusicSets[setPath][fileSplit] = request.asset as AudioClip;
+		if (StoredMusicSets.ContainsKey(setPath))
+		{
+			StoredMusicSets[setPath][fileSplit] = request.asset as AudioClip;
+		}
 		assetsLoaded++;
 	}
 
@@ -393,7 +396,10 @@ public class CuriousSound : MonoBehaviour
 		StoredSFXSets[setPath].Add(fileSplit, null);
 		AssetBundleRequest request = BundleSFX.LoadAssetAsync<AudioClip>(path);
 		yield return (object)request;
-		StoredSFXSets[setPath][fileSplit] = request.asset as AudioClip;
+		if (StoredSFXSets.ContainsKey(setPath))
+		{
+			StoredSFXSets[setPath][fileSplit] = request.asset as AudioClip;
+		}
 		assetsLoaded++;
 	}
 
@@ -403,7 +409,10 @@ public class CuriousSound : MonoBehaviour
 		StoredVOSets[setPath].Add(fileSplit, null);
 		AssetBundleRequest request = BundleVO.LoadAssetAsync<AudioClip>(path);
 		yield return (object)request;
-		StoredVOSets[setPath][fileSplit] = request.asset as AudioClip;
+		if (StoredVOSets.ContainsKey(setPath))
+		{
+			StoredVOSets[setPath][fileSplit] = request.asset as AudioClip;
+		}
 		assetsLoaded++;
 	}
 
@@ -1772,11 +1781,12 @@ public class CuriousSound : MonoBehaviour
 	{
 		StreamingAssetsFileExists = false;
 		WWW localFile = new WWW(path);
-		yield return null;
+		yield return localFile;
 		if (string.IsNullOrEmpty(localFile.error))
 		{
 			StreamingAssetsFileExists = true;
 		}
+		localFile.Dispose();
 	}
 
 	public IEnumerator DownloadAssetBundle()
@@ -1940,7 +1950,7 @@ public class CuriousSound : MonoBehaviour
 				totalDownloads++;
 			}
 			float percentChunk = 1f / (float)totalDownloads;
-			if (Settings.UseLocalizedMusic)
+			if (Settings.UseLocalizedMusic && !streamingMusicFound && !persistantMusicFound)
 			{
 				WWW request = new WWW(musicURL);
 				while (!request.isDone)
@@ -1966,12 +1976,13 @@ public class CuriousSound : MonoBehaviour
 				{
 					SetMusicLanguageFallback();
 				}
+				request.Dispose();
 			}
 			else
 			{
 				downloadMusicFound = true;
 			}
-			if (Settings.UseLocalizedSFX)
+			if (Settings.UseLocalizedSFX && !streamingSFXFound && !persistantSFXFound)
 			{
 				WWW request = new WWW(sfxURL);
 				while (!request.isDone)
@@ -1997,12 +2008,13 @@ public class CuriousSound : MonoBehaviour
 				{
 					SetSFXLanguageFallback();
 				}
+				request.Dispose();
 			}
 			else
 			{
 				downloadSFXFound = true;
 			}
-			if (Settings.UseLocalizedVO)
+			if (Settings.UseLocalizedVO && !streamingVOFound && !persistantVOFound)
 			{
 				WWW request = new WWW(voURL);
 				while (!request.isDone)
@@ -2028,6 +2040,7 @@ public class CuriousSound : MonoBehaviour
 				{
 					SetVOLanguageFallback();
 				}
+				request.Dispose();
 			}
 			else
 			{

@@ -222,8 +222,7 @@ public class PersistantUI : MonoBehaviour
             }
 
             StopCoroutine(queueCoroutine);
-            queueCoroutine = null;
-            StartCoroutine(EndQueue());
+            queueCoroutine = StartCoroutine(EndQueue());
         }
     }
 
@@ -617,7 +616,6 @@ public class PersistantUI : MonoBehaviour
     private IEnumerator EndQueue(string type = null)
     {
         canSkip = false;
-        queueCoroutine = null;
         subCoroutine = null;
         foreach (var tween in queueTweens)
         {
@@ -639,8 +637,9 @@ public class PersistantUI : MonoBehaviour
         }
 
         // Waits for the banner to finish rising before resetting the animators and starting the
-        // next item.
+        // next item. The queue stays busy until then, so an item added meanwhile waits its turn.
         yield return new WaitForSeconds(0.25f);
+        queueCoroutine = null;
 
         foreach (var anim in SpendDrops.GetComponentsInChildren<tk2dSpriteAnimator>(true))
         {
@@ -1202,7 +1201,6 @@ public class PersistantUI : MonoBehaviour
         {
             if (SaveManager.CheckTutorialSeen(item.tutorialTag))
             {
-                yield return null;
                 StartCoroutine(EndQueue());
                 yield break;
             }

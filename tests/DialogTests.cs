@@ -269,4 +269,19 @@ public class DialogTests
 			Assert.Null(CuriousMoreApps_Init.instance.GetComponentInChildren<CuriousMoreApps>());
 		}
 	}
+
+	[Fact]
+	public void MoreAppsWithNothingServedShowsNoCardsAndTakesInput()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			ToTitle(world);
+			PressTitle("MoreAppsButton");
+			Engine.Run(1f);
+			CuriousMoreApps screen = CuriousMoreApps_Init.instance.GetComponentInChildren<CuriousMoreApps>();
+			Assert.Equal(0, screen.Content.childCount);
+			Assert.Equal(Vector3.zero, screen.Loader.transform.localScale);
+			Assert.True(TestWorld.Field<bool>(screen, "inputsEnabled"));
+		}
+	}
 }

@@ -67,6 +67,34 @@ public class ServiceTests
 		}
 	}
 
+	[Fact]
+	public void ABannerQueuedWhileTheLastOneRisesWaitsItsTurn()
+	{
+		using (TestWorld world = LoggedIn())
+		{
+			bool done = false;
+			Ui.OnQueueComplete += () => done = true;
+			Ui.AddAchievementQueue("FIRST BUILD", "Make a level.");
+			// The achievement banner has ended and is rising when the keys come.
+			Assert.True(Engine.RunUntil(() => !TestWorld.Field<bool>(Ui, "canSkip"), 5f));
+			Ui.AddEarnKeyQueue(3);
+			Engine.Run(0.5f);
+			Assert.False(tk2dUIManager.Instance.InputEnabled);
+			Assert.False(done);
+			// A tap skips the keys banner, and an achievement that comes while it rises waits too.
+			Input.SetMouseButton(0, true);
+			Engine.Run(0.1f);
+			Input.SetMouseButton(0, false);
+			Ui.AddAchievementQueue("FIRST PLAY", "Play a level.");
+			Engine.Run(0.5f);
+			Assert.False(tk2dUIManager.Instance.InputEnabled);
+			Assert.False(done);
+			Assert.True(Engine.RunUntil(() => done, 5f));
+			Assert.Equal("FIRST PLAY", Label(Ui.AchievementEarned, "Achievement/Text/Title"));
+			Assert.True(tk2dUIManager.Instance.InputEnabled);
+		}
+	}
+
 	static List<string> Tracks(float seconds)
 	{
 		List<string> tracks = new List<string>();
