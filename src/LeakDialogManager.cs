@@ -49,7 +49,7 @@ public class LeakDialogManager : MonoBehaviour {
 
 	private void SetupLeak() {
 		infoText.text = CuriousLocalization.GetLocalizedString("leak/refill");
-		GameObject key = Instantiate(KeycardPrefab) as GameObject;
+		GameObject key = Instantiate(KeycardPrefab);
 		// HandleDown and the tutorial hint both look this object up by this exact name.
 		key.name = "Keycard";
 		key.transform.SetParent(earnParent);

@@ -79,7 +79,7 @@ public class SettingsDialogManager : MonoBehaviour
 
         foreach (Color color in SaveManager.ThemeColors)
         {
-            GameObject obj = (GameObject)Instantiate(MenuItemPrefab);
+            GameObject obj = Instantiate(MenuItemPrefab);
             obj.name = "MenuItem";
             obj.transform.SetParent(scrollArea.contentContainer.transform);
             obj.transform.localPosition = new Vector3(startX + offsetX * col, startY + offsetY * row);

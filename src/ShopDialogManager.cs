@@ -155,7 +155,7 @@ public class ShopDialogManager : MonoBehaviour
         int col = menuItems.Count % 4;
         int row = menuItems.Count / 4;
 
-        GameObject obj = (GameObject)Instantiate(prefab);
+        GameObject obj = Instantiate(prefab);
         obj.name = itemName;
         obj.transform.SetParent(scrollArea.contentContainer.transform);
         obj.transform.localPosition = new Vector3(-468 + 306 * col, 575 - 449 * row);
