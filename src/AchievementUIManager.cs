@@ -78,23 +78,23 @@ public class AchievementUIManager : MonoBehaviour
 		float height = -320f;
 		int index = 0;
 		foreach (string key in achievements.GetChilds().Keys) {
-			GameObject prefab = Instantiate(AchievementItemPrefab) as GameObject;
-			prefab.name = "AchievementItem";
-			prefab.transform.SetParent(scrollableArea.contentContainer.transform);
+			GameObject achievementItem = Instantiate(AchievementItemPrefab);
+			achievementItem.name = "AchievementItem";
+			achievementItem.transform.SetParent(scrollableArea.contentContainer.transform);
 			// Rows stack downward 320 units apart from -310, so index 0 sits at -310 and index 2
 			// at -950.
-			prefab.transform.localPosition = new Vector3(0, init_y + height * index, 0);
+			achievementItem.transform.localPosition = new Vector3(0, init_y + height * index, 0);
 
 			// The index is bumped before the entry is filled in, so the content length below
 			// counts every row placed.
 			index++;
 
-			Text title_label = prefab.transform.Find("Text/Title").GetComponent<Text>();
-			Text body_label = prefab.transform.Find("Text/Body").GetComponent<Text>();
-			Text percent_label = prefab.transform.Find("Circle/Percent").GetComponent<Text>();
-			tk2dSprite trophy = prefab.transform.Find("Circle/Trophy").GetComponent<tk2dSprite>();
-			tk2dSprite block = prefab.transform.Find("Circle/Block").GetComponent<tk2dSprite>();
-			tk2dClippedSprite fill = prefab.transform.Find("Circle/Fill").GetComponent<tk2dClippedSprite>();
+			Text title_label = achievementItem.transform.Find("Text/Title").GetComponent<Text>();
+			Text body_label = achievementItem.transform.Find("Text/Body").GetComponent<Text>();
+			Text percent_label = achievementItem.transform.Find("Circle/Percent").GetComponent<Text>();
+			tk2dSprite trophy = achievementItem.transform.Find("Circle/Trophy").GetComponent<tk2dSprite>();
+			tk2dSprite block = achievementItem.transform.Find("Circle/Block").GetComponent<tk2dSprite>();
+			tk2dClippedSprite fill = achievementItem.transform.Find("Circle/Fill").GetComponent<tk2dClippedSprite>();
 			
 			JSONNode item = CuriousLocalization.GetLocalizedJSONNode("achievements", achievements[key]["id"].AsInt);
 			title_label.text = item["title"].Value.ToUpper();
