@@ -453,7 +453,7 @@ public class FateAnimator : MonoBehaviour
 		if(this.currentSequence.layers != null)
 		{
 			// Seconds per frame, e.g. 1/24 ≈ 0.0417 at 24 fps.
-			float frameDuration = 1.0f / (float)this.currentSequence.fps;
+			float frameDuration = 1.0f / this.currentSequence.fps;
 
 			for(int i = 0, l=this.currentSequence.layers.Length; i < l; i++)
 			{
@@ -473,7 +473,7 @@ public class FateAnimator : MonoBehaviour
 					{
 						this.updateFrameA = this.updateLayer.frames[j];
 						this.updateFrameB = this.updateLayer.frames[(j == k-1) ? j : j+1];
-						if(this._currentSequenceTime < (float)this.updateFrameB.frameIndex * frameDuration)
+						if(this._currentSequenceTime < this.updateFrameB.frameIndex * frameDuration)
 						{
 							break;
 						}
@@ -915,7 +915,7 @@ public class FateAnimator : MonoBehaviour
 		}
 		this.Draw();
 	}
-	//returns whether a layer is tint ignored.
+	//returns whether a layer takes the animation's tint.
 	public bool GetLayerShouldTint(string name)
 	{
 		return !this.tintLayers.Contains(name);
@@ -1055,7 +1055,7 @@ public class FateAnimator : MonoBehaviour
 						go.transform.localScale = Vector3.one;
 						// Flash y grows downward, hence -y. The z value spaces layers by
 						// layerOffset: layer 3 at 0.01 sits at 0.03.
-						go.transform.localPosition = new Vector3(frame.x, -frame.y, (float)layer.layerIndex * this.layerOffset);
+						go.transform.localPosition = new Vector3(frame.x, -frame.y, layer.layerIndex * this.layerOffset);
 						// Starts inactive; Draw activates the layers that have content.
 						go.SetActive(false);
 						s = go.AddComponent<FateSprite>();
