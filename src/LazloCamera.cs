@@ -84,7 +84,7 @@ public class LazloCamera : MonoBehaviour
         {
             if (Input.GetMouseButtonDown(0))
             {
-                Vector2 touchPos = (Vector2)cam.ScreenToWorldPoint(Input.mousePosition);
+                Vector2 touchPos = cam.ScreenToWorldPoint(Input.mousePosition);
                 // A zero direction returns every collider overlapping the touched point.
                 RaycastHit2D[] hitAll = Physics2D.RaycastAll(touchPos, Vector3.zero);
                 foreach (RaycastHit2D hit in hitAll)
