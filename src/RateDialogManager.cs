@@ -22,8 +22,8 @@ public class RateDialogManager : MonoBehaviour {
         rateButton.OnDownUIItem += HandleDown;
         rateButton.OnClickUIItem += HandleClick;
         rateButton.OnReleaseUIItem += HandleRateRelease;
-        // The rating box starts its ripple on release via the rate button handlers below and
-        // shrinks less when pressed.
+        // The rating box shrinks less when pressed and has no ripple; only the rate button ripples
+        // on release.
         ratingBox.OnDownUIItem += HandleRateDown;
         ratingBox.OnClickUIItem += HandleClick;
         ratingBox.OnUpUIItem += HandleUp;

@@ -3,7 +3,7 @@ using DG.Tweening;
 using UnityEngine.UI;
 
 /// <summary>
-/// Settings popup. Two sliders map a pointer x in [-285, 375] to a volume in [0, 1], and each
+/// Sound popup. Two sliders map a pointer x in [-285, 375] to a volume in [0, 1], and each
 /// channel's icon toggles mute.
 /// </summary>
 public class SoundDialogManager : MonoBehaviour {
