@@ -9,8 +9,8 @@ public class PreserveAspect : MonoBehaviour {
 
         // Scales the ortho size by the gap from a 0.75 aspect: at aspect 0.5625, size 5 becomes
         // 5.9375.
-        float targetaspect = baseAspect - camera.aspect;
-        var diff = camera.orthographicSize * targetaspect;
+        float aspectGap = baseAspect - camera.aspect;
+        var diff = camera.orthographicSize * aspectGap;
         
         camera.orthographicSize += diff;
     }
