@@ -188,13 +188,13 @@ public class CuriousSound : MonoBehaviour
 		}
 		if (Enum.IsDefined(typeof(CuriousSoundSFX), folderName))
 		{
-			CuriousSoundSFX set2 = (CuriousSoundSFX)Enum.Parse(typeof(CuriousSoundSFX), folderName);
-			UnloadSFXSet(set2);
+			CuriousSoundSFX set = (CuriousSoundSFX)Enum.Parse(typeof(CuriousSoundSFX), folderName);
+			UnloadSFXSet(set);
 		}
 		if (Enum.IsDefined(typeof(CuriousSoundVO), folderName))
 		{
-			CuriousSoundVO set3 = (CuriousSoundVO)Enum.Parse(typeof(CuriousSoundVO), folderName);
-			UnloadVOSet(set3);
+			CuriousSoundVO set = (CuriousSoundVO)Enum.Parse(typeof(CuriousSoundVO), folderName);
+			UnloadVOSet(set);
 		}
 	}
 
@@ -203,24 +203,22 @@ public class CuriousSound : MonoBehaviour
 		assetRequests = 0;
 		assetsLoaded = 0;
 		isLoading = false;
-		string[] array = folderNames;
-		for (int i = 0; i < array.Length; i++)
+		foreach (string folderName in folderNames)
 		{
-			string text = array[i];
-			if (Enum.IsDefined(typeof(CuriousSoundMusic), text))
+			if (Enum.IsDefined(typeof(CuriousSoundMusic), folderName))
 			{
-				CuriousSoundMusic set = (CuriousSoundMusic)Enum.Parse(typeof(CuriousSoundMusic), text);
+				CuriousSoundMusic set = (CuriousSoundMusic)Enum.Parse(typeof(CuriousSoundMusic), folderName);
 				LoadMusicSetDefered(set);
 			}
-			if (Enum.IsDefined(typeof(CuriousSoundSFX), text))
+			if (Enum.IsDefined(typeof(CuriousSoundSFX), folderName))
 			{
-				CuriousSoundSFX set2 = (CuriousSoundSFX)Enum.Parse(typeof(CuriousSoundSFX), text);
-				LoadSFXSetDefered(set2);
+				CuriousSoundSFX set = (CuriousSoundSFX)Enum.Parse(typeof(CuriousSoundSFX), folderName);
+				LoadSFXSetDefered(set);
 			}
-			if (Enum.IsDefined(typeof(CuriousSoundVO), text))
+			if (Enum.IsDefined(typeof(CuriousSoundVO), folderName))
 			{
-				CuriousSoundVO set3 = (CuriousSoundVO)Enum.Parse(typeof(CuriousSoundVO), text);
-				LoadVOSetDefered(set3);
+				CuriousSoundVO set = (CuriousSoundVO)Enum.Parse(typeof(CuriousSoundVO), folderName);
+				LoadVOSetDefered(set);
 			}
 		}
 		isLoading = true;
@@ -239,11 +237,11 @@ public class CuriousSound : MonoBehaviour
 	public void LoadAllMusic()
 	{
 		TextAsset textAsset = BundleMusic.LoadAsset<TextAsset>(Settings.AudioMusicFolder.ToLower() + "-manifest.txt");
-		string[] array = textAsset.text.Trim().Split("\n"[0]);
-		foreach (string text in array)
+		string[] manifest = textAsset.text.Trim().Split("\n"[0]);
+		foreach (string text in manifest)
 		{
-			string text2 = text.Substring(0, text.LastIndexOf("/"));
-			CuriousSoundMusic set = (CuriousSoundMusic)Enum.Parse(typeof(CuriousSoundMusic), text2.Replace("/", "__"));
+			string folder = text.Substring(0, text.LastIndexOf("/"));
+			CuriousSoundMusic set = (CuriousSoundMusic)Enum.Parse(typeof(CuriousSoundMusic), folder.Replace("/", "__"));
 			LoadMusicSet(set);
 		}
 	}
@@ -251,11 +249,11 @@ public class CuriousSound : MonoBehaviour
 	public void LoadAllSFX()
 	{
 		TextAsset textAsset = BundleSFX.LoadAsset<TextAsset>(Settings.AudioSFXFolder.ToLower() + "-manifest.txt");
-		string[] array = textAsset.text.Trim().Split("\n"[0]);
-		foreach (string text in array)
+		string[] manifest = textAsset.text.Trim().Split("\n"[0]);
+		foreach (string text in manifest)
 		{
-			string text2 = text.Substring(0, text.LastIndexOf("/"));
-			CuriousSoundSFX set = (CuriousSoundSFX)Enum.Parse(typeof(CuriousSoundSFX), text2.Replace("/", "__"));
+			string folder = text.Substring(0, text.LastIndexOf("/"));
+			CuriousSoundSFX set = (CuriousSoundSFX)Enum.Parse(typeof(CuriousSoundSFX), folder.Replace("/", "__"));
 			LoadSFXSet(set);
 		}
 	}
@@ -263,11 +261,11 @@ public class CuriousSound : MonoBehaviour
 	public void LoadAllVO()
 	{
 		TextAsset textAsset = BundleVO.LoadAsset<TextAsset>(Settings.AudioVOFolder.ToLower() + "-manifest.txt");
-		string[] array = textAsset.text.Trim().Split("\n"[0]);
-		foreach (string text in array)
+		string[] manifest = textAsset.text.Trim().Split("\n"[0]);
+		foreach (string text in manifest)
 		{
-			string text2 = text.Substring(0, text.LastIndexOf("/"));
-			CuriousSoundVO set = (CuriousSoundVO)Enum.Parse(typeof(CuriousSoundVO), text2.Replace("/", "__"));
+			string folder = text.Substring(0, text.LastIndexOf("/"));
+			CuriousSoundVO set = (CuriousSoundVO)Enum.Parse(typeof(CuriousSoundVO), folder.Replace("/", "__"));
 			LoadVOSet(set);
 		}
 	}
@@ -310,8 +308,8 @@ public class CuriousSound : MonoBehaviour
 			StoredMusicSets.Add(setPath, new Dictionary<string, AudioClip>());
 		}
 		TextAsset textAsset = BundleMusic.LoadAsset<TextAsset>(Settings.AudioMusicFolder.ToLower() + "-manifest.txt");
-		string[] array = textAsset.text.Trim().Split("\n"[0]);
-		foreach (string text in array)
+		string[] manifest = textAsset.text.Trim().Split("\n"[0]);
+		foreach (string text in manifest)
 		{
 			string folder = text.Substring(0, text.LastIndexOf("/"));
 			if (!(folder == setPath))
@@ -335,8 +333,8 @@ public class CuriousSound : MonoBehaviour
 			StoredSFXSets.Add(setPath, new Dictionary<string, AudioClip>());
 		}
 		TextAsset textAsset = BundleSFX.LoadAsset<TextAsset>(Settings.AudioSFXFolder.ToLower() + "-manifest.txt");
-		string[] array = textAsset.text.Trim().Split("\n"[0]);
-		foreach (string text in array)
+		string[] manifest = textAsset.text.Trim().Split("\n"[0]);
+		foreach (string text in manifest)
 		{
 			string folder = text.Substring(0, text.LastIndexOf("/"));
 			if (!(folder == setPath))
@@ -360,8 +358,8 @@ public class CuriousSound : MonoBehaviour
 			StoredVOSets.Add(setPath, new Dictionary<string, AudioClip>());
 		}
 		TextAsset textAsset = BundleVO.LoadAsset<TextAsset>(Settings.AudioVOFolder.ToLower() + "-manifest.txt");
-		string[] array = textAsset.text.Trim().Split("\n"[0]);
-		foreach (string text in array)
+		string[] manifest = textAsset.text.Trim().Split("\n"[0]);
+		foreach (string text in manifest)
 		{
 			string folder = text.Substring(0, text.LastIndexOf("/"));
 			if (!(folder == setPath))
@@ -424,8 +422,8 @@ public class CuriousSound : MonoBehaviour
 			StoredMusicSets.Add(setPath, new Dictionary<string, AudioClip>());
 		}
 		TextAsset textAsset = BundleMusic.LoadAsset<TextAsset>(Settings.AudioMusicFolder.ToLower() + "-manifest.txt");
-		string[] array = textAsset.text.Trim().Split("\n"[0]);
-		foreach (string text in array)
+		string[] manifest = textAsset.text.Trim().Split("\n"[0]);
+		foreach (string text in manifest)
 		{
 			string folder = text.Substring(0, text.LastIndexOf("/"));
 			if (!(folder == setPath))
@@ -448,8 +446,8 @@ public class CuriousSound : MonoBehaviour
 			StoredSFXSets.Add(setPath, new Dictionary<string, AudioClip>());
 		}
 		TextAsset textAsset = BundleSFX.LoadAsset<TextAsset>(Settings.AudioSFXFolder.ToLower() + "-manifest.txt");
-		string[] array = textAsset.text.Trim().Split("\n"[0]);
-		foreach (string text in array)
+		string[] manifest = textAsset.text.Trim().Split("\n"[0]);
+		foreach (string text in manifest)
 		{
 			string folder = text.Substring(0, text.LastIndexOf("/"));
 			if (!(folder == setPath))
@@ -472,8 +470,8 @@ public class CuriousSound : MonoBehaviour
 			StoredVOSets.Add(setPath, new Dictionary<string, AudioClip>());
 		}
 		TextAsset textAsset = BundleVO.LoadAsset<TextAsset>(Settings.AudioVOFolder.ToLower() + "-manifest.txt");
-		string[] array = textAsset.text.Trim().Split("\n"[0]);
-		foreach (string text in array)
+		string[] manifest = textAsset.text.Trim().Split("\n"[0]);
+		foreach (string text in manifest)
 		{
 			string folder = text.Substring(0, text.LastIndexOf("/"));
 			if (!(folder == setPath))
@@ -547,59 +545,58 @@ public class CuriousSound : MonoBehaviour
 
 	public void LoadMusicClips(string filename, CuriousSoundMusic set)
 	{
-		string text = set.ToString().Replace("__", "/");
+		string setPath = set.ToString().Replace("__", "/");
 		TextAsset textAsset = BundleMusic.LoadAsset<TextAsset>(Settings.AudioMusicFolder.ToLower() + "-manifest.txt");
-		List<string> list = textAsset.text.Trim().Split("\n"[0]).ToList();
-		if (!CuriousSoundExtensions.CheckSetExists(list, text))
+		List<string> manifest = textAsset.text.Trim().Split("\n"[0]).ToList();
+		if (!manifest.CheckSetExists(setPath))
 		{
-			Log("Music Set Does Not Exist: " + text);
+			Log("Music Set Does Not Exist: " + setPath);
 			return;
 		}
-		string text2 = CuriousSoundExtensions.CheckFileExists(list, filename);
-		if (string.IsNullOrEmpty(text2))
+		string fileWithExtension = manifest.CheckFileExists(filename);
+		if (string.IsNullOrEmpty(fileWithExtension))
 		{
-			Log("Music File Does Not Exist: " + text + "/" + filename);
+			Log("Music File Does Not Exist: " + setPath + "/" + filename);
 		}
 		else
 		{
-			if (!StoredMusicSets.ContainsKey(text))
+			if (!StoredMusicSets.ContainsKey(setPath))
 			{
-				StoredMusicSets.Add(text, new Dictionary<string, AudioClip>());
+				StoredMusicSets.Add(setPath, new Dictionary<string, AudioClip>());
 			}
-			if (!StoredMusicSets[text].ContainsKey(filename))
+			if (!StoredMusicSets[setPath].ContainsKey(filename))
 			{
-				StoredMusicSets[text].Add(filename, BundleMusic.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + MusicLanguage + "/" + Settings.AudioMusicFolder.ToLower() + "/" + text + "/" + text2));
+				StoredMusicSets[setPath].Add(filename, BundleMusic.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + MusicLanguage + "/" + Settings.AudioMusicFolder.ToLower() + "/" + setPath + "/" + fileWithExtension));
 			}
 		}
 	}
 
 	public void LoadMusicClips(string[] filenames, CuriousSoundMusic set)
 	{
-		string text = set.ToString().Replace("__", "/");
+		string setPath = set.ToString().Replace("__", "/");
 		TextAsset textAsset = BundleMusic.LoadAsset<TextAsset>(Settings.AudioMusicFolder.ToLower() + "-manifest.txt");
-		List<string> list = textAsset.text.Trim().Split("\n"[0]).ToList();
-		string[] array = filenames;
-		foreach (string text2 in array)
+		List<string> manifest = textAsset.text.Trim().Split("\n"[0]).ToList();
+		foreach (string filename in filenames)
 		{
-			if (!CuriousSoundExtensions.CheckSetExists(list, text))
+			if (!manifest.CheckSetExists(setPath))
 			{
-				Log("Music Set Does Not Exist: " + text);
+				Log("Music Set Does Not Exist: " + setPath);
 				continue;
 			}
-			string text3 = CuriousSoundExtensions.CheckFileExists(list, text2);
-			if (string.IsNullOrEmpty(text3))
+			string fileWithExtension = manifest.CheckFileExists(filename);
+			if (string.IsNullOrEmpty(fileWithExtension))
 			{
-				Log("Music File Does Not Exist: " + text + "/" + text2);
+				Log("Music File Does Not Exist: " + setPath + "/" + filename);
 			}
 			else
 			{
-				if (!StoredMusicSets.ContainsKey(text))
+				if (!StoredMusicSets.ContainsKey(setPath))
 				{
-					StoredMusicSets.Add(text, new Dictionary<string, AudioClip>());
+					StoredMusicSets.Add(setPath, new Dictionary<string, AudioClip>());
 				}
-				if (!StoredMusicSets[text].ContainsKey(text2))
+				if (!StoredMusicSets[setPath].ContainsKey(filename))
 				{
-					StoredMusicSets[text].Add(text2, BundleMusic.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + MusicLanguage + "/" + Settings.AudioMusicFolder.ToLower() + "/" + text + "/" + text3));
+					StoredMusicSets[setPath].Add(filename, BundleMusic.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + MusicLanguage + "/" + Settings.AudioMusicFolder.ToLower() + "/" + setPath + "/" + fileWithExtension));
 				}
 			}
 		}
@@ -608,30 +605,30 @@ public class CuriousSound : MonoBehaviour
 	public void LoadMusicClips(string[] filenames, CuriousSoundMusic[] sets)
 	{
 		TextAsset textAsset = BundleMusic.LoadAsset<TextAsset>(Settings.AudioMusicFolder.ToLower() + "-manifest.txt");
-		List<string> list = textAsset.text.Trim().Split("\n"[0]).ToList();
+		List<string> manifest = textAsset.text.Trim().Split("\n"[0]).ToList();
 		for (int i = 0; i < filenames.Length; i++)
 		{
-			string text = filenames[i];
-			string text2 = sets[i].ToString().Replace("__", "/");
-			if (!CuriousSoundExtensions.CheckSetExists(list, text2))
+			string filename = filenames[i];
+			string setPath = sets[i].ToString().Replace("__", "/");
+			if (!manifest.CheckSetExists(setPath))
 			{
-				Log("Music Set Does Not Exist: " + text2);
+				Log("Music Set Does Not Exist: " + setPath);
 				continue;
 			}
-			string text3 = CuriousSoundExtensions.CheckFileExists(list, text);
-			if (string.IsNullOrEmpty(text3))
+			string fileWithExtension = manifest.CheckFileExists(filename);
+			if (string.IsNullOrEmpty(fileWithExtension))
 			{
-				Log("Music File Does Not Exist: " + text2 + "/" + text);
+				Log("Music File Does Not Exist: " + setPath + "/" + filename);
 			}
 			else
 			{
-				if (!StoredMusicSets.ContainsKey(text2))
+				if (!StoredMusicSets.ContainsKey(setPath))
 				{
-					StoredMusicSets.Add(text2, new Dictionary<string, AudioClip>());
+					StoredMusicSets.Add(setPath, new Dictionary<string, AudioClip>());
 				}
-				if (!StoredMusicSets[text2].ContainsKey(text))
+				if (!StoredMusicSets[setPath].ContainsKey(filename))
 				{
-					StoredMusicSets[text2].Add(text, BundleMusic.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + MusicLanguage + "/" + Settings.AudioMusicFolder.ToLower() + "/" + text2 + "/" + text3));
+					StoredMusicSets[setPath].Add(filename, BundleMusic.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + MusicLanguage + "/" + Settings.AudioMusicFolder.ToLower() + "/" + setPath + "/" + fileWithExtension));
 				}
 			}
 		}
@@ -662,26 +659,25 @@ public class CuriousSound : MonoBehaviour
 
 	public void UnloadMusicClips(string[] filenames, CuriousSoundMusic set)
 	{
-		string text = set.ToString().Replace("__", "/");
-		if (StoredMusicSets.ContainsKey(text))
+		string setPath = set.ToString().Replace("__", "/");
+		if (StoredMusicSets.ContainsKey(setPath))
 		{
-			string[] array = filenames;
-			foreach (string text2 in array)
+			foreach (string filename in filenames)
 			{
-				if (StoredMusicSets[text].ContainsKey(text2))
+				if (StoredMusicSets[setPath].ContainsKey(filename))
 				{
-					AudioClip audioClip = StoredMusicSets[text][text2];
+					AudioClip audioClip = StoredMusicSets[setPath][filename];
 					if (audioClip != null)
 					{
 						audioClip.UnloadAudioData();
 						Resources.UnloadAsset(audioClip);
 					}
-					StoredMusicSets[text].Remove(text2);
+					StoredMusicSets[setPath].Remove(filename);
 				}
 			}
-			if (StoredMusicSets[text].Count <= 0)
+			if (StoredMusicSets[setPath].Count <= 0)
 			{
-				StoredMusicSets.Remove(text);
+				StoredMusicSets.Remove(setPath);
 			}
 		}
 		Resources.UnloadUnusedAssets();
@@ -691,23 +687,23 @@ public class CuriousSound : MonoBehaviour
 	{
 		for (int i = 0; i < filenames.Length; i++)
 		{
-			string text = filenames[i];
-			string text2 = sets[i].ToString().Replace("__", "/");
-			if (StoredMusicSets.ContainsKey(text2))
+			string filename = filenames[i];
+			string setPath = sets[i].ToString().Replace("__", "/");
+			if (StoredMusicSets.ContainsKey(setPath))
 			{
-				if (StoredMusicSets[text2].ContainsKey(text))
+				if (StoredMusicSets[setPath].ContainsKey(filename))
 				{
-					AudioClip audioClip = StoredMusicSets[text2][text];
+					AudioClip audioClip = StoredMusicSets[setPath][filename];
 					if (audioClip != null)
 					{
 						audioClip.UnloadAudioData();
 						Resources.UnloadAsset(audioClip);
 					}
-					StoredMusicSets[text2].Remove(text);
+					StoredMusicSets[setPath].Remove(filename);
 				}
-				if (StoredMusicSets[text2].Count <= 0)
+				if (StoredMusicSets[setPath].Count <= 0)
 				{
-					StoredMusicSets.Remove(text2);
+					StoredMusicSets.Remove(setPath);
 				}
 			}
 		}
@@ -716,59 +712,58 @@ public class CuriousSound : MonoBehaviour
 
 	public void LoadSFXClips(string filename, CuriousSoundSFX set)
 	{
-		string text = set.ToString().Replace("__", "/");
+		string setPath = set.ToString().Replace("__", "/");
 		TextAsset textAsset = BundleSFX.LoadAsset<TextAsset>(Settings.AudioSFXFolder.ToLower() + "-manifest.txt");
-		List<string> list = textAsset.text.Trim().Split("\n"[0]).ToList();
-		if (!CuriousSoundExtensions.CheckSetExists(list, text))
+		List<string> manifest = textAsset.text.Trim().Split("\n"[0]).ToList();
+		if (!manifest.CheckSetExists(setPath))
 		{
-			Log("SFX Set Does Not Exist: " + text);
+			Log("SFX Set Does Not Exist: " + setPath);
 			return;
 		}
-		string text2 = CuriousSoundExtensions.CheckFileExists(list, filename);
-		if (string.IsNullOrEmpty(text2))
+		string fileWithExtension = manifest.CheckFileExists(filename);
+		if (string.IsNullOrEmpty(fileWithExtension))
 		{
-			Log("SFX File Does Not Exist: " + text + "/" + filename);
+			Log("SFX File Does Not Exist: " + setPath + "/" + filename);
 		}
 		else
 		{
-			if (!StoredSFXSets.ContainsKey(text))
+			if (!StoredSFXSets.ContainsKey(setPath))
 			{
-				StoredSFXSets.Add(text, new Dictionary<string, AudioClip>());
+				StoredSFXSets.Add(setPath, new Dictionary<string, AudioClip>());
 			}
-			if (!StoredSFXSets[text].ContainsKey(filename))
+			if (!StoredSFXSets[setPath].ContainsKey(filename))
 			{
-				StoredSFXSets[text].Add(filename, BundleSFX.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + SFXLanguage + "/" + Settings.AudioSFXFolder.ToLower() + "/" + text + "/" + text2));
+				StoredSFXSets[setPath].Add(filename, BundleSFX.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + SFXLanguage + "/" + Settings.AudioSFXFolder.ToLower() + "/" + setPath + "/" + fileWithExtension));
 			}
 		}
 	}
 
 	public void LoadSFXClips(string[] filenames, CuriousSoundSFX set)
 	{
-		string text = set.ToString().Replace("__", "/");
+		string setPath = set.ToString().Replace("__", "/");
 		TextAsset textAsset = BundleSFX.LoadAsset<TextAsset>(Settings.AudioSFXFolder.ToLower() + "-manifest.txt");
-		List<string> list = textAsset.text.Trim().Split("\n"[0]).ToList();
-		string[] array = filenames;
-		foreach (string text2 in array)
+		List<string> manifest = textAsset.text.Trim().Split("\n"[0]).ToList();
+		foreach (string filename in filenames)
 		{
-			if (!CuriousSoundExtensions.CheckSetExists(list, text))
+			if (!manifest.CheckSetExists(setPath))
 			{
-				Log("SFX Set Does Not Exist: " + text);
+				Log("SFX Set Does Not Exist: " + setPath);
 				continue;
 			}
-			string text3 = CuriousSoundExtensions.CheckFileExists(list, text2);
-			if (string.IsNullOrEmpty(text3))
+			string fileWithExtension = manifest.CheckFileExists(filename);
+			if (string.IsNullOrEmpty(fileWithExtension))
 			{
-				Log("SFX File Does Not Exist: " + text + "/" + text2);
+				Log("SFX File Does Not Exist: " + setPath + "/" + filename);
 			}
 			else
 			{
-				if (!StoredSFXSets.ContainsKey(text))
+				if (!StoredSFXSets.ContainsKey(setPath))
 				{
-					StoredSFXSets.Add(text, new Dictionary<string, AudioClip>());
+					StoredSFXSets.Add(setPath, new Dictionary<string, AudioClip>());
 				}
-				if (!StoredSFXSets[text].ContainsKey(text2))
+				if (!StoredSFXSets[setPath].ContainsKey(filename))
 				{
-					StoredSFXSets[text].Add(text2, BundleSFX.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + SFXLanguage + "/" + Settings.AudioSFXFolder.ToLower() + "/" + text + "/" + text3));
+					StoredSFXSets[setPath].Add(filename, BundleSFX.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + SFXLanguage + "/" + Settings.AudioSFXFolder.ToLower() + "/" + setPath + "/" + fileWithExtension));
 				}
 			}
 		}
@@ -777,30 +772,30 @@ public class CuriousSound : MonoBehaviour
 	public void LoadSFXClips(string[] filenames, CuriousSoundSFX[] sets)
 	{
 		TextAsset textAsset = BundleSFX.LoadAsset<TextAsset>(Settings.AudioSFXFolder.ToLower() + "-manifest.txt");
-		List<string> list = textAsset.text.Trim().Split("\n"[0]).ToList();
+		List<string> manifest = textAsset.text.Trim().Split("\n"[0]).ToList();
 		for (int i = 0; i < filenames.Length; i++)
 		{
-			string text = filenames[i];
-			string text2 = sets[i].ToString().Replace("__", "/");
-			if (!CuriousSoundExtensions.CheckSetExists(list, text2))
+			string filename = filenames[i];
+			string setPath = sets[i].ToString().Replace("__", "/");
+			if (!manifest.CheckSetExists(setPath))
 			{
-				Log("SFX Set Does Not Exist: " + text2);
+				Log("SFX Set Does Not Exist: " + setPath);
 				continue;
 			}
-			string text3 = CuriousSoundExtensions.CheckFileExists(list, text);
-			if (string.IsNullOrEmpty(text3))
+			string fileWithExtension = manifest.CheckFileExists(filename);
+			if (string.IsNullOrEmpty(fileWithExtension))
 			{
-				Log("SFX File Does Not Exist: " + text2 + "/" + text);
+				Log("SFX File Does Not Exist: " + setPath + "/" + filename);
 			}
 			else
 			{
-				if (!StoredSFXSets.ContainsKey(text2))
+				if (!StoredSFXSets.ContainsKey(setPath))
 				{
-					StoredSFXSets.Add(text2, new Dictionary<string, AudioClip>());
+					StoredSFXSets.Add(setPath, new Dictionary<string, AudioClip>());
 				}
-				if (!StoredSFXSets[text2].ContainsKey(text))
+				if (!StoredSFXSets[setPath].ContainsKey(filename))
 				{
-					StoredSFXSets[text2].Add(text, BundleSFX.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + SFXLanguage + "/" + Settings.AudioSFXFolder.ToLower() + "/" + text2 + "/" + text3));
+					StoredSFXSets[setPath].Add(filename, BundleSFX.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + SFXLanguage + "/" + Settings.AudioSFXFolder.ToLower() + "/" + setPath + "/" + fileWithExtension));
 				}
 			}
 		}
@@ -831,26 +826,25 @@ public class CuriousSound : MonoBehaviour
 
 	public void UnloadSFXClips(string[] filenames, CuriousSoundSFX set)
 	{
-		string text = set.ToString().Replace("__", "/");
-		if (StoredSFXSets.ContainsKey(text))
+		string setPath = set.ToString().Replace("__", "/");
+		if (StoredSFXSets.ContainsKey(setPath))
 		{
-			string[] array = filenames;
-			foreach (string text2 in array)
+			foreach (string filename in filenames)
 			{
-				if (StoredSFXSets[text].ContainsKey(text2))
+				if (StoredSFXSets[setPath].ContainsKey(filename))
 				{
-					AudioClip audioClip = StoredSFXSets[text][text2];
+					AudioClip audioClip = StoredSFXSets[setPath][filename];
 					if (audioClip != null)
 					{
 						audioClip.UnloadAudioData();
 						Resources.UnloadAsset(audioClip);
 					}
-					StoredSFXSets[text].Remove(text2);
+					StoredSFXSets[setPath].Remove(filename);
 				}
 			}
-			if (StoredSFXSets[text].Count <= 0)
+			if (StoredSFXSets[setPath].Count <= 0)
 			{
-				StoredSFXSets.Remove(text);
+				StoredSFXSets.Remove(setPath);
 			}
 		}
 		Resources.UnloadUnusedAssets();
@@ -860,23 +854,23 @@ public class CuriousSound : MonoBehaviour
 	{
 		for (int i = 0; i < filenames.Length; i++)
 		{
-			string text = filenames[i];
-			string text2 = sets[i].ToString().Replace("__", "/");
-			if (StoredSFXSets.ContainsKey(text2))
+			string filename = filenames[i];
+			string setPath = sets[i].ToString().Replace("__", "/");
+			if (StoredSFXSets.ContainsKey(setPath))
 			{
-				if (StoredSFXSets[text2].ContainsKey(text))
+				if (StoredSFXSets[setPath].ContainsKey(filename))
 				{
-					AudioClip audioClip = StoredSFXSets[text2][text];
+					AudioClip audioClip = StoredSFXSets[setPath][filename];
 					if (audioClip != null)
 					{
 						audioClip.UnloadAudioData();
 						Resources.UnloadAsset(audioClip);
 					}
-					StoredSFXSets[text2].Remove(text);
+					StoredSFXSets[setPath].Remove(filename);
 				}
-				if (StoredSFXSets[text2].Count <= 0)
+				if (StoredSFXSets[setPath].Count <= 0)
 				{
-					StoredSFXSets.Remove(text2);
+					StoredSFXSets.Remove(setPath);
 				}
 			}
 		}
@@ -885,59 +879,58 @@ public class CuriousSound : MonoBehaviour
 
 	public void LoadVOClips(string filename, CuriousSoundVO set)
 	{
-		string text = set.ToString().Replace("__", "/");
+		string setPath = set.ToString().Replace("__", "/");
 		TextAsset textAsset = BundleVO.LoadAsset<TextAsset>(Settings.AudioVOFolder.ToLower() + "-manifest.txt");
-		List<string> list = textAsset.text.Trim().Split("\n"[0]).ToList();
-		if (!CuriousSoundExtensions.CheckSetExists(list, text))
+		List<string> manifest = textAsset.text.Trim().Split("\n"[0]).ToList();
+		if (!manifest.CheckSetExists(setPath))
 		{
-			Log("VO Set Does Not Exist: " + text);
+			Log("VO Set Does Not Exist: " + setPath);
 			return;
 		}
-		string text2 = CuriousSoundExtensions.CheckFileExists(list, filename);
-		if (string.IsNullOrEmpty(text2))
+		string fileWithExtension = manifest.CheckFileExists(filename);
+		if (string.IsNullOrEmpty(fileWithExtension))
 		{
-			Log("VO File Does Not Exist: " + text + "/" + filename);
+			Log("VO File Does Not Exist: " + setPath + "/" + filename);
 		}
 		else
 		{
-			if (!StoredVOSets.ContainsKey(text))
+			if (!StoredVOSets.ContainsKey(setPath))
 			{
-				StoredVOSets.Add(text, new Dictionary<string, AudioClip>());
+				StoredVOSets.Add(setPath, new Dictionary<string, AudioClip>());
 			}
-			if (!StoredVOSets[text].ContainsKey(filename))
+			if (!StoredVOSets[setPath].ContainsKey(filename))
 			{
-				StoredVOSets[text].Add(filename, BundleVO.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + VOLanguage + "/" + Settings.AudioVOFolder.ToLower() + "/" + text + "/" + text2));
+				StoredVOSets[setPath].Add(filename, BundleVO.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + VOLanguage + "/" + Settings.AudioVOFolder.ToLower() + "/" + setPath + "/" + fileWithExtension));
 			}
 		}
 	}
 
 	public void LoadVOClips(string[] filenames, CuriousSoundVO set)
 	{
-		string text = set.ToString().Replace("__", "/");
+		string setPath = set.ToString().Replace("__", "/");
 		TextAsset textAsset = BundleVO.LoadAsset<TextAsset>(Settings.AudioVOFolder.ToLower() + "-manifest.txt");
-		List<string> list = textAsset.text.Trim().Split("\n"[0]).ToList();
-		string[] array = filenames;
-		foreach (string text2 in array)
+		List<string> manifest = textAsset.text.Trim().Split("\n"[0]).ToList();
+		foreach (string filename in filenames)
 		{
-			if (!CuriousSoundExtensions.CheckSetExists(list, text))
+			if (!manifest.CheckSetExists(setPath))
 			{
-				Log("VO Set Does Not Exist: " + text);
+				Log("VO Set Does Not Exist: " + setPath);
 				continue;
 			}
-			string text3 = CuriousSoundExtensions.CheckFileExists(list, text2);
-			if (string.IsNullOrEmpty(text3))
+			string fileWithExtension = manifest.CheckFileExists(filename);
+			if (string.IsNullOrEmpty(fileWithExtension))
 			{
-				Log("VO File Does Not Exist: " + text + "/" + text2);
+				Log("VO File Does Not Exist: " + setPath + "/" + filename);
 			}
 			else
 			{
-				if (!StoredVOSets.ContainsKey(text))
+				if (!StoredVOSets.ContainsKey(setPath))
 				{
-					StoredVOSets.Add(text, new Dictionary<string, AudioClip>());
+					StoredVOSets.Add(setPath, new Dictionary<string, AudioClip>());
 				}
-				if (!StoredVOSets[text].ContainsKey(text2))
+				if (!StoredVOSets[setPath].ContainsKey(filename))
 				{
-					StoredVOSets[text].Add(text2, BundleVO.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + VOLanguage + "/" + Settings.AudioVOFolder.ToLower() + "/" + text + "/" + text3));
+					StoredVOSets[setPath].Add(filename, BundleVO.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + VOLanguage + "/" + Settings.AudioVOFolder.ToLower() + "/" + setPath + "/" + fileWithExtension));
 				}
 			}
 		}
@@ -946,30 +939,30 @@ public class CuriousSound : MonoBehaviour
 	public void LoadVOClips(string[] filenames, CuriousSoundVO[] sets)
 	{
 		TextAsset textAsset = BundleVO.LoadAsset<TextAsset>(Settings.AudioVOFolder.ToLower() + "-manifest.txt");
-		List<string> list = textAsset.text.Trim().Split("\n"[0]).ToList();
+		List<string> manifest = textAsset.text.Trim().Split("\n"[0]).ToList();
 		for (int i = 0; i < filenames.Length; i++)
 		{
-			string text = filenames[i];
-			string text2 = sets[i].ToString().Replace("__", "/");
-			if (!CuriousSoundExtensions.CheckSetExists(list, text2))
+			string filename = filenames[i];
+			string setPath = sets[i].ToString().Replace("__", "/");
+			if (!manifest.CheckSetExists(setPath))
 			{
-				Log("VO Set Does Not Exist: " + text2);
+				Log("VO Set Does Not Exist: " + setPath);
 				continue;
 			}
-			string text3 = CuriousSoundExtensions.CheckFileExists(list, text);
-			if (string.IsNullOrEmpty(text3))
+			string fileWithExtension = manifest.CheckFileExists(filename);
+			if (string.IsNullOrEmpty(fileWithExtension))
 			{
-				Log("VO File Does Not Exist: " + text2 + "/" + text);
+				Log("VO File Does Not Exist: " + setPath + "/" + filename);
 			}
 			else
 			{
-				if (!StoredVOSets.ContainsKey(text2))
+				if (!StoredVOSets.ContainsKey(setPath))
 				{
-					StoredVOSets.Add(text2, new Dictionary<string, AudioClip>());
+					StoredVOSets.Add(setPath, new Dictionary<string, AudioClip>());
 				}
-				if (!StoredVOSets[text2].ContainsKey(text))
+				if (!StoredVOSets[setPath].ContainsKey(filename))
 				{
-					StoredVOSets[text2].Add(text, BundleVO.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + VOLanguage + "/" + Settings.AudioVOFolder.ToLower() + "/" + text2 + "/" + text3));
+					StoredVOSets[setPath].Add(filename, BundleVO.LoadAsset<AudioClip>("Assets/" + Settings.RootFolder + "/" + VOLanguage + "/" + Settings.AudioVOFolder.ToLower() + "/" + setPath + "/" + fileWithExtension));
 				}
 			}
 		}
@@ -1000,26 +993,25 @@ public class CuriousSound : MonoBehaviour
 
 	public void UnloadVOClips(string[] filenames, CuriousSoundVO set)
 	{
-		string text = set.ToString().Replace("__", "/");
-		if (StoredVOSets.ContainsKey(text))
+		string setPath = set.ToString().Replace("__", "/");
+		if (StoredVOSets.ContainsKey(setPath))
 		{
-			string[] array = filenames;
-			foreach (string text2 in array)
+			foreach (string filename in filenames)
 			{
-				if (StoredVOSets[text].ContainsKey(text2))
+				if (StoredVOSets[setPath].ContainsKey(filename))
 				{
-					AudioClip audioClip = StoredVOSets[text][text2];
+					AudioClip audioClip = StoredVOSets[setPath][filename];
 					if (audioClip != null)
 					{
 						audioClip.UnloadAudioData();
 						Resources.UnloadAsset(audioClip);
 					}
-					StoredVOSets[text].Remove(text2);
+					StoredVOSets[setPath].Remove(filename);
 				}
 			}
-			if (StoredVOSets[text].Count <= 0)
+			if (StoredVOSets[setPath].Count <= 0)
 			{
-				StoredVOSets.Remove(text);
+				StoredVOSets.Remove(setPath);
 			}
 		}
 		Resources.UnloadUnusedAssets();
@@ -1029,23 +1021,23 @@ public class CuriousSound : MonoBehaviour
 	{
 		for (int i = 0; i < filenames.Length; i++)
 		{
-			string text = filenames[i];
-			string text2 = sets[i].ToString().Replace("__", "/");
-			if (StoredVOSets.ContainsKey(text2))
+			string filename = filenames[i];
+			string setPath = sets[i].ToString().Replace("__", "/");
+			if (StoredVOSets.ContainsKey(setPath))
 			{
-				if (StoredVOSets[text2].ContainsKey(text))
+				if (StoredVOSets[setPath].ContainsKey(filename))
 				{
-					AudioClip audioClip = StoredVOSets[text2][text];
+					AudioClip audioClip = StoredVOSets[setPath][filename];
 					if (audioClip != null)
 					{
 						audioClip.UnloadAudioData();
 						Resources.UnloadAsset(audioClip);
 					}
-					StoredVOSets[text2].Remove(text);
+					StoredVOSets[setPath].Remove(filename);
 				}
-				if (StoredVOSets[text2].Count <= 0)
+				if (StoredVOSets[setPath].Count <= 0)
 				{
-					StoredVOSets.Remove(text2);
+					StoredVOSets.Remove(setPath);
 				}
 			}
 		}
@@ -1105,12 +1097,12 @@ public class CuriousSound : MonoBehaviour
 			Log("Music Set Not Loaded: " + Settings.AudioSharedFolder);
 			return;
 		}
-		CuriousSoundMusic curiousSoundMusic = (CuriousSoundMusic)Enum.Parse(typeof(CuriousSoundMusic), Settings.AudioSharedFolder);
+		CuriousSoundMusic set = (CuriousSoundMusic)Enum.Parse(typeof(CuriousSoundMusic), Settings.AudioSharedFolder);
 		if (string.IsNullOrEmpty(filename))
 		{
 			filename = string.Empty;
 		}
-		if (CurrentMusic.filename == filename && CurrentMusic.set == curiousSoundMusic)
+		if (CurrentMusic.filename == filename && CurrentMusic.set == set)
 		{
 			if (string.IsNullOrEmpty(filename))
 			{
@@ -1118,17 +1110,17 @@ public class CuriousSound : MonoBehaviour
 			}
 			else
 			{
-				Log("No Crossfade. Already playing music: " + curiousSoundMusic.ToString() + "/" + filename);
+				Log("No Crossfade. Already playing music: " + set.ToString() + "/" + filename);
 			}
 		}
 		else
 		{
-			CurrentMusic = new CuriousSoundMusicData(filename, curiousSoundMusic);
+			CurrentMusic = new CuriousSoundMusicData(filename, set);
 			if (musicCoroutine != null)
 			{
 				StopCoroutine(musicCoroutine);
 			}
-			musicCoroutine = StartCoroutine(MusicCrossFade(filename, curiousSoundMusic, volume, fadeOutSpeed, fadeInSpeed, isLooping, loopCallback));
+			musicCoroutine = StartCoroutine(MusicCrossFade(filename, set, volume, fadeOutSpeed, fadeInSpeed, isLooping, loopCallback));
 		}
 	}
 
@@ -1635,14 +1627,14 @@ public class CuriousSound : MonoBehaviour
 
 	public CuriousSoundVOType PlayVORandom(string[] filenames, CuriousSoundVO set, float volume = 1f, float delay = 0f)
 	{
-		int num = UnityEngine.Random.Range(0, filenames.Length);
-		return PlayVO(filenames[num], set, volume, delay);
+		int index = UnityEngine.Random.Range(0, filenames.Length);
+		return PlayVO(filenames[index], set, volume, delay);
 	}
 
 	public CuriousSoundVOType PlayVORandom(string[] filenames, CuriousSoundVO[] sets, float volume = 1f, float delay = 0f)
 	{
-		int num = UnityEngine.Random.Range(0, filenames.Length);
-		return PlayVO(filenames[num], sets[num], volume, delay);
+		int index = UnityEngine.Random.Range(0, filenames.Length);
+		return PlayVO(filenames[index], sets[index], volume, delay);
 	}
 
 	public CuriousSoundVOType PlayVOChain(string[] filenames, CuriousSoundVO set, float volume = 1f, float delay = 0f)
@@ -1669,22 +1661,22 @@ public class CuriousSound : MonoBehaviour
 
 	public float GetVOChainTime(string[] filenames, CuriousSoundVO set)
 	{
-		float num = 0f;
+		float totalTime = 0f;
 		for (int i = 0; i < filenames.Length; i++)
 		{
-			num += GetVOTime(filenames[i], set);
+			totalTime += GetVOTime(filenames[i], set);
 		}
-		return num;
+		return totalTime;
 	}
 
 	public float GetVOChainTime(string[] filenames, CuriousSoundVO[] sets)
 	{
-		float num = 0f;
+		float totalTime = 0f;
 		for (int i = 0; i < filenames.Length; i++)
 		{
-			num += GetVOTime(filenames[i], sets[i]);
+			totalTime += GetVOTime(filenames[i], sets[i]);
 		}
-		return num;
+		return totalTime;
 	}
 
 	public bool IsAnyVOPlaying()
@@ -2193,13 +2185,13 @@ public class CuriousSound : MonoBehaviour
 
 	private float CalculateDecibels(float volumePercent)
 	{
-		float num = -80f;
-		float num2 = 40f * Mathf.Log10(volumePercent);
+		float minDecibels = -80f;
+		float decibels = 40f * Mathf.Log10(volumePercent);
 		if (volumePercent <= 0f)
 		{
-			num2 = num;
+			decibels = minDecibels;
 		}
-		return num2;
+		return decibels;
 	}
 
 	private float CalculateVolume(float volumeDecibels)

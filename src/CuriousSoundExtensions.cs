@@ -21,12 +21,12 @@ public static class CuriousSoundExtensions {
 	/// </summary>
 	public static string CheckFileExists(this List<string> valueList, string value) {
 		foreach(string s in valueList) {
-			string extension = s.Substring(s.LastIndexOf("/") +1);
+			string fileWithExtension = s.Substring(s.LastIndexOf("/") +1);
 			// Takes the text between the last slash and last dot, e.g. "a/b/clip.wav" gives
 			// "clip"; an entry with no dot after its slash makes the length negative and throws.
 			string tempValue = s.Substring(s.LastIndexOf("/") + 1, s.LastIndexOf(".")-1-s.LastIndexOf("/"));
 			if(tempValue == value) {
-				return extension;
+				return fileWithExtension;
 			}
 		}
 		return null;
