@@ -380,7 +380,7 @@ public class CuriousSound : MonoBehaviour
 		assetRequests++;
 		StoredMusicSets[setPath].Add(fileSplit, null);
 		AssetBundleRequest request = BundleMusic.LoadAssetAsync<AudioClip>(path);
-		yield return (object)request;
+		yield return request;
 		if (StoredMusicSets.ContainsKey(setPath))
 		{
 			StoredMusicSets[setPath][fileSplit] = request.asset as AudioClip;
@@ -393,7 +393,7 @@ public class CuriousSound : MonoBehaviour
 		assetRequests++;
 		StoredSFXSets[setPath].Add(fileSplit, null);
 		AssetBundleRequest request = BundleSFX.LoadAssetAsync<AudioClip>(path);
-		yield return (object)request;
+		yield return request;
 		if (StoredSFXSets.ContainsKey(setPath))
 		{
 			StoredSFXSets[setPath][fileSplit] = request.asset as AudioClip;
@@ -406,7 +406,7 @@ public class CuriousSound : MonoBehaviour
 		assetRequests++;
 		StoredVOSets[setPath].Add(fileSplit, null);
 		AssetBundleRequest request = BundleVO.LoadAssetAsync<AudioClip>(path);
-		yield return (object)request;
+		yield return request;
 		if (StoredVOSets.ContainsKey(setPath))
 		{
 			StoredVOSets[setPath][fileSplit] = request.asset as AudioClip;
@@ -1166,7 +1166,7 @@ public class CuriousSound : MonoBehaviour
 		PlayMusic(filename, set, 0f, isLooping);
 		if (!isLooping && loopCallback != null)
 		{
-			OnMusicComplete = (Action)Delegate.Combine(OnMusicComplete, loopCallback);
+			OnMusicComplete += loopCallback;
 		}
 		while (MusicSource.volume < volume)
 		{
@@ -1289,8 +1289,7 @@ public class CuriousSound : MonoBehaviour
 		SFXSource.volume = volume;
 		SFXSource.pitch = pitch;
 		SFXSource.PlayDelayed(delay);
-		CuriousSoundSFXType result = new CuriousSoundSFXType(this);
-		return result;
+		return new CuriousSoundSFXType(this);
 	}
 
 	public bool IsSoundPlaying(string filename)
@@ -1588,8 +1587,7 @@ public class CuriousSound : MonoBehaviour
 		VOSource.clip = StoredVOSets[text][filename];
 		VOSource.volume = volume;
 		VOSource.PlayDelayed(delay);
-		CuriousSoundVOType result = new CuriousSoundVOType(this);
-		return result;
+		return new CuriousSoundVOType(this);
 	}
 
 	public void FadeVO()
@@ -1941,13 +1939,13 @@ public class CuriousSound : MonoBehaviour
 			{
 				totalDownloads++;
 			}
-			float percentChunk = 1f / (float)totalDownloads;
+			float percentChunk = 1f / totalDownloads;
 			if (Settings.UseLocalizedMusic && !streamingMusicFound && !persistantMusicFound)
 			{
 				WWW request = new WWW(musicURL);
 				while (!request.isDone)
 				{
-					float progress = (float)currDownload * percentChunk + request.progress * percentChunk;
+					float progress = currDownload * percentChunk + request.progress * percentChunk;
 					if (this.OnAssetBundleProgress != null)
 					{
 						this.OnAssetBundleProgress(progress);
@@ -1979,7 +1977,7 @@ public class CuriousSound : MonoBehaviour
 				WWW request = new WWW(sfxURL);
 				while (!request.isDone)
 				{
-					float progress = (float)currDownload * percentChunk + request.progress * percentChunk;
+					float progress = currDownload * percentChunk + request.progress * percentChunk;
 					if (this.OnAssetBundleProgress != null)
 					{
 						this.OnAssetBundleProgress(progress);
@@ -2011,7 +2009,7 @@ public class CuriousSound : MonoBehaviour
 				WWW request = new WWW(voURL);
 				while (!request.isDone)
 				{
-					float progress = (float)currDownload * percentChunk + request.progress * percentChunk;
+					float progress = currDownload * percentChunk + request.progress * percentChunk;
 					if (this.OnAssetBundleProgress != null)
 					{
 						this.OnAssetBundleProgress(progress);
