@@ -267,8 +267,8 @@ public class PersistantUI : MonoBehaviour
         Destroy(gameObject, totalDuration);
 
         // set color
-        var gradient = ps.main;
-        gradient.startColor = CuriousUtilities.GetRGBColor(35, 35, 35, 1);
+        var main = ps.main;
+        main.startColor = CuriousUtilities.GetRGBColor(35, 35, 35, 1);
     }
 
     #endregion
@@ -383,10 +383,10 @@ public class PersistantUI : MonoBehaviour
     private void AnimateKeys(float animTime, int added)
     {
         var initialKeys = int.Parse(keyText.text);
-        var endDrops = initialKeys + added;
+        var endKeys = initialKeys + added;
 
         var txt = keyText;
-        queueTweens.Add(DOTween.To(() => initialKeys, x => initialKeys = x, endDrops, animTime).SetEase(Ease.InOutSine).OnUpdate(
+        queueTweens.Add(DOTween.To(() => initialKeys, x => initialKeys = x, endKeys, animTime).SetEase(Ease.InOutSine).OnUpdate(
             () =>
             {
                 UpdateText(txt, initialKeys);
@@ -396,10 +396,10 @@ public class PersistantUI : MonoBehaviour
     private void UpdateAnimateKeys()
     {
         var initialKeys = int.Parse(keyText.text);
-        var endDrops = SaveManager.Keys;
+        var endKeys = SaveManager.Keys;
 
         var txt = keyText;
-        queueTweens.Add(DOTween.To(() => initialKeys, x => initialKeys = x, endDrops, 0.25f).SetEase(Ease.InOutSine).OnUpdate(
+        queueTweens.Add(DOTween.To(() => initialKeys, x => initialKeys = x, endKeys, 0.25f).SetEase(Ease.InOutSine).OnUpdate(
             () =>
             {
                 UpdateText(txt, initialKeys);
