@@ -353,7 +353,7 @@ public class CuriousMoreApps : MonoBehaviour
       if (child["name"].Value == CuriousMoreApps_Init.instance.Settings.CurrentGameName) continue;
       if (CuriousMoreApps_Init.instance.ImageDownloads.ContainsKey(child["name"].Value) == false) continue;
 
-      GameObject card = (GameObject)Instantiate(CardPrefab);
+      GameObject card = Instantiate(CardPrefab);
       card.name = "Card";
       card.transform.SetParent(Content.transform);
       // Each new card goes before the earlier ones, so child order in Content is the reverse of
@@ -643,13 +643,13 @@ public class CuriousMoreApps : MonoBehaviour
       // Scale drops by 0.0001 per unit from the centre and is clamped to [1, cardCenterScale].
       // With 1.12, a card reaches 1 at 1200 units. Once tweens end, this replaces the cardScale
       // set in SetupCards.
-      float matPos2 = Mathf.Abs(rect.localPosition.x) * .0001f;
-      float matClamp2 = Mathf.Clamp(cardCenterScale - matPos2, 1f, cardCenterScale);
+      float scalePos = Mathf.Abs(rect.localPosition.x) * .0001f;
+      float scaleClamp = Mathf.Clamp(cardCenterScale - scalePos, 1f, cardCenterScale);
       if (doesCenterScale)
       {
         if (!DOTween.IsTweening(child))
         {
-          rect.localScale = Vector3.one * matClamp2;
+          rect.localScale = Vector3.one * scaleClamp;
         }
       }
     }

@@ -184,14 +184,14 @@ public class CuriousMoreApps_Init : MonoBehaviour
     // Only ratios above 1 use landscape; a square screen gets portrait.
     if (ar > 1f)
     {
-      GameObject clone = (GameObject)Instantiate(LandscapePrefab);
+      GameObject clone = Instantiate(LandscapePrefab);
       clone.name = "CuriousMoreApps_Landscape";
       clone.transform.SetParent(transform);
       clone.transform.position = Vector3.zero;
     }
     else
     {
-      GameObject clone = (GameObject)Instantiate(PortraitPrefab);
+      GameObject clone = Instantiate(PortraitPrefab);
       clone.name = "CuriousMoreApps_Portrait";
       clone.transform.SetParent(transform);
       clone.transform.position = Vector3.zero;
