@@ -33,7 +33,7 @@ public class TabManager : MonoBehaviour {
   private List<Transform> TabItems = new List<Transform>();
   private GameObject currentTab;
   private GameObject currentTabBG;
-  private int CurrentTab;
+  private int currentTabIndex;
 
   private float scrollerStart;
   private bool didScroll;
@@ -47,10 +47,10 @@ public class TabManager : MonoBehaviour {
 
   // Use this for initialization
   void Start () {
-    CurrentTab = SaveManager.SavedTab;
+    currentTabIndex = SaveManager.SavedTab;
 
     CreateTabs();
-    LoadTab(CurrentTab, true);
+    LoadTab(currentTabIndex, true);
   }
 
   void OnEnable() {
@@ -85,10 +85,10 @@ public class TabManager : MonoBehaviour {
   }
 
   float MeasureItem(Text txt) {
-    float size1 = 65.0f;
-    float size2 = CuriousUtilities.CalculateLengthOfMessage(txt, txt.text);
+    float padding = 65.0f;
+    float textLength = CuriousUtilities.CalculateLengthOfMessage(txt, txt.text);
 
-    return size1 + size2;
+    return padding + textLength;
   }
 
   void CreateTabs() {
@@ -102,11 +102,11 @@ public class TabManager : MonoBehaviour {
 
       // update texts
       Text txt = item.transform.Find("Text").GetComponent<Text>();
-      txt.text = CuriousLocalization.GetLocalizedString("play/" + (Tabs[i] + "").ToLower(), -1).ToUpper();
+      txt.text = CuriousLocalization.GetLocalizedString("play/" + Tabs[i].ToLower(), -1).ToUpper();
 
       // update icons
       tk2dSprite icon = item.transform.Find("Icon").GetComponent<tk2dSprite>();
-      icon.SetSprite((Tabs[i] + "").ToLower().Replace(" ", string.Empty) + "-icon");
+      icon.SetSprite(Tabs[i].ToLower().Replace(" ", string.Empty) + "-icon");
 
       // update alert icons
       Transform alert = item.transform.Find("Alert");
@@ -201,10 +201,10 @@ public class TabManager : MonoBehaviour {
       }
     }
 
-    if(CurrentTab != value) {
-      CurrentTab = value;
+    if(currentTabIndex != value) {
+      currentTabIndex = value;
 
-      LoadTab(CurrentTab);
+      LoadTab(currentTabIndex);
     } else {
       // Tapping the tab that is already open only reopens the search window, and only when the
       // page is a search page.
@@ -214,7 +214,7 @@ public class TabManager : MonoBehaviour {
   }
 
   public void ReloadTab() {
-    LoadTab(CurrentTab, true, true);
+    LoadTab(currentTabIndex, true, true);
   }
 
   void LoadTab(int value, bool instant = false, bool reload = false) {
@@ -323,16 +323,16 @@ public class TabManager : MonoBehaviour {
       } else {
         // Copy of the loop index captured by the OnComplete closure so FinishTab receives this
         // tab's index.
-        int loading = i;
+        int tabIndex = i;
 
-        TransitionBG(loading, 0.5f);
+        TransitionBG(tabIndex, 0.5f);
 
         DOTween.To(() => {
           return TabScroller.Value;
         }, x => {
           TabScroller.Value = x;
         }, new_value, 0.5f).SetEase(Ease.InQuint).OnComplete(delegate() {
-          FinishTab(loading);
+          FinishTab(tabIndex);
         });
 
         DOTween.To(() => {
@@ -374,10 +374,10 @@ public class TabManager : MonoBehaviour {
     // Cleared before the new page is built, releasing the guard set in LoadTab.
     isLoading = false;
 
-    string name = Tabs[value];
-    switch(name) {
+    string tabName = Tabs[value];
+    switch(tabName) {
       case "Missions":
-        currentTab = (GameObject)Instantiate(MissionManagerPrefab);
+        currentTab = Instantiate(MissionManagerPrefab);
         currentTab.name = "Mission Manager";
         currentTab.transform.SetParent(PrefabAnchor);
         // New pages are placed at y -450 and z 15; the mission background goes behind them at z
@@ -386,7 +386,7 @@ public class TabManager : MonoBehaviour {
         currentTab.GetComponent<MissionUIManager>().manager = this;
 
         if(currentTabBG == null) {
-          currentTabBG = (GameObject)Instantiate(MissionBGPrefab);
+          currentTabBG = Instantiate(MissionBGPrefab);
           currentTabBG.name = "Mission BG";
           currentTabBG.transform.SetParent(PrefabAnchor);
           currentTabBG.transform.localPosition = new Vector3(0, -450.0f, 20);
@@ -398,20 +398,20 @@ public class TabManager : MonoBehaviour {
       case "History":
       case "Liked":
       case "Shared":
-        currentTab = (GameObject)Instantiate(UploadManagerPrefab);
+        currentTab = Instantiate(UploadManagerPrefab);
         currentTab.name = "Upload Manager"; 
         currentTab.transform.SetParent(PrefabAnchor);
         currentTab.transform.localPosition = new Vector3(0, -450.0f, 15);
         currentTab.GetComponent<UploadManager>().manager = this;
-        currentTab.GetComponent<UploadManager>().type = name;
+        currentTab.GetComponent<UploadManager>().type = tabName;
         break;
       case "Search":
-        currentTab = (GameObject)Instantiate(SearchManagerPrefab);
+        currentTab = Instantiate(SearchManagerPrefab);
         currentTab.name = "Search Manager";
         currentTab.transform.SetParent(PrefabAnchor);
         currentTab.transform.localPosition = new Vector3(0, -450.0f, 15);
         currentTab.GetComponent<UploadManager>().manager = this;
-        currentTab.GetComponent<UploadManager>().type = name;
+        currentTab.GetComponent<UploadManager>().type = tabName;
         break;
     }
   }
@@ -423,9 +423,9 @@ public class TabManager : MonoBehaviour {
     }
 
     // Search is taken to be the last entry in Tabs.
-    if(CurrentTab != Tabs.Length - 1) {
-      CurrentTab = Tabs.Length - 1;
-      LoadTab(CurrentTab);
+    if(currentTabIndex != Tabs.Length - 1) {
+      currentTabIndex = Tabs.Length - 1;
+      LoadTab(currentTabIndex);
     } else {
       if(currentTab != null && currentTab.GetComponent<SearchManager>())
         currentTab.GetComponent<SearchManager>().LoadWindow();
@@ -459,14 +459,14 @@ public class TabManager : MonoBehaviour {
       return;
     }
 
-    CurrentTab++;
+    currentTabIndex++;
 
     // Swipes clamp at both ends without reloading; the counter is restored so it never leaves the
     // valid range.
-    if(CurrentTab > (Tabs.Length - 1)) {
-      CurrentTab = (Tabs.Length - 1);
+    if(currentTabIndex > (Tabs.Length - 1)) {
+      currentTabIndex = (Tabs.Length - 1);
     } else {
-      LoadTab(CurrentTab);
+      LoadTab(currentTabIndex);
     }
   }
 
@@ -495,12 +495,12 @@ public class TabManager : MonoBehaviour {
       return;
     }
 
-    CurrentTab--;
+    currentTabIndex--;
 
-    if(CurrentTab < 0) {
-      CurrentTab = 0;
+    if(currentTabIndex < 0) {
+      currentTabIndex = 0;
     } else {
-      LoadTab(CurrentTab);
+      LoadTab(currentTabIndex);
     }
   }
 
@@ -520,8 +520,8 @@ public class TabManager : MonoBehaviour {
 
     // Alpha and scale grow linearly to 1 at -200; the spin per frame reaches its 4-degree maximum
     // at the cap (clamp limit 5 is not reached).
-    float scaleY = Mathf.Clamp(posY / -200.0f, 0.0f, 1.0f);
-    RefreshIcon.color = CuriousUtilities.SetAlpha(RefreshIcon.color, scaleY);
+    float alpha = Mathf.Clamp(posY / -200.0f, 0.0f, 1.0f);
+    RefreshIcon.color = CuriousUtilities.SetAlpha(RefreshIcon.color, alpha);
 
     float rotateZ = Mathf.Clamp(posY / -50f, 0.0f, 5.0f);
     RefreshIcon.transform.Rotate(0.0f, 0.0f, -rotateZ);
