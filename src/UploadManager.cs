@@ -288,23 +288,23 @@ public class UploadManager : MonoBehaviour {
 		}
 		isLoading = true;
 
-		int load2 = 0;
+		int loadCount = 0;
 		while (totalLoaded < files.Count) {
-			load2++;
+			loadCount++;
 			totalLoaded++;
 		}
 
-		if (load2 > 0) {
+		if (loadCount > 0) {
 			infoTween.Kill();
 			infoTween = InfoText.DOFade(0f, 0.25f).SetEase(Ease.OutCubic);
 
-			for (int i = totalLoaded - load2; i < totalLoaded; i++) {
-				GameObject card = Instantiate(LevelItemPrefab) as GameObject;
+			for (int i = totalLoaded - loadCount; i < totalLoaded; i++) {
+				GameObject card = Instantiate(LevelItemPrefab);
 				card.name = "Level Item";
 				card.transform.SetParent(Content);
 				card.transform.localPosition = new Vector3(startX + offsetX * col, startY - offsetY * row, 0f);
 				card.transform.localScale = Vector3.zero;
-				card.transform.DOScale(Vector3.one * 0.5f, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.25f + 0.1f * (i - (totalLoaded - load2)));
+				card.transform.DOScale(Vector3.one * 0.5f, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.25f + 0.1f * (i - (totalLoaded - loadCount)));
 				card.GetComponent<tk2dUIItem>().OnReleaseUIItem += HandleRelease;
 				card.transform.Find("Card/CloseButton").GetComponent<tk2dUIItem>().OnReleaseUIItem += HandleClose;
 
@@ -314,12 +314,12 @@ public class UploadManager : MonoBehaviour {
 				cardLevel.SetOnlineData(files[i]);
 
 				if (type == "Shared") {
-					GameObject share = Instantiate(SharedItemPrefab) as GameObject;
+					GameObject share = Instantiate(SharedItemPrefab);
 					share.name = "Share Item";
 					share.transform.SetParent(Content);
 					share.transform.localPosition = card.transform.localPosition + new Vector3(-206f, 545f, -5f);
 					share.transform.localScale = Vector3.zero;
-					share.transform.DOScale(Vector3.one, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.4f + 0.1f * (i - (totalLoaded - load2)));
+					share.transform.DOScale(Vector3.one, 0.25f).SetEase(Ease.OutCubic).SetDelay(0.4f + 0.1f * (i - (totalLoaded - loadCount)));
 
 					UpdateShareAlert(share.transform, files[i].shareNew);
 
@@ -346,20 +346,20 @@ public class UploadManager : MonoBehaviour {
 	}
 
 	void UpdateShareAlert (Transform share, bool isNew) {
-		tk2dSprite case1 = share.GetComponent<tk2dSprite>();
-		tk2dSprite case2 = share.Find("Icon").GetComponent<tk2dSprite>();
-		tk2dSprite case3 = share.Find("Icon/Alert").GetComponent<tk2dSprite>();
+		tk2dSprite background = share.GetComponent<tk2dSprite>();
+		tk2dSprite icon = share.Find("Icon").GetComponent<tk2dSprite>();
+		tk2dSprite alert = share.Find("Icon/Alert").GetComponent<tk2dSprite>();
 
 		if (isNew) {
-			case1.GetComponent<TintObject>().enabled = true;
-			case1.GetComponent<TintObject>().Tint();
-			case3.gameObject.SetActive(true);
-			case2.SetSprite("share-alert-circle");
+			background.GetComponent<TintObject>().enabled = true;
+			background.GetComponent<TintObject>().Tint();
+			alert.gameObject.SetActive(true);
+			icon.SetSprite("share-alert-circle");
 		} else {
-			case1.GetComponent<TintObject>().enabled = false;
-			case1.color = CuriousUtilities.GetRGBColor(113f, 113f, 113f, 1f);
-			case3.gameObject.SetActive(false);
-			case2.SetSprite("share-old");
+			background.GetComponent<TintObject>().enabled = false;
+			background.color = CuriousUtilities.GetRGBColor(113f, 113f, 113f, 1f);
+			alert.gameObject.SetActive(false);
+			icon.SetSprite("share-old");
 		}
 	}
 
@@ -449,13 +449,13 @@ public class UploadManager : MonoBehaviour {
 			UpdateShareAlert(c.shareItem, false);
 		}
 
-		foreach (Transform i in Content) {
-			if (i != t) {
-				Vector3 direction = i.position - t.position;
-				Debug.DrawRay(i.position, direction, Color.red, 5f);
+		foreach (Transform other in Content) {
+			if (other != t) {
+				Vector3 direction = other.position - t.position;
+				Debug.DrawRay(other.position, direction, Color.red, 5f);
 				direction.Normalize();
 
-				i.DOMove(direction *3500f, 0.25f).SetEase(Ease.OutSine).SetRelative(true);
+				other.DOMove(direction *3500f, 0.25f).SetEase(Ease.OutSine).SetRelative(true);
 			}
 		}
 
