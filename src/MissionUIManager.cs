@@ -152,7 +152,7 @@ public class MissionUIManager : MonoBehaviour {
 
 		foreach (JSONNode node in json.Childs) {
 
-			float percent = (float)node["current"].AsInt / (float)node["required"].AsInt;
+			float percent = (float)node["current"].AsInt / node["required"].AsInt;
 
 			if (percent >= 1f) {
 				completeMissions += 1;
@@ -188,7 +188,7 @@ public class MissionUIManager : MonoBehaviour {
 
 		if (completeMissions > 0) {
 			if (!missionObjects.ContainsKey("CompleteMissionHeader")) {
-				GameObject obj = Instantiate(MissionHeaderPrefab) as GameObject;
+				GameObject obj = Instantiate(MissionHeaderPrefab);
 				obj.name = "CompleteMissionHeader";
 				obj.transform.SetParent(scrollArea.contentContainer.transform);
 				obj.transform.localPosition = new Vector3(-700f, yOffset, 0f);
@@ -211,7 +211,7 @@ public class MissionUIManager : MonoBehaviour {
 
 		foreach (JSONNode node in json.Childs) {
 
-			float percent = (float)node["current"].AsInt / (float)node["required"].AsInt;
+			float percent = (float)node["current"].AsInt / node["required"].AsInt;
 
 			if (percent < 1f) {
 				continue;
@@ -222,7 +222,7 @@ public class MissionUIManager : MonoBehaviour {
 			}
 
 			if (!missionObjects.ContainsKey("MissionItem" + node["id"].AsInt)) {
-				GameObject obj = Instantiate(MissionItemPrefab) as GameObject;
+				GameObject obj = Instantiate(MissionItemPrefab);
 				// The cache key uses the server id while the GameObject name uses the section
 				// index; the tutorial looks rows up by name.
 				obj.name = "CompleteMissionItem" + i;
@@ -279,7 +279,7 @@ public class MissionUIManager : MonoBehaviour {
 				yOffset += beforeHeaderOffset;
 			}
 			if (!missionObjects.ContainsKey("IncompleteMissionHeader")) {
-				GameObject obj = Instantiate(MissionHeaderPrefab) as GameObject;
+				GameObject obj = Instantiate(MissionHeaderPrefab);
 				obj.name = "IncompleteMissionHeader";
 				obj.transform.SetParent(scrollArea.contentContainer.transform);
 				obj.transform.localPosition = new Vector3(-700f, yOffset, 0f);
@@ -304,7 +304,7 @@ public class MissionUIManager : MonoBehaviour {
 
 		foreach (JSONNode node in json.Childs) {
 
-			float percent = (float)node["current"].AsInt / (float)node["required"].AsInt;
+			float percent = (float)node["current"].AsInt / node["required"].AsInt;
 
 			if (percent >= 1f) {
 				continue;
@@ -315,7 +315,7 @@ public class MissionUIManager : MonoBehaviour {
 			}
 
 			if (!missionObjects.ContainsKey("MissionItem" + node["id"].AsInt)) {
-				GameObject obj = Instantiate(MissionItemPrefab) as GameObject;
+				GameObject obj = Instantiate(MissionItemPrefab);
 				obj.name = "MissionItem" + i;
 				obj.transform.SetParent(scrollArea.contentContainer.transform);
 				obj.transform.localPosition = new Vector3(0f, yOffset, 0f);
