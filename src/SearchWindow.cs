@@ -82,11 +82,11 @@ public class SearchWindow : MonoBehaviour
 		// The background fades from transparent up to the alpha set on the prefab.
 		bgTween = DOTween.ToAlpha(() => bgSprite.color, x => bgSprite.color = x, targetAlpha, duration).SetEase(Ease.OutCubic);
 
-		var bg = this.transform.Find("Content");
-		DOTween.Kill(bg);
-		bg.SetLocalPosX(2048f);
+		var content = this.transform.Find("Content");
+		DOTween.Kill(content);
+		content.SetLocalPosX(2048f);
 		// Content slides in from x = 2048 after half the fade duration.
-		bg.DOLocalMoveX(0, duration).SetEase(Ease.OutCubic).SetDelay(duration * 0.5f);
+		content.DOLocalMoveX(0, duration).SetEase(Ease.OutCubic).SetDelay(duration * 0.5f);
 	}
 
 	public void Hide()
@@ -101,9 +101,9 @@ public class SearchWindow : MonoBehaviour
 		// DestroySelf runs only when the delayed fade completes, after the content has slid away.
 		bgTween = DOTween.ToAlpha(() => bgSprite.color, x => bgSprite.color = x, 0f, duration).SetEase(Ease.OutCubic).SetDelay(duration * 0.5f).OnComplete(() => DestroySelf());
 
-		var bg = this.transform.Find("Content");
-		DOTween.Kill(bg);
-		bg.DOLocalMoveX(2048f, duration).SetEase(Ease.OutCubic);
+		var content = this.transform.Find("Content");
+		DOTween.Kill(content);
+		content.DOLocalMoveX(2048f, duration).SetEase(Ease.OutCubic);
 	}
 
 	void DestroySelf()
@@ -231,18 +231,18 @@ public class SearchWindow : MonoBehaviour
 			Vector2 pos = Camera.main.ScreenToWorldPoint(this.downItem.Touch.position);
 			// The slider follows the finger's world x offset from where the drag began, then is
 			// clamped between the two bars.
-			float posY = this.sliderStartPosX + (pos.x - this.startPos.x);
+			float posX = this.sliderStartPosX + (pos.x - this.startPos.x);
 
-			if (posY <= this.leftBar.localPosition.x)
+			if (posX <= this.leftBar.localPosition.x)
 			{
-				posY = this.leftBar.localPosition.x;
+				posX = this.leftBar.localPosition.x;
 			}
-			if (posY >= this.rightBar.localPosition.x)
+			if (posX >= this.rightBar.localPosition.x)
 			{
-				posY = this.rightBar.localPosition.x;
+				posX = this.rightBar.localPosition.x;
 			}
 
-			this.slider.transform.SetLocalPosX(posY);
+			this.slider.transform.SetLocalPosX(posX);
 		}
 
 		// Runs every frame so the label stays in step with the slider.
