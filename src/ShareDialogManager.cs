@@ -701,8 +701,8 @@ public class ShareDialogManager : MonoBehaviour
 	void HandleShare()
 	{
 		//collect all activated usernames
-		List<string> users = new List<string>();
-		foreach(ShareUserData user in this.users)
+		List<string> usernames = new List<string>();
+		foreach(ShareUserData user in users)
 		{
 			if(user.isActive == true)
 			{
@@ -713,13 +713,13 @@ public class ShareDialogManager : MonoBehaviour
 				DOTween.Kill(icon.transform);
 				icon.transform.DOLocalRotate(new Vector3(0f, 0f, -360f), 0.5f, RotateMode.LocalAxisAdd).SetLoops(-1).SetEase(Ease.Linear);
 
-				users.Add(user.user);
+				usernames.Add(user.user);
 			}
 		}
 
 		// With nothing selected, nothing is sent and the button stays as it is, though the
 		// spinners have already started on no rows.
-		if(users.Count <= 0)
+		if(usernames.Count <= 0)
 			return;
 
 		tk2dUIManager.Instance.InputEnabled = false;
@@ -738,7 +738,7 @@ public class ShareDialogManager : MonoBehaviour
 		NetworkManager.instance.OnShareSuccess += HandleShareSuccess;
 		NetworkManager.instance.OnShareFailed += HandleShareFailed;
 
-		NetworkManager.instance.StartCoroutine(NetworkManager.instance.ShareLevel(shareid, users));
+		NetworkManager.instance.StartCoroutine(NetworkManager.instance.ShareLevel(shareid, usernames));
 	}
 
 	void HandleShareSuccess(JSONNode response)
@@ -849,13 +849,13 @@ public class ShareDialogManager : MonoBehaviour
 	{
 		// Every remaining row is saved as a friend, whether or not it was selected or the send to
 		// it failed.
-		List<string> users = new List<string>();
-		foreach(ShareUserData user in this.users)
+		List<string> usernames = new List<string>();
+		foreach(ShareUserData user in users)
 		{
-			users.Add(user.user);
+			usernames.Add(user.user);
 		}
 
-		SaveManager.UpdateFriends(users);
+		SaveManager.UpdateFriends(usernames);
 		SaveManager.SaveGame();
 	}
 
