@@ -492,9 +492,9 @@ public class LevelItem : CardBase
 		if (levelData.plays >= 1000) 
 		{
 			// 1500 plays shows as "1.5k". Anything under 1000 shows in full.
-			float num = levelData.plays / 1000f;
+			float thousands = levelData.plays / 1000f;
 			
-			cardTop.Find ("Plays/Text").GetComponent<Text> ().text = num.ToString ("0.0") + "k";
+			cardTop.Find ("Plays/Text").GetComponent<Text> ().text = thousands.ToString ("0.0") + "k";
 		} 
 		else 
 		{
@@ -509,9 +509,9 @@ public class LevelItem : CardBase
 		
 		if (levelData.likes >= 1000) 
 		{
-			float num = levelData.likes / 1000f;
+			float thousands = levelData.likes / 1000f;
 			
-			cardTop.Find ("Liked/Text").GetComponent<Text> ().text = num.ToString ("0.0") + "k";
+			cardTop.Find ("Liked/Text").GetComponent<Text> ().text = thousands.ToString ("0.0") + "k";
 		} 
 		else 
 		{

@@ -54,16 +54,16 @@ public class MakeManager : MonoBehaviour {
 		List<JSONNode> levels = new List<JSONNode>();
 		foreach (var file in fileInfo) {
 			if(file.Name.Contains(".json")) {
-				JSONNode t = JSONNode.LoadFromFile(path + "/" + file.Name);
-				levels.Add(t);
+				JSONNode level = JSONNode.LoadFromFile(path + "/" + file.Name);
+				levels.Add(level);
 			}
 		}
 		// Saved levels are ordered newest first by their stored time. The file list then holds
 		// only level names, in that order.
 		levels = levels.OrderByDescending(x => x["time"].AsInt).ToList();
 		files = new List<string>();
-		foreach(JSONNode obj in levels) {
-			files.Add(obj["name"].Value);
+		foreach(JSONNode level in levels) {
+			files.Add(level["name"].Value);
 		}
 		LoadNext();
 		if(!SaveManager.CheckTutorialSeen("make-intro")) {
