@@ -547,23 +547,23 @@ public class Painter : MonoBehaviour
     /// </summary>
     bool FindAdjacent(int currX, int currY, int dx, int dy)
     {
-        TileData obj = GenerateLevel.instance.TileMap[currX + dx, currY + dy];
+        TileData tile = GenerateLevel.instance.TileMap[currX + dx, currY + dy];
 
-        if(obj.obj.name == "Wall" || obj.obj.name == "Laser")
+        if(tile.obj.name == "Wall" || tile.obj.name == "Laser")
         {
             return true;
         }
-        else if (obj.obj.name == "BlockerDown" || obj.obj.name == "BlockerUp" || obj.obj.name == "BlockerUpDown" || obj.obj.name == "Seesaw")
+        else if (tile.obj.name == "BlockerDown" || tile.obj.name == "BlockerUp" || tile.obj.name == "BlockerUpDown" || tile.obj.name == "Seesaw")
         {
-            Blocker b = obj.obj.GetComponent<Blocker>();
+            Blocker b = tile.obj.GetComponent<Blocker>();
 
             if (b.isEnabled)
                 return true;
         }
 
-        else if(obj.obj.name == "Rebound")
+        else if(tile.obj.name == "Rebound")
         {
-            Rebound rebound = obj.obj.GetComponent<Rebound>();
+            Rebound rebound = tile.obj.GetComponent<Rebound>();
 
             // A rebound blocks when entered from a side it does not turn. Moving right (dx=1)
             // enters through its "Left" face.
@@ -576,9 +576,9 @@ public class Painter : MonoBehaviour
             if (dy == -1 && rebound.Directions.ContainsKey("Up"))
                 return true;
         }
-        else if (obj.obj.name == "FlipFlop")
+        else if (tile.obj.name == "FlipFlop")
         {
-            FlipFlop flipflop = obj.obj.GetComponent<FlipFlop>();
+            FlipFlop flipflop = tile.obj.GetComponent<FlipFlop>();
 
             if (flipflop.isEnabled)
             {
@@ -714,7 +714,7 @@ public class Painter : MonoBehaviour
 
         Vector3 prevVector = transform.position;
 
-        bool useGrid = false;
+        bool skipPaintGrate = false;
 
         GameObject prevFlopObj = null;
 
@@ -757,7 +757,7 @@ public class Painter : MonoBehaviour
 
                     doBreak = true;
                     // Merging ends the move, so the paint-grate check at the end is skipped.
-                    useGrid = true;
+                    skipPaintGrate = true;
                     break;
                 }
             }
@@ -1157,37 +1157,37 @@ public class Painter : MonoBehaviour
             if (passFlipFlop)
             {
                 // PASS ONWARDS check if Blop can travel through
-                bool blockFlop = true;
+                bool isFlipFlopOut = true;
                 TileData nextData = GenerateLevel.instance.TileMap[x + (i * dX), y + (i * dY)];
 
                 if (nextData.obj.name == "Wall")
                 {
-                    blockFlop = false;
+                    isFlipFlopOut = false;
                 }
                 else if (nextData.obj.name == "BlockerDown" || nextData.obj.name == "BlockerUp" || nextData.obj.name == "BlockerUpDown" || nextData.obj.name == "Seesaw")
                 {
                     Blocker b = nextData.obj.GetComponent<Blocker>();
 
                     if (b.isEnabled)
-                        blockFlop = false;
+                        isFlipFlopOut = false;
                 }
                 else if (nextData.obj.name == "Rebound")
                 {
                     Rebound rebound = nextData.obj.GetComponent<Rebound>();
 
                     if (!rebound.Directions.ContainsKey(direction))
-                        blockFlop = false;
+                        isFlipFlopOut = false;
                 }
                 else if (nextData.obj.name == "FlipFlop")
                 {
                     FlipFlop flipflop = nextData.obj.GetComponent<FlipFlop>();
 
                     if (flipflop.currDirection != direction)
-                        blockFlop = false;
+                        isFlipFlopOut = false;
                 }
                 else if (nextData.obj.name == "Laser")
                 {
-                    blockFlop = false;
+                    isFlipFlopOut = false;
                 }
 
                 // Check for Painters
@@ -1198,7 +1198,7 @@ public class Painter : MonoBehaviour
 
                     if (painter.x == nextData.x && painter.y == nextData.y)
                     {
-                        blockFlop = false;
+                        isFlipFlopOut = false;
                         break;
                     }
                 }
@@ -1211,7 +1211,7 @@ public class Painter : MonoBehaviour
 
                     if (p.x == nextData.x && p.y == nextData.y)
                     {
-                        blockFlop = false;
+                        isFlipFlopOut = false;
                         break;
                     }
                 }
@@ -1224,12 +1224,12 @@ public class Painter : MonoBehaviour
 
                     if (p.x == nextData.x && p.y == nextData.y)
                     {
-                        blockFlop = false;
+                        isFlipFlopOut = false;
                         break;
                     }
                 }
 
-                if(blockFlop)
+                if(isFlipFlopOut)
                 {
                     moveSeq.AppendCallback(() => CollideFlipFlopOut(data.obj, direction));
                 }
@@ -1245,7 +1245,7 @@ public class Painter : MonoBehaviour
 
         // Every move except a merge ends with a paint-grate check on the final tile, so a blob
         // that stops on a grate takes its colour.
-        if (!useGrid)
+        if (!skipPaintGrate)
             moveSeq.AppendCallback(() => CollidePaintGrate());
 
         moveSeq.Play();
@@ -1492,9 +1492,9 @@ public class Painter : MonoBehaviour
         Rebound rebound = obj.GetComponent<Rebound>();
 
         // Pitch rises by 0.2 per consecutive rebound, capped at 1.5: 0.7, 0.9, 1.1, 1.3, 1.5.
-        float speed = Mathf.Clamp(0.7f + (MobiusReboundCount * 0.2f), 0f, 1.5f);
+        float pitch = Mathf.Clamp(0.7f + (MobiusReboundCount * 0.2f), 0f, 1.5f);
 
-        CuriousSound.instance.PlaySound("blop-corner", CuriousSoundSFX.Game, 1, speed);
+        CuriousSound.instance.PlaySound("blop-corner", CuriousSoundSFX.Game, 1, pitch);
 
         MobiusReboundCount++;
 
@@ -1522,9 +1522,9 @@ public class Painter : MonoBehaviour
         Boost boost = obj.GetComponent<Boost>();
 
         // Pitch rises by 0.05 per consecutive boost, from 0.8 up to a cap of 1.2.
-        float speed = Mathf.Clamp(0.8f + (MobiusBoostCount * 0.05f), 0f, 1.2f);
+        float pitch = Mathf.Clamp(0.8f + (MobiusBoostCount * 0.05f), 0f, 1.2f);
 
-        CuriousSound.instance.PlaySound("blop-boost", CuriousSoundSFX.Game, 1, speed);
+        CuriousSound.instance.PlaySound("blop-boost", CuriousSoundSFX.Game, 1, pitch);
         MobiusBoostCount++;
 
         boost.AnimateBlock(Blop.GetComponent<Renderer>().material.color);
