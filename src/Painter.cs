@@ -59,7 +59,7 @@ public class Painter : MonoBehaviour
     {
         Rotator = transform.Find("Rotator");
         Blop = Rotator.Find("Blop");
-        Blop.GetComponent<MeshFilter>().mesh = (Mesh)Instantiate(Resources.Load<Mesh>("Blop/Form/" + SaveManager.Form));
+        Blop.GetComponent<MeshFilter>().mesh = Instantiate(Resources.Load<Mesh>("Blop/Form/" + SaveManager.Form));
 
         if (SaveManager.Decal != "blank")
             Blop.GetComponent<Renderer>().material.SetTexture("_Pattern", Resources.Load<Texture>("Blop/Decal/" + SaveManager.Decal));
@@ -1429,7 +1429,7 @@ public class Painter : MonoBehaviour
 
             if (painter.x == teleportX && painter.y == teleportY && gameObject != painter.gameObject)
             {
-                CollidePainter(painter.GetComponent<Painter>());
+                CollidePainter(painter);
                 return;
             }
         }
