@@ -13,8 +13,6 @@ public class Mover : MonoBehaviour
     /// </summary>
     private float speed = 0.08f;
 
-    public Mover() { }
-
     public void Setup(int _x, int _y)
     {
         x = _x;
