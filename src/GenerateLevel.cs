@@ -329,11 +329,11 @@ public class GenerateLevel : MonoBehaviour
 
         // Exit, Tarpit, Boost, PaintGrate and Breakaway cells get no floor Grid, so their grid
         // field stays at its default.
-        if (currentTile.objectLayer != 2 &&
-            currentTile.objectLayer != 8 &&
-            currentTile.objectLayer != 11 &&
-            currentTile.objectLayer != 12 &&
-            currentTile.objectLayer != 17)
+        if (currentTile.objectLayer != SaveManager.BlockExit &&
+            currentTile.objectLayer != SaveManager.BlockTarpit &&
+            currentTile.objectLayer != SaveManager.BlockBoost &&
+            currentTile.objectLayer != SaveManager.BlockPaintGrate &&
+            currentTile.objectLayer != SaveManager.BlockBreakaway)
         {
             tileObject = Instantiate(GridPrefab) as GameObject;
             tileObject.name = "Grid";
@@ -451,7 +451,7 @@ public class GenerateLevel : MonoBehaviour
 
         switch (currentTile.objectLayer)
         {
-            case 1:
+            case SaveManager.BlockPainter:
                 //Painter
                 GameObject painter = Instantiate(PainterPrefab) as GameObject;
                 painter.name = "Painter";
@@ -461,7 +461,7 @@ public class GenerateLevel : MonoBehaviour
                 painter.GetComponent<Painter>().Setup(currentTile.x, currentTile.y, currentTile.optionsLayer);
                 Painters.Add(painter.GetComponent<Painter>());
                 break;
-            case 2:
+            case SaveManager.BlockExit:
                 //Exit
                 tileObject = Instantiate(ExitPrefab) as GameObject;
                 tileObject.name = "Exit";
@@ -473,7 +473,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.transform.Find("Paint Particle").GetComponent<Renderer>().material.color = tileObject.GetComponent<Renderer>().material.color;
                 Exits.Add(tileObject.GetComponent<Exit>());
                 break;
-            case 3:
+            case SaveManager.BlockWall:
                 //Wall
                 tileObject = Instantiate(GridPrefab) as GameObject;
                 tileObject.name = "Wall";
@@ -482,7 +482,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
 
                 break;
-            case 4:
+            case SaveManager.BlockDown:
                 //Blocker Down
                 tileObject = Instantiate(BlockerDownPrefab) as GameObject;
                 tileObject.name = "BlockerDown";
@@ -492,7 +492,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.GetComponent<Blocker>().Setup(currentTile.x, currentTile.y, false, true, 0, true);
 
                 break;
-            case 5:
+            case SaveManager.BlockUp:
                 //Blocker Up
                 tileObject = Instantiate(BlockerUpPrefab) as GameObject;
                 tileObject.name = "BlockerUp";
@@ -502,7 +502,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.GetComponent<Blocker>().Setup(currentTile.x, currentTile.y, true, false, 0, false);
 
                 break;
-            case 6:
+            case SaveManager.BlockUpDown:
                 //Blocker Up Down
                 tileObject = Instantiate(BlockerUpDownPrefab) as GameObject;
                 tileObject.name = "BlockerUpDown";
@@ -512,7 +512,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.GetComponent<Blocker>().Setup(currentTile.x, currentTile.y, true, true, 0, true);
 
                 break;
-            case 7:
+            case SaveManager.BlockSeesaw:
                 //Seesaw
                 tileObject = Instantiate(SeesawPrefab) as GameObject;
                 tileObject.name = "Seesaw";
@@ -522,7 +522,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.GetComponent<Blocker>().Setup(currentTile.x, currentTile.y, true, true, currentTile.optionsLayer, true);
 
                 break;
-            case 8:
+            case SaveManager.BlockTarpit:
                 //Tarpit
                 tileObject = Instantiate(TarpitPrefab) as GameObject;
                 tileObject.name = "Tarpit";
@@ -534,7 +534,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.transform.Find("Paint Particle").GetComponent<Renderer>().material.color = SaveManager.GameColors[7];
 
                 break;
-            case 9:
+            case SaveManager.BlockTeleporter:
                 //Teleporter
                 tileObject = Instantiate(TeleporterPrefab) as GameObject;
                 tileObject.name = "Teleporter";
@@ -543,7 +543,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
 
                 break;
-            case 10:
+            case SaveManager.BlockRebound:
                 //Rebound
                 tileObject = Instantiate(ReboundPrefab) as GameObject;
                 tileObject.name = "Rebound";
@@ -553,7 +553,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.GetComponent<Rebound>().Setup(currentTile.optionsLayer);
 
                 break;
-            case 11:
+            case SaveManager.BlockBoost:
                 //Boost
                 tileObject = Instantiate(BoostPrefab) as GameObject;
                 tileObject.name = "Boost";
@@ -563,7 +563,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.GetComponent<Boost>().Setup(currentTile.optionsLayer);
 
                 break;
-            case 12:
+            case SaveManager.BlockPaintGrate:
                 //PaintGrate
                 tileObject = Instantiate(PaintGratePrefab) as GameObject;
                 tileObject.name = "PaintGrate";
@@ -575,7 +575,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.GetComponent<PaintGrate>().paintColor = currentTile.optionsLayer;
 
                 break;
-            case 13:
+            case SaveManager.BlockFlipFlop:
                 //FlipFlop
                 tileObject = Instantiate(FlipFlopPrefab) as GameObject;
                 tileObject.name = "FlipFlop";
@@ -585,7 +585,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.GetComponent<FlipFlop>().Setup(currentTile.optionsLayer);
 
                 break;
-            case 14:
+            case SaveManager.BlockPusher:
                 //Pusher
                 GameObject pusher = Instantiate(PusherPrefab) as GameObject;
                 pusher.name = "Pusher";
@@ -595,7 +595,7 @@ public class GenerateLevel : MonoBehaviour
                 pusher.GetComponent<Pusher>().Setup(currentTile.x, currentTile.y);
                 Pushers.Add(pusher.GetComponent<Pusher>());
                 break;
-            case 15:
+            case SaveManager.BlockPather:
                 //Pather
                 GameObject pather = Instantiate(PatherPrefab) as GameObject;
                 pather.name = "Pather";
@@ -605,7 +605,7 @@ public class GenerateLevel : MonoBehaviour
                 pather.GetComponent<Pathers>().Setup(currentTile.x, currentTile.y, currentTile.optionsLayer);
                 Pathers.Add(pather.GetComponent<Pathers>());
                 break;
-            case 16:
+            case SaveManager.BlockPatrol:
                 //Patrol
                 GameObject patrol = Instantiate(PatrolPrefab) as GameObject;
                 patrol.name = "Patrol";
@@ -615,7 +615,7 @@ public class GenerateLevel : MonoBehaviour
                 patrol.GetComponent<Pathers>().Setup(currentTile.x, currentTile.y, currentTile.optionsLayer);
                 Pathers.Add(patrol.GetComponent<Pathers>());
                 break;
-            case 17:
+            case SaveManager.BlockBreakaway:
                 //Breakaway
                 tileObject = Instantiate(BreakawayPrefab) as GameObject;
                 tileObject.name = "Breakaway";
@@ -626,7 +626,7 @@ public class GenerateLevel : MonoBehaviour
                 tileObject.transform.Find("Paint Particle").GetComponent<Renderer>().material.color = SaveManager.GameColors[7];
 
                 break;
-            case 18:
+            case SaveManager.BlockLaser:
                 //Laser
                 tileObject = Instantiate(LaserPrefab) as GameObject;
                 tileObject.name = "Laser";
