@@ -100,8 +100,7 @@ public class GenerateLevel : MonoBehaviour
         if(SaveManager.StoryPlayingLevel)
         {
             // Story mode hides the exit icon row.
-            Transform trophy = ExitContainer;
-            trophy.gameObject.SetActive(false);
+            ExitContainer.gameObject.SetActive(false);
 
             Manager.SetupStory();
             LoadLevel("level_template", 0);
@@ -296,7 +295,7 @@ public class GenerateLevel : MonoBehaviour
         foreach (Exit exit in Exits)
         {
             j1++;
-            GameObject exits = Instantiate(ExitUIPrefab) as GameObject;
+            GameObject exits = Instantiate(ExitUIPrefab);
             exits.name = "ExitUIPrefab";
             exits.transform.parent = ExitContainer;
             exits.transform.localPosition = new Vector3(j1 * w, 0, 0);
@@ -335,7 +334,7 @@ public class GenerateLevel : MonoBehaviour
             currentTile.objectLayer != SaveManager.BlockPaintGrate &&
             currentTile.objectLayer != SaveManager.BlockBreakaway)
         {
-            tileObject = Instantiate(GridPrefab) as GameObject;
+            tileObject = Instantiate(GridPrefab);
             tileObject.name = "Grid";
             tileObject.transform.parent = transform.Find("Decoration");
             tileObject.transform.localPosition = new Vector3(currentTile.x, 0, currentTile.y);
@@ -352,7 +351,7 @@ public class GenerateLevel : MonoBehaviour
         // tile.
         if (currentTile.x == 0 || currentTile.y == 0 || currentTile.x == mapWidth - 1 || currentTile.y == mapHeight - 1)
         {
-            tileObject = Instantiate(GridPrefab) as GameObject;
+            tileObject = Instantiate(GridPrefab);
             tileObject.name = "Wall";
             tileObject.transform.parent = transform.Find("Decoration");
             tileObject.transform.localPosition = new Vector3(currentTile.x, 1, currentTile.y);
@@ -363,7 +362,7 @@ public class GenerateLevel : MonoBehaviour
         // Adds one more wall column just outside the left edge.
         if (currentTile.x == 0)
         {
-            GameObject tileObject1 = Instantiate(GridPrefab) as GameObject;
+            GameObject tileObject1 = Instantiate(GridPrefab);
             tileObject1.name = "ExtraWall";
             tileObject1.transform.parent = transform.Find("Decoration");
             tileObject1.transform.localPosition = new Vector3(-1, 1, currentTile.y);
@@ -374,7 +373,7 @@ public class GenerateLevel : MonoBehaviour
         // Adds one more wall column just outside the right edge.
         if (currentTile.x == mapWidth - 1)
         {
-            GameObject tileObject1 = Instantiate(GridPrefab) as GameObject;
+            GameObject tileObject1 = Instantiate(GridPrefab);
             tileObject1.name = "ExtraWall";
             tileObject1.transform.parent = transform.Find("Decoration");
             tileObject1.transform.localPosition = new Vector3(currentTile.x + 1, 1, currentTile.y);
@@ -388,7 +387,7 @@ public class GenerateLevel : MonoBehaviour
         {
             for (int i = 1; i <= 3; i++)
             {
-                GameObject tileObject1 = Instantiate(GridPrefab) as GameObject;
+                GameObject tileObject1 = Instantiate(GridPrefab);
                 tileObject1.name = "ExtraWall";
                 tileObject1.transform.parent = transform.Find("Decoration");
                 tileObject1.transform.localPosition = new Vector3(currentTile.x, 1, currentTile.y + i);
@@ -397,7 +396,7 @@ public class GenerateLevel : MonoBehaviour
 
                 if (currentTile.x == 0)
                 {
-                    GameObject tileObject2 = Instantiate(GridPrefab) as GameObject;
+                    GameObject tileObject2 = Instantiate(GridPrefab);
                     tileObject2.name = "ExtraWall";
                     tileObject2.transform.parent = transform.Find("Decoration");
                     tileObject2.transform.localPosition = new Vector3(currentTile.x - 1, 1, currentTile.y + i);
@@ -406,7 +405,7 @@ public class GenerateLevel : MonoBehaviour
                 }
                 else if (currentTile.x == mapWidth - 1)
                 {
-                    GameObject tileObject2 = Instantiate(GridPrefab) as GameObject;
+                    GameObject tileObject2 = Instantiate(GridPrefab);
                     tileObject2.name = "ExtraWall";
                     tileObject2.transform.parent = transform.Find("Decoration");
                     tileObject2.transform.localPosition = new Vector3(currentTile.x + 1, 1, currentTile.y + i);
@@ -421,7 +420,7 @@ public class GenerateLevel : MonoBehaviour
         {
             for (int i = 1; i <= 3; i++)
             {
-                GameObject tileObject1 = Instantiate(GridPrefab) as GameObject;
+                GameObject tileObject1 = Instantiate(GridPrefab);
                 tileObject1.name = "ExtraWall";
                 tileObject1.transform.parent = transform.Find("Decoration");
                 tileObject1.transform.localPosition = new Vector3(currentTile.x, 1, currentTile.y - i);
@@ -430,7 +429,7 @@ public class GenerateLevel : MonoBehaviour
 
                 if (currentTile.x == 0)
                 {
-                    GameObject tileObject2 = Instantiate(GridPrefab) as GameObject;
+                    GameObject tileObject2 = Instantiate(GridPrefab);
                     tileObject2.name = "ExtraWall";
                     tileObject2.transform.parent = transform.Find("Decoration");
                     tileObject2.transform.localPosition = new Vector3(currentTile.x - 1, 1, currentTile.y - i);
@@ -439,7 +438,7 @@ public class GenerateLevel : MonoBehaviour
                 }
                 else if (currentTile.x == mapWidth - 1)
                 {
-                    GameObject tileObject2 = Instantiate(GridPrefab) as GameObject;
+                    GameObject tileObject2 = Instantiate(GridPrefab);
                     tileObject2.name = "ExtraWall";
                     tileObject2.transform.parent = transform.Find("Decoration");
                     tileObject2.transform.localPosition = new Vector3(currentTile.x + 1, 1, currentTile.y - i);
@@ -453,7 +452,7 @@ public class GenerateLevel : MonoBehaviour
         {
             case SaveManager.BlockPainter:
                 //Painter
-                GameObject painter = Instantiate(PainterPrefab) as GameObject;
+                GameObject painter = Instantiate(PainterPrefab);
                 painter.name = "Painter";
                 painter.transform.parent = transform.Find("Objects");
                 painter.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(painter.name), currentTile.y);
@@ -463,7 +462,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockExit:
                 //Exit
-                tileObject = Instantiate(ExitPrefab) as GameObject;
+                tileObject = Instantiate(ExitPrefab);
                 tileObject.name = "Exit";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -475,7 +474,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockWall:
                 //Wall
-                tileObject = Instantiate(GridPrefab) as GameObject;
+                tileObject = Instantiate(GridPrefab);
                 tileObject.name = "Wall";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -484,7 +483,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockDown:
                 //Blocker Down
-                tileObject = Instantiate(BlockerDownPrefab) as GameObject;
+                tileObject = Instantiate(BlockerDownPrefab);
                 tileObject.name = "BlockerDown";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -494,7 +493,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockUp:
                 //Blocker Up
-                tileObject = Instantiate(BlockerUpPrefab) as GameObject;
+                tileObject = Instantiate(BlockerUpPrefab);
                 tileObject.name = "BlockerUp";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -504,7 +503,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockUpDown:
                 //Blocker Up Down
-                tileObject = Instantiate(BlockerUpDownPrefab) as GameObject;
+                tileObject = Instantiate(BlockerUpDownPrefab);
                 tileObject.name = "BlockerUpDown";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -514,7 +513,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockSeesaw:
                 //Seesaw
-                tileObject = Instantiate(SeesawPrefab) as GameObject;
+                tileObject = Instantiate(SeesawPrefab);
                 tileObject.name = "Seesaw";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -524,7 +523,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockTarpit:
                 //Tarpit
-                tileObject = Instantiate(TarpitPrefab) as GameObject;
+                tileObject = Instantiate(TarpitPrefab);
                 tileObject.name = "Tarpit";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -536,7 +535,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockTeleporter:
                 //Teleporter
-                tileObject = Instantiate(TeleporterPrefab) as GameObject;
+                tileObject = Instantiate(TeleporterPrefab);
                 tileObject.name = "Teleporter";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -545,7 +544,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockRebound:
                 //Rebound
-                tileObject = Instantiate(ReboundPrefab) as GameObject;
+                tileObject = Instantiate(ReboundPrefab);
                 tileObject.name = "Rebound";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -555,7 +554,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockBoost:
                 //Boost
-                tileObject = Instantiate(BoostPrefab) as GameObject;
+                tileObject = Instantiate(BoostPrefab);
                 tileObject.name = "Boost";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -565,7 +564,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockPaintGrate:
                 //PaintGrate
-                tileObject = Instantiate(PaintGratePrefab) as GameObject;
+                tileObject = Instantiate(PaintGratePrefab);
                 tileObject.name = "PaintGrate";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -577,7 +576,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockFlipFlop:
                 //FlipFlop
-                tileObject = Instantiate(FlipFlopPrefab) as GameObject;
+                tileObject = Instantiate(FlipFlopPrefab);
                 tileObject.name = "FlipFlop";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -587,7 +586,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockPusher:
                 //Pusher
-                GameObject pusher = Instantiate(PusherPrefab) as GameObject;
+                GameObject pusher = Instantiate(PusherPrefab);
                 pusher.name = "Pusher";
                 pusher.transform.parent = transform.Find("Objects");
                 pusher.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(pusher.name), currentTile.y);
@@ -597,7 +596,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockPather:
                 //Pather
-                GameObject pather = Instantiate(PatherPrefab) as GameObject;
+                GameObject pather = Instantiate(PatherPrefab);
                 pather.name = "Pather";
                 pather.transform.parent = transform.Find("Objects");
                 pather.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(pather.name), currentTile.y);
@@ -607,7 +606,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockPatrol:
                 //Patrol
-                GameObject patrol = Instantiate(PatrolPrefab) as GameObject;
+                GameObject patrol = Instantiate(PatrolPrefab);
                 patrol.name = "Patrol";
                 patrol.transform.parent = transform.Find("Objects");
                 patrol.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(patrol.name), currentTile.y);
@@ -617,7 +616,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockBreakaway:
                 //Breakaway
-                tileObject = Instantiate(BreakawayPrefab) as GameObject;
+                tileObject = Instantiate(BreakawayPrefab);
                 tileObject.name = "Breakaway";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
@@ -628,7 +627,7 @@ public class GenerateLevel : MonoBehaviour
                 break;
             case SaveManager.BlockLaser:
                 //Laser
-                tileObject = Instantiate(LaserPrefab) as GameObject;
+                tileObject = Instantiate(LaserPrefab);
                 tileObject.name = "Laser";
                 tileObject.transform.parent = transform.Find("Objects");
                 tileObject.transform.localPosition = new Vector3(currentTile.x, SaveManager.GetHeight(tileObject.name), currentTile.y);
