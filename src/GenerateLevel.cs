@@ -125,12 +125,12 @@ public class GenerateLevel : MonoBehaviour
                     Transform end = GameObject.Find("Exit").transform;
 
                     Vector3 startPoint = LazloArmFollow.instance.ConvertWorldPoint3D(follow.position);
-                    Vector3 end1Point = LazloArmFollow.instance.ConvertWorldPoint3D(end.position + Vector3.up);
-                    Vector3 end1 = end1Point - startPoint;
+                    Vector3 endPoint = LazloArmFollow.instance.ConvertWorldPoint3D(end.position + Vector3.up);
+                    Vector3 endOffset = endPoint - startPoint;
 
                     List<AnimationQueue> queue = new List<AnimationQueue>
                         {
-                            new HandAnimationQueue("test-1", follow, Vector3.zero, end1 , 3f, 1f, 15f, true, true)
+                            new HandAnimationQueue("test-1", follow, Vector3.zero, endOffset , 3f, 1f, 15f, true, true)
                         };
                     LazloController.instance.PlayAnimationQueue(queue);
                 }
@@ -145,12 +145,12 @@ public class GenerateLevel : MonoBehaviour
                     Transform end = GameObject.Find("Exit").transform;
 
                     Vector3 startPoint = LazloArmFollow.instance.ConvertWorldPoint3D(follow.position);
-                    Vector3 end1Point = LazloArmFollow.instance.ConvertWorldPoint3D(end.position + Vector3.up);
-                    Vector3 end1 = end1Point - startPoint;
+                    Vector3 endPoint = LazloArmFollow.instance.ConvertWorldPoint3D(end.position + Vector3.up);
+                    Vector3 endOffset = endPoint - startPoint;
 
                     List<AnimationQueue> queue = new List<AnimationQueue>
                         {
-                            new HandAnimationQueue("game-1", follow, Vector3.zero, end1 , 2f, 1f, 15f, true, true),
+                            new HandAnimationQueue("game-1", follow, Vector3.zero, endOffset , 2f, 1f, 15f, true, true),
                             new HandAnimationQueue("game-2", GameObject.Find("Trophy").transform, Vector3.zero, Vector3.zero, 0f, 0f, -15f, true, false)
                         };
                     LazloController.instance.PlayAnimationQueue(queue);
@@ -290,25 +290,25 @@ public class GenerateLevel : MonoBehaviour
 
         //Start Exits
         float w = 110;
-        // j1 starts at -1, so after the loop it holds Exits.Count - 1, the index of the last icon.
-        int j1 = -1;
+        // exitIndex starts at -1, so after the loop it holds Exits.Count - 1, the last icon's index.
+        int exitIndex = -1;
         foreach (Exit exit in Exits)
         {
-            j1++;
-            GameObject exits = Instantiate(ExitUIPrefab);
-            exits.name = "ExitUIPrefab";
-            exits.transform.parent = ExitContainer;
-            exits.transform.localPosition = new Vector3(j1 * w, 0, 0);
-            exits.GetComponent<tk2dSprite>().color = exit.GetComponent<Renderer>().material.color;
-            exits.transform.Find("Fill").GetComponent<tk2dSprite>().color = exit.GetComponent<Renderer>().material.color;
+            exitIndex++;
+            GameObject exitUI = Instantiate(ExitUIPrefab);
+            exitUI.name = "ExitUIPrefab";
+            exitUI.transform.parent = ExitContainer;
+            exitUI.transform.localPosition = new Vector3(exitIndex * w, 0, 0);
+            exitUI.GetComponent<tk2dSprite>().color = exit.GetComponent<Renderer>().material.color;
+            exitUI.transform.Find("Fill").GetComponent<tk2dSprite>().color = exit.GetComponent<Renderer>().material.color;
             // The Fill sprite is handed to the exit so it can show that exit's state in the top
             // bar.
-            exit.GetComponent<Exit>().LinkedUI = exits.transform.Find("Fill").GetComponent<tk2dSprite>();
+            exit.GetComponent<Exit>().LinkedUI = exitUI.transform.Find("Fill").GetComponent<tk2dSprite>();
         }
 
         // Centres the icon row. Three exits sit at 0, 110 and 220, and the container moves by
         // -110.
-        ExitContainer.SetLocalPosX(j1 * w * -0.5f);
+        ExitContainer.SetLocalPosX(exitIndex * w * -0.5f);
 
         string levelName = levelJSON["name"].Value;
 
@@ -362,23 +362,23 @@ public class GenerateLevel : MonoBehaviour
         // Adds one more wall column just outside the left edge.
         if (currentTile.x == 0)
         {
-            GameObject tileObject1 = Instantiate(GridPrefab);
-            tileObject1.name = "ExtraWall";
-            tileObject1.transform.parent = transform.Find("Decoration");
-            tileObject1.transform.localPosition = new Vector3(-1, 1, currentTile.y);
-            tileObject1.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
-            tileObject1.isStatic = true;
+            GameObject extraWall = Instantiate(GridPrefab);
+            extraWall.name = "ExtraWall";
+            extraWall.transform.parent = transform.Find("Decoration");
+            extraWall.transform.localPosition = new Vector3(-1, 1, currentTile.y);
+            extraWall.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
+            extraWall.isStatic = true;
         }
 
         // Adds one more wall column just outside the right edge.
         if (currentTile.x == mapWidth - 1)
         {
-            GameObject tileObject1 = Instantiate(GridPrefab);
-            tileObject1.name = "ExtraWall";
-            tileObject1.transform.parent = transform.Find("Decoration");
-            tileObject1.transform.localPosition = new Vector3(currentTile.x + 1, 1, currentTile.y);
-            tileObject1.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
-            tileObject1.isStatic = true;
+            GameObject extraWall = Instantiate(GridPrefab);
+            extraWall.name = "ExtraWall";
+            extraWall.transform.parent = transform.Find("Decoration");
+            extraWall.transform.localPosition = new Vector3(currentTile.x + 1, 1, currentTile.y);
+            extraWall.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
+            extraWall.isStatic = true;
         }
 
         // Extends the wall three rows past the top edge; the edge columns also fill the corner
@@ -387,30 +387,30 @@ public class GenerateLevel : MonoBehaviour
         {
             for (int i = 1; i <= 3; i++)
             {
-                GameObject tileObject1 = Instantiate(GridPrefab);
-                tileObject1.name = "ExtraWall";
-                tileObject1.transform.parent = transform.Find("Decoration");
-                tileObject1.transform.localPosition = new Vector3(currentTile.x, 1, currentTile.y + i);
-                tileObject1.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
-                tileObject1.isStatic = true;
+                GameObject extraWall = Instantiate(GridPrefab);
+                extraWall.name = "ExtraWall";
+                extraWall.transform.parent = transform.Find("Decoration");
+                extraWall.transform.localPosition = new Vector3(currentTile.x, 1, currentTile.y + i);
+                extraWall.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
+                extraWall.isStatic = true;
 
                 if (currentTile.x == 0)
                 {
-                    GameObject tileObject2 = Instantiate(GridPrefab);
-                    tileObject2.name = "ExtraWall";
-                    tileObject2.transform.parent = transform.Find("Decoration");
-                    tileObject2.transform.localPosition = new Vector3(currentTile.x - 1, 1, currentTile.y + i);
-                    tileObject2.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
-                    tileObject2.isStatic = true;
+                    GameObject cornerWall = Instantiate(GridPrefab);
+                    cornerWall.name = "ExtraWall";
+                    cornerWall.transform.parent = transform.Find("Decoration");
+                    cornerWall.transform.localPosition = new Vector3(currentTile.x - 1, 1, currentTile.y + i);
+                    cornerWall.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
+                    cornerWall.isStatic = true;
                 }
                 else if (currentTile.x == mapWidth - 1)
                 {
-                    GameObject tileObject2 = Instantiate(GridPrefab);
-                    tileObject2.name = "ExtraWall";
-                    tileObject2.transform.parent = transform.Find("Decoration");
-                    tileObject2.transform.localPosition = new Vector3(currentTile.x + 1, 1, currentTile.y + i);
-                    tileObject2.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
-                    tileObject2.isStatic = true;
+                    GameObject cornerWall = Instantiate(GridPrefab);
+                    cornerWall.name = "ExtraWall";
+                    cornerWall.transform.parent = transform.Find("Decoration");
+                    cornerWall.transform.localPosition = new Vector3(currentTile.x + 1, 1, currentTile.y + i);
+                    cornerWall.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
+                    cornerWall.isStatic = true;
                 }
             }
         }
@@ -420,30 +420,30 @@ public class GenerateLevel : MonoBehaviour
         {
             for (int i = 1; i <= 3; i++)
             {
-                GameObject tileObject1 = Instantiate(GridPrefab);
-                tileObject1.name = "ExtraWall";
-                tileObject1.transform.parent = transform.Find("Decoration");
-                tileObject1.transform.localPosition = new Vector3(currentTile.x, 1, currentTile.y - i);
-                tileObject1.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
-                tileObject1.isStatic = true;
+                GameObject extraWall = Instantiate(GridPrefab);
+                extraWall.name = "ExtraWall";
+                extraWall.transform.parent = transform.Find("Decoration");
+                extraWall.transform.localPosition = new Vector3(currentTile.x, 1, currentTile.y - i);
+                extraWall.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
+                extraWall.isStatic = true;
 
                 if (currentTile.x == 0)
                 {
-                    GameObject tileObject2 = Instantiate(GridPrefab);
-                    tileObject2.name = "ExtraWall";
-                    tileObject2.transform.parent = transform.Find("Decoration");
-                    tileObject2.transform.localPosition = new Vector3(currentTile.x - 1, 1, currentTile.y - i);
-                    tileObject2.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
-                    tileObject2.isStatic = true;
+                    GameObject cornerWall = Instantiate(GridPrefab);
+                    cornerWall.name = "ExtraWall";
+                    cornerWall.transform.parent = transform.Find("Decoration");
+                    cornerWall.transform.localPosition = new Vector3(currentTile.x - 1, 1, currentTile.y - i);
+                    cornerWall.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
+                    cornerWall.isStatic = true;
                 }
                 else if (currentTile.x == mapWidth - 1)
                 {
-                    GameObject tileObject2 = Instantiate(GridPrefab);
-                    tileObject2.name = "ExtraWall";
-                    tileObject2.transform.parent = transform.Find("Decoration");
-                    tileObject2.transform.localPosition = new Vector3(currentTile.x + 1, 1, currentTile.y - i);
-                    tileObject2.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
-                    tileObject2.isStatic = true;
+                    GameObject cornerWall = Instantiate(GridPrefab);
+                    cornerWall.name = "ExtraWall";
+                    cornerWall.transform.parent = transform.Find("Decoration");
+                    cornerWall.transform.localPosition = new Vector3(currentTile.x + 1, 1, currentTile.y - i);
+                    cornerWall.transform.localPosition += Vector3.left * (mapWidth - 1) * 0.5f + Vector3.back * (mapHeight - 1) * 0.5f;
+                    cornerWall.isStatic = true;
                 }
             }
         }
