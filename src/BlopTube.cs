@@ -104,80 +104,80 @@ public class BlopTube : MonoBehaviour
     {
         isAnimating = false;
 
-        var text = string.Empty;
+        var animationName = string.Empty;
 
-        // Scenes only exist for levels 1, 6, 11 … 96 and 100. Other levels leave text empty and
-        // play nothing.
+        // Scenes only exist for levels 1, 6, 11 … 96 and 100. Other levels leave animationName
+        // empty and play nothing.
         switch (StoryLevelSelect.instance.GetCurrentLevel())
         {
             case 1:
-                text = "1-blops";
+                animationName = "1-blops";
                 break;
             case 6:
-                text = "6-mix";
+                animationName = "6-mix";
                 break;
             case 11:
-                text = "11-mix";
+                animationName = "11-mix";
                 break;
             case 16:
-                text = "16-down";
+                animationName = "16-down";
                 break;
             case 21:
-                text = "21-updownblocks";
+                animationName = "21-updownblocks";
                 break;
             case 26:
-                text = "26-seesaw";
+                animationName = "26-seesaw";
                 break;
             case 31:
-                text = "31-tarpit";
+                animationName = "31-tarpit";
                 break;
             case 36:
-                text = "36-trapdoor";
+                animationName = "36-trapdoor";
                 break;
             case 41:
-                text = "41-rebound";
+                animationName = "41-rebound";
                 break;
             case 46:
-                text = "46-flipflop";
+                animationName = "46-flipflop";
                 break;
             case 51:
-                text = "51-teleporter";
+                animationName = "51-teleporter";
                 break;
             case 56:
-                text = "56-boost";
+                animationName = "56-boost";
                 break;
             case 61:
-                text = "61-pusher";
+                animationName = "61-pusher";
                 break;
             case 66:
-                text = "66-paintgrate";
+                animationName = "66-paintgrate";
                 break;
             case 71:
-                text = "71-pathblocks";
+                animationName = "71-pathblocks";
                 break;
             case 76:
-                text = "76-patrol";
+                animationName = "76-patrol";
                 break;
             case 81:
-                text = "81-laser";
+                animationName = "81-laser";
                 break;
             case 86:
-                text = "86-all";
+                animationName = "86-all";
                 break;
             case 91:
-                text = "ending-1";
+                animationName = "ending-1";
                 break;
             case 96:
-                text = "ending-2";
+                animationName = "ending-2";
                 break;
             case 100:
-                text = "ending-3";
+                animationName = "ending-3";
                 break;
         }
 
-        if (!string.IsNullOrEmpty(text))
+        if (!string.IsNullOrEmpty(animationName))
         {
-            LazloController.instance.PlayAnimation(text);
+            LazloController.instance.PlayAnimation(animationName);
         }
     }
 
