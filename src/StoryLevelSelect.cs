@@ -331,24 +331,24 @@ public class StoryLevelSelect : MonoBehaviour
 
         // Worlds 1 to 5 are loaded in order. Files are sorted by the number in their name, so
         // "level10" comes after "level9" and not after "level1".
-        for (int i = 1; i <= 5; i++)
+        for (int i = 1; i <= SaveManager.TotalWorlds; i++)
         {
-            TextAsset[] curr = Resources.LoadAll<TextAsset>("Levels/World" + i).OrderBy(x => System.Int32.Parse(x.name.Replace("level", string.Empty).Replace(".json", string.Empty))).ToArray();
+            TextAsset[] files = Resources.LoadAll<TextAsset>("Levels/World" + i).OrderBy(x => int.Parse(x.name.Replace("level", string.Empty).Replace(".json", string.Empty))).ToArray();
 
             foreach (KeyValuePair<string, JSONNode> barrier in SaveManager.GetJSONData("Story").GetChilds())
             {
-                if (barrier.Value["world"].AsInt == i && curr.Length > 0)
+                if (barrier.Value["world"].AsInt == i && files.Length > 0)
                 {
                     barriers[currLevel] = barrier.Key;
                 }
             }
 
-            foreach (var file in curr)
+            foreach (var file in files)
             {
                 // Centres the row. With 20 columns and spacing 36, startX = 360 - 18 = 342, so
                 // dots run from x -342 to +342.
                 float startX = columnCount * spacing * 0.5f - spacing * 0.5f;
-                GameObject dotInstance = GameObject.Instantiate(LevelDotPrefab) as GameObject;
+                GameObject dotInstance = GameObject.Instantiate(LevelDotPrefab);
                 dotInstance.name = "level" + currLevel;
                 dotInstance.transform.SetParent(levelContainer);
                 dotInstance.transform.localPosition = new Vector3(-startX + spacing * currColumn, rowSpacing * currRow, 0.0f);
@@ -472,12 +472,12 @@ public class StoryLevelSelect : MonoBehaviour
         }
     }
 
-    private void EnableInsertKey(string value)
+    private void EnableInsertKey(string barrierName)
     {
         insertKeyIcon.SetSprite("key-icon-up");
         insertKeyTimer = 0.5f;
 
-        int barrierKeyCost = SaveManager.GetJSONStoryBarrierCost(value);
+        int barrierKeyCost = SaveManager.GetJSONStoryBarrierCost(barrierName);
 
         keycardText.text = barrierKeyCost.ToString();
 
@@ -612,7 +612,6 @@ public class StoryLevelSelect : MonoBehaviour
         SaveManager.Keys = response["userdata"]["currency_keys"].AsInt;
         SaveManager.UpdateStoryBarriers(response["userdata"]["savedata"]);
 
-        var sprite = unlockAnim.GetComponent<tk2dSprite>();
         ChangeView(unlockAnim.transform);
         // Subscribed after ChangeView starts, so PlayUnlock runs when this transition's mask
         // animation ends.
