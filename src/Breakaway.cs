@@ -20,11 +20,11 @@ public class Breakaway : Pit {
         foreach (Transform a in transform) {
             if(a.name == "Cover") {
 
-                GameObject obj = a.gameObject;
+                GameObject cover = a.gameObject;
 
                 DOTween.Kill(a);
                 // The cover flattens and sinks over .25s, then its object is destroyed.
-                a.DOScaleZ(0f, .25f).SetEase(Ease.OutCubic).OnComplete(()=>Disable(obj));
+                a.DOScaleZ(0f, .25f).SetEase(Ease.OutCubic).OnComplete(()=>Disable(cover));
                 a.DOLocalMoveY(0f, .25f).SetEase(Ease.InCubic);
             }
         }

@@ -124,25 +124,25 @@ public class FlipFlop : MonoBehaviour
     /// </summary>
     Quaternion FindRotation(string value)
     {
-        Quaternion value2 = Quaternion.identity;
+        Quaternion rotation = Quaternion.identity;
 
         switch (value)
         {
             case "Up":
-                value2 = FindRotation(0);
+                rotation = FindRotation(0);
                 break;
             case "Right":
-                value2 = FindRotation(1);
+                rotation = FindRotation(1);
                 break;
             case "Down":
-                value2 = FindRotation(2);
+                rotation = FindRotation(2);
                 break;
             case "Left":
-                value2 = FindRotation(3);
+                rotation = FindRotation(3);
                 break;
         }
 
-        return value2;
+        return rotation;
     }
 
     Quaternion FindRotation(int value)

@@ -28,15 +28,15 @@ public class KeycardSpawner : MonoBehaviour
 
     private void SpawnArrow(float xPos)
     {
-        GameObject obj = Instantiate(ArrowPrefab) as GameObject;
-        obj.name = "Arrow";
-        obj.transform.SetParent(transform.parent);
+        GameObject arrow = Instantiate(ArrowPrefab);
+        arrow.name = "Arrow";
+        arrow.transform.SetParent(transform.parent);
         // Pushed 0.1 further in z so the arrow sorts behind the card.
-        obj.transform.localPosition = new Vector3(xPos, transform.localPosition.y, transform.localPosition.z + 0.1f);
-        obj.transform.localScale = Vector3.one;
+        arrow.transform.localPosition = new Vector3(xPos, transform.localPosition.y, transform.localPosition.z + 0.1f);
+        arrow.transform.localScale = Vector3.one;
 
         // Each arrow shrinks to nothing over half a second and then destroys itself.
-        obj.transform.DOScale(Vector3.zero, 0.5f).SetEase(Ease.InOutCubic).OnComplete(() => DestroyObject(obj));
+        arrow.transform.DOScale(Vector3.zero, 0.5f).SetEase(Ease.InOutCubic).OnComplete(() => DestroyObject(arrow));
     }
 
     private void DestroyObject(GameObject obj)

@@ -84,7 +84,7 @@ public class Laser : MonoBehaviour
         line.SetPosition(0, line.transform.position);
         line.SetPosition(1, line.transform.position + line.transform.forward * 99);
 
-        Painter accumulatedPainter = null;
+        Painter newHitPainter = null;
 
         float lineDistance = 0f;
 
@@ -136,7 +136,7 @@ public class Laser : MonoBehaviour
 
                 if (hit.collider.name == "BlopCollider")
                 {
-                    accumulatedPainter = hit.collider.transform.parent.GetComponent<Painter>();
+                    newHitPainter = hit.collider.transform.parent.GetComponent<Painter>();
                 }
 
                 complete = true;
@@ -151,18 +151,18 @@ public class Laser : MonoBehaviour
 
         // A painter is told only when the target changes: the old one loses this colour before the
         // new one gains it.
-        if (hitPainter != accumulatedPainter)
+        if (hitPainter != newHitPainter)
         {
             if (hitPainter != null)
             {
                 hitPainter.RemoveLaser(color);
             }
-            if (accumulatedPainter != null)
+            if (newHitPainter != null)
             {
-                accumulatedPainter.AddLaser(color);
+                newHitPainter.AddLaser(color);
             }
         }
-        hitPainter = accumulatedPainter;
+        hitPainter = newHitPainter;
 
         line.material.SetFloat("_Distance", lineDistance);
         // The sparks sit 0.02 off the last surface, facing out along its normal.
