@@ -175,7 +175,7 @@ public class GameUIManager : MonoBehaviour
         }
 
         // The template level refuses level select and restart but still allows back.
-        string name = Level.levelJSON["name"].Value;
+        string levelName = Level.levelJSON["name"].Value;
 
         switch (item.name)
         {
@@ -184,7 +184,7 @@ public class GameUIManager : MonoBehaviour
                 break;
 
             case "LevelSelectButton":
-                if (name == "level_template")
+                if (levelName == "level_template")
                 {
                     return;
                 }
@@ -193,7 +193,7 @@ public class GameUIManager : MonoBehaviour
                 break;
 
             case "RestartButton":
-                if (name == "level_template")
+                if (levelName == "level_template")
                 {
                     return;
                 }
