@@ -3017,49 +3017,49 @@ public class NetworkManager : MonoBehaviour {
 		{
 			switch(reqObject.AsInt)
 			{
-				case 4:
+				case SaveManager.BlockDown:
 					mechanicJSON["mechanic_down"].AsInt = 1;
 					break;
-				case 5:
+				case SaveManager.BlockUp:
 					mechanicJSON["mechanic_up"].AsInt = 1;
 					break;
-				case 6:
+				case SaveManager.BlockUpDown:
 					mechanicJSON["mechanic_updown"].AsInt = 1;
 					break;
-				case 7:
+				case SaveManager.BlockSeesaw:
 					mechanicJSON["mechanic_seesaw"].AsInt = 1;
 					break;
-				case 8:
+				case SaveManager.BlockTarpit:
 					mechanicJSON["mechanic_tarpit"].AsInt = 1;
 					break;
-				case 9:
+				case SaveManager.BlockTeleporter:
 					mechanicJSON["mechanic_teleporter"].AsInt = 1;
 					break;
-				case 10:
+				case SaveManager.BlockRebound:
 					mechanicJSON["mechanic_rebound"].AsInt = 1;
 					break;
-				case 11:
+				case SaveManager.BlockBoost:
 					mechanicJSON["mechanic_boost"].AsInt = 1;
 					break;
-				case 12:
+				case SaveManager.BlockPaintGrate:
 					mechanicJSON["mechanic_paintgrate"].AsInt = 1;
 					break;
-				case 13:
+				case SaveManager.BlockFlipFlop:
 					mechanicJSON["mechanic_flipflop"].AsInt = 1;
 					break;
-				case 14:
+				case SaveManager.BlockPusher:
 					mechanicJSON["mechanic_pusher"].AsInt = 1;
 					break;
-				case 15:
+				case SaveManager.BlockPather:
 					mechanicJSON["mechanic_pather"].AsInt = 1;
 					break;
-				case 16:
+				case SaveManager.BlockPatrol:
 					mechanicJSON["mechanic_patrol"].AsInt = 1;
 					break;
-				case 17:
+				case SaveManager.BlockBreakaway:
 					mechanicJSON["mechanic_breakaway"].AsInt = 1;
 					break;
-				case 18:
+				case SaveManager.BlockLaser:
 					mechanicJSON["mechanic_laser"].AsInt = 1;
 					break;
 			}

@@ -136,21 +136,21 @@ public class SaveManager {
     };
 
 	public static Dictionary<int, string> gifData = new Dictionary<int, string>() {
-		{ 6, "2way" },
-		{ 11, "boost" },
-        { 17, "breakaway" },
-		{ 4, "down" },
-		{ 13, "flipflop" },
-		{ 12, "grate" },
-        { 18, "laser" },
-		{ 15, "path" },
-        { 16, "patrol" },
-		{ 8, "pit" },
-		{ 14, "push" },
-        { 10, "rebound" },
-		{ 7, "seesaw" },
-		{ 9, "teleporter" },
-        { 5, "up" },
+		{ BlockUpDown, "2way" },
+		{ BlockBoost, "boost" },
+        { BlockBreakaway, "breakaway" },
+		{ BlockDown, "down" },
+		{ BlockFlipFlop, "flipflop" },
+		{ BlockPaintGrate, "grate" },
+        { BlockLaser, "laser" },
+		{ BlockPather, "path" },
+        { BlockPatrol, "patrol" },
+		{ BlockTarpit, "pit" },
+		{ BlockPusher, "push" },
+        { BlockRebound, "rebound" },
+		{ BlockSeesaw, "seesaw" },
+		{ BlockTeleporter, "teleporter" },
+        { BlockUp, "up" },
     };
 
     /// <summary>
@@ -214,21 +214,21 @@ public class SaveManager {
     public static int Level;
 	public static int XP;
     public static Dictionary<int, int> Blocks = new Dictionary<int, int>() {
-        { 4, 0 },
-        { 5, 0 },
-        { 6, 0 },
-        { 7, 0 },
-        { 8, 0 },
-        { 9, 0 },
-		{ 10, 0 },
-		{ 11, 0 },
-		{ 12, 0 },
-		{ 13, 0 },
-		{ 14, 0 },
-		{ 15, 0 },
-		{ 16, 0 },
-		{ 17, 0 },
-        { 18, 0 }
+        { BlockDown, 0 },
+        { BlockUp, 0 },
+        { BlockUpDown, 0 },
+        { BlockSeesaw, 0 },
+        { BlockTarpit, 0 },
+        { BlockTeleporter, 0 },
+		{ BlockRebound, 0 },
+		{ BlockBoost, 0 },
+		{ BlockPaintGrate, 0 },
+		{ BlockFlipFlop, 0 },
+		{ BlockPusher, 0 },
+		{ BlockPather, 0 },
+		{ BlockPatrol, 0 },
+		{ BlockBreakaway, 0 },
+        { BlockLaser, 0 }
     };
     public static List<string> PurchasedForms = new List<string> { "sphere" };
     public static List<string> PurchasedDecals = new List<string> { "blank" };
@@ -693,21 +693,21 @@ public class SaveManager {
         // The counted types are 4 to 18, matching BlockDown through BlockLaser. A new block type
         // needs an entry here and in the initialiser above.
         Blocks = new Dictionary<int, int>() {
-            { 4, 0 },
-			{ 5, 0 },
-			{ 6, 0 },
-			{ 7, 0 },
-			{ 8, 0 },
-			{ 9, 0 },
-			{ 10, 0 },
-			{ 11, 0 },
-			{ 12, 0 },
-			{ 13, 0 },
-			{ 14, 0 },
-            { 15, 0 },
-            { 16, 0 },
-            { 17, 0 },
-            { 18, 0 }
+            { BlockDown, 0 },
+			{ BlockUp, 0 },
+			{ BlockUpDown, 0 },
+			{ BlockSeesaw, 0 },
+			{ BlockTarpit, 0 },
+			{ BlockTeleporter, 0 },
+			{ BlockRebound, 0 },
+			{ BlockBoost, 0 },
+			{ BlockPaintGrate, 0 },
+			{ BlockFlipFlop, 0 },
+			{ BlockPusher, 0 },
+            { BlockPather, 0 },
+            { BlockPatrol, 0 },
+            { BlockBreakaway, 0 },
+            { BlockLaser, 0 }
         };
         PurchasedForms = new List<string> { "sphere" };
         PurchasedDecals = new List<string> { "blank" };
