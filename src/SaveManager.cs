@@ -429,7 +429,7 @@ public class SaveManager {
 
 			// The progress ratio is current over the file's req, clamped to 0..1 below, so
 			// overshooting the requirement still counts as exactly full.
-			float value = (float) data.current / (float) json[key]["req"].AsFloat;
+			float value = data.current / json[key]["req"].AsFloat;
 
 			if (value <= 0) {
 				value = 0;
@@ -462,7 +462,7 @@ public class SaveManager {
 		float value = 0;
 		// An achievement with no recorded progress reports 0.
 		if (Achievements.ContainsKey(id)) {
-			value = (float) Achievements[id].current / (float) json[id]["req"].AsFloat;
+			value = Achievements[id].current / json[id]["req"].AsFloat;
 		}
 
 		if (value <= 0) {
@@ -860,7 +860,7 @@ public class SaveManager {
 		if (level < 0) {
 			return 0; //Failsafe
 		}
-		return Mathf.RoundToInt(100.0f * (float) (level + 1) + Mathf.Pow((float) (5 * level), 2));
+		return Mathf.RoundToInt(100.0f * (level + 1) + Mathf.Pow(5 * level, 2));
 	}
 
 	/// <summary>
