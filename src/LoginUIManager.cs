@@ -769,7 +769,7 @@ public class LoginUIManager : MonoBehaviour
 
         NetworkManager.instance.OnCloudLoadSuccess += HandleResetCloudLoadSuccess;
         NetworkManager.instance.OnCloudLoadFailed += HandleResetCloudLoadFailed;
-        NetworkManager.instance.StartCoroutine(NetworkManager.instance.CloudLoud());
+        NetworkManager.instance.StartCoroutine(NetworkManager.instance.CloudLoad());
     }
 
     private void HandleResetFailed(string error)
@@ -828,7 +828,7 @@ public class LoginUIManager : MonoBehaviour
 
         NetworkManager.instance.OnCloudLoadSuccess += HandleLoginCloudLoadSuccess;
         NetworkManager.instance.OnCloudLoadFailed += HandleLoginCloudLoadFailed;
-        NetworkManager.instance.StartCoroutine(NetworkManager.instance.CloudLoud());
+        NetworkManager.instance.StartCoroutine(NetworkManager.instance.CloudLoad());
     }
 
     private void HandleLoginFailed(string error)

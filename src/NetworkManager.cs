@@ -13,7 +13,7 @@ using JWT;
  
 /// <summary>
 /// How to use:
-/// StartCoroutine(NetworkManager.instance.CloudLoud());
+/// StartCoroutine(NetworkManager.instance.CloudLoad());
 /// NetworkManager.instance.OnCloudLoadSuccess += delegate(JSONNode save) {
 /// 	Debug.Log("yay");
 /// };
@@ -954,7 +954,7 @@ public class NetworkManager : MonoBehaviour {
 		OnCloudSaveFailed		= null;
 	}
 	
-	public IEnumerator CloudLoud()
+	public IEnumerator CloudLoad()
 	{
 		var authData = new List<FormData>();
 		authData.Add(new FormData("userid", loggedInUserID.ToString()));

@@ -37,7 +37,7 @@ public class CoreTests
 			Assert.True(Engine.RunUntil(() => saved, 30f));
 
 			SaveManager.ResetGame();
-			JSONNode loaded = world.Call<JSONNode>(net.CloudLoud(), a => net.OnCloudLoadSuccess += a);
+			JSONNode loaded = world.Call<JSONNode>(net.CloudLoad(), a => net.OnCloudLoadSuccess += a);
 			SaveManager.LoadGame(loaded["savedata"]);
 			Assert.Equal(CuriousUtilities.ColorToHex(new Color(1f, 0.5f, 0f, 1f)), CuriousUtilities.ColorToHex(SaveManager.ThemeColor));
 			Assert.Equal("Cube", SaveManager.Form);
