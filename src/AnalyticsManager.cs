@@ -34,10 +34,10 @@ public class AnalyticsManager : MonoBehaviour {
 			FB.ActivateApp();
 		} else {
 			// ActivateApp must wait until Init completes, so it runs in the callback.
-			InitDelegate someMethod = delegate {
+			InitDelegate onInitComplete = delegate {
 				FB.ActivateApp();
 			};
-			FB.Init(someMethod);
+			FB.Init(onInitComplete);
 		}
 	}
 	public void TagEvent( string eventName ) {
