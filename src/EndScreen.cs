@@ -10,9 +10,9 @@ public class EndScreen : MonoBehaviour
 {
     protected void AnimateEnding()
     {
-        float toAlpha = 1f;
+        float duration = 1f;
         float delay = 0f;
-        float fromAlpha = 0f;
+        float endAlpha = 0f;
         // Passing true also collects inactive children, so hidden elements are zeroed too and fade
         // in when later shown.
         Transform[] childs = transform.GetComponentsInChildren<Transform>(true);
@@ -24,31 +24,30 @@ public class EndScreen : MonoBehaviour
             Text txt = child.GetComponent<Text>();
             if (s != null)
             {
-                // The alpha read here is the tween's end value; the next line forces it to zero,
-                // and toAlpha is the tween's duration.
-                fromAlpha = s.color.a;
+                // The alpha read here is the tween's end value; the next line forces it to zero.
+                endAlpha = s.color.a;
                 s.color = new Color(s.color.r, s.color.g, s.color.b, 0f);
                 // The lambdas capture this iteration's component, so each tween drives its own
                 // child.
-                DOTween.ToAlpha(() => s.color, x => s.color = x, fromAlpha, toAlpha).SetEase(Ease.OutCubic).SetDelay(delay);
+                DOTween.ToAlpha(() => s.color, x => s.color = x, endAlpha, duration).SetEase(Ease.OutCubic).SetDelay(delay);
             }
             if (sl != null)
             {
-                fromAlpha = sl.color.a;
+                endAlpha = sl.color.a;
                 sl.color = new Color(sl.color.r, sl.color.g, sl.color.b, 0f);
-                DOTween.ToAlpha(() => sl.color, x => sl.color = x, fromAlpha, toAlpha).SetEase(Ease.OutCubic).SetDelay(delay);
+                DOTween.ToAlpha(() => sl.color, x => sl.color = x, endAlpha, duration).SetEase(Ease.OutCubic).SetDelay(delay);
             }
             if (ts != null)
             {
-                fromAlpha = ts.color.a;
+                endAlpha = ts.color.a;
                 ts.color = new Color(ts.color.r, ts.color.g, ts.color.b, 0f);
-                DOTween.ToAlpha(() => ts.color, x => ts.color = x, fromAlpha, toAlpha).SetEase(Ease.OutCubic).SetDelay(delay);
+                DOTween.ToAlpha(() => ts.color, x => ts.color = x, endAlpha, duration).SetEase(Ease.OutCubic).SetDelay(delay);
             }
             if (txt != null)
             {
-                fromAlpha = txt.color.a;
+                endAlpha = txt.color.a;
                 txt.color = new Color(txt.color.r, txt.color.g, txt.color.b, 0f);
-                DOTween.ToAlpha(() => txt.color, x => txt.color = x, fromAlpha, toAlpha).SetEase(Ease.OutCubic).SetDelay(delay);
+                DOTween.ToAlpha(() => txt.color, x => txt.color = x, endAlpha, duration).SetEase(Ease.OutCubic).SetDelay(delay);
             }
         }
         // Activating after all tweens are set up means the first frame already renders at zero
