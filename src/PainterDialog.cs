@@ -4,13 +4,11 @@ public class PainterDialog : MonoBehaviour
 {
 	private Transform Blop;
 
-	public PainterDialog() {}
-
 	public void Setup() {
 		Blop = transform.Find("Rotator/Blop");
 		// Instantiate gives this preview its own copy of the loaded mesh, so any change
 		// PaintDeform makes to it never reaches the shared asset.
-		Blop.GetComponent<MeshFilter>().mesh =(Mesh)Instantiate(Resources.Load<Mesh>("Blop/Form/" + SaveManager.Form));
+		Blop.GetComponent<MeshFilter>().mesh =Instantiate(Resources.Load<Mesh>("Blop/Form/" + SaveManager.Form));
 		if (SaveManager.Decal != "blank")
 		{
 			Blop.GetComponent<Renderer>().material.SetTexture("_Pattern",Resources.Load<Texture>("Blop/Decal/" + SaveManager.Decal));

@@ -22,7 +22,7 @@ public class PainterEditor : MonoBehaviour {
         // The loaded mesh is instantiated so PaintDeform can change this copy without touching the
         // shared asset; the previous copy is destroyed.
         Destroy(Blop.GetComponent<MeshFilter>().mesh);
-        Blop.GetComponent<MeshFilter>().mesh = (Mesh)Instantiate( Resources.Load<Mesh>("Blop/Form/" + SaveManager.Form));
+        Blop.GetComponent<MeshFilter>().mesh = Instantiate( Resources.Load<Mesh>("Blop/Form/" + SaveManager.Form));
         // "blank" means no decal, so the pattern texture is cleared instead of loading a resource
         // by that name.
         if (SaveManager.Decal != "blank")
