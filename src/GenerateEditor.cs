@@ -191,13 +191,13 @@ public class GenerateEditor : MonoBehaviour {
         }
 
         // Create id
-        string str1 = SystemInfo.deviceUniqueIdentifier;
-        string str2 = System.DateTime.Now.ToBinary().ToString();
-        string str3 = Path.GetRandomFileName();
+        string deviceId = SystemInfo.deviceUniqueIdentifier;
+        string timeStamp = System.DateTime.Now.ToBinary().ToString();
+        string randomName = Path.GetRandomFileName();
 
         // A new level gets a name made of the device identifier, the current time and a random
         // file name; slashes are stripped so the name cannot add path segments.
-        string id = str1 + str2 + str3;
+        string id = deviceId + timeStamp + randomName;
         id = id.Replace("/", string.Empty);
 
         if (levelJSON != null)
@@ -242,7 +242,7 @@ public class GenerateEditor : MonoBehaviour {
         TileData currentTile = TileMap[x, y];
 
         GameObject currentObject = null;
-        float exitHeight = 1f;
+        float painterHeight = 1f;
         float exitDepth = -0.5f;
         float wallSize = 1f;
         float downBlockerHeight = 1f;
@@ -266,7 +266,7 @@ public class GenerateEditor : MonoBehaviour {
             && currentTile.objectLayer != (int)VariableManager.MechanicEnum.BOOST
             && currentTile.objectLayer != (int)VariableManager.MechanicEnum.PAINTGRATE
             && currentTile.objectLayer != (int)VariableManager.MechanicEnum.BREAKAWAY) {
-            currentObject = Instantiate(GridPrefab) as GameObject;
+            currentObject = Instantiate(GridPrefab);
             currentObject.name = "Grid";
             currentObject.transform.parent = transform.Find("Decoration");
             currentObject.transform.localPosition = new Vector3(currentTile.x, 0, currentTile.y);
@@ -280,7 +280,7 @@ public class GenerateEditor : MonoBehaviour {
         // Every outer cell gets a wall, whatever its objectLayer says; interior loops skip these
         // cells, so they can never be edited.
         if (currentTile.x == 0 || currentTile.y == 0 || currentTile.x == mapWidth - 1 || currentTile.y == mapHeight - 1) {
-            currentObject = Instantiate(GridPrefab) as GameObject;
+            currentObject = Instantiate(GridPrefab);
             currentObject.name = "Wall";
             currentObject.transform.parent = transform.Find("Decoration");
             currentObject.transform.localPosition = new Vector3(currentTile.x, wallSize, currentTile.y);
@@ -290,7 +290,7 @@ public class GenerateEditor : MonoBehaviour {
 
         // Left and right edges get one more wall column outside the grid.
         if (currentTile.x == 0) {
-            GameObject otherWall = Instantiate(GridPrefab) as GameObject;
+            GameObject otherWall = Instantiate(GridPrefab);
             otherWall.name = "ExtraWall";
             otherWall.transform.parent = transform.Find("Decoration");
             otherWall.transform.localPosition = new Vector3(currentTile.x - 1, wallSize, currentTile.y);
@@ -298,7 +298,7 @@ public class GenerateEditor : MonoBehaviour {
             otherWall.isStatic = true;
         }
         if (currentTile.x == mapWidth - 1) {
-            GameObject otherWall = Instantiate(GridPrefab) as GameObject;
+            GameObject otherWall = Instantiate(GridPrefab);
             otherWall.name = "ExtraWall";
             otherWall.transform.parent = transform.Find("Decoration");
             otherWall.transform.localPosition = new Vector3(currentTile.x + 1, wallSize, currentTile.y);
@@ -311,7 +311,7 @@ public class GenerateEditor : MonoBehaviour {
         if (currentTile.y == mapHeight - 1) {
             for (int i = 1; i <= 3; i++)
             {
-                GameObject otherWall = Instantiate(GridPrefab) as GameObject;
+                GameObject otherWall = Instantiate(GridPrefab);
                 otherWall.name = "ExtraWall";
                 otherWall.transform.parent = transform.Find("Decoration");
                 otherWall.transform.localPosition = new Vector3(currentTile.x, wallSize, currentTile.y + i);
@@ -320,7 +320,7 @@ public class GenerateEditor : MonoBehaviour {
 
                 if (currentTile.x == 0)
                 {
-                    GameObject otherWalls = Instantiate(GridPrefab) as GameObject;
+                    GameObject otherWalls = Instantiate(GridPrefab);
                     otherWalls.name = "ExtraWall";
                     otherWalls.transform.parent = transform.Find("Decoration");
                     otherWalls.transform.localPosition = new Vector3(currentTile.x - 1, wallSize, currentTile.y + i);
@@ -329,7 +329,7 @@ public class GenerateEditor : MonoBehaviour {
                 }
                 else if (currentTile.x == mapWidth - 1)
                 {
-                    GameObject otherWalls = Instantiate(GridPrefab) as GameObject;
+                    GameObject otherWalls = Instantiate(GridPrefab);
                     otherWalls.name = "ExtraWall";
                     otherWalls.transform.parent = transform.Find("Decoration");
                     otherWalls.transform.localPosition = new Vector3(currentTile.x + 1, wallSize, currentTile.y + i);
@@ -341,7 +341,7 @@ public class GenerateEditor : MonoBehaviour {
         if (currentTile.y == 0) {
             for (int i = 1; i <= 3; i++)
             {
-                GameObject otherWall = Instantiate(GridPrefab) as GameObject;
+                GameObject otherWall = Instantiate(GridPrefab);
                 otherWall.name = "ExtraWall";
                 otherWall.transform.parent = transform.Find("Decoration");
                 otherWall.transform.localPosition = new Vector3(currentTile.x, wallSize, currentTile.y - i);
@@ -350,7 +350,7 @@ public class GenerateEditor : MonoBehaviour {
 
                 if (currentTile.x == 0)
                 {
-                    GameObject otherWalls = Instantiate(GridPrefab) as GameObject;
+                    GameObject otherWalls = Instantiate(GridPrefab);
                     otherWalls.name = "ExtraWall";
                     otherWalls.transform.parent = transform.Find("Decoration");
                     otherWalls.transform.localPosition = new Vector3(currentTile.x - 1, wallSize, currentTile.y - i);
@@ -359,7 +359,7 @@ public class GenerateEditor : MonoBehaviour {
                 }
                 else if (currentTile.x == mapWidth - 1)
                 {
-                    GameObject otherWalls = Instantiate(GridPrefab) as GameObject;
+                    GameObject otherWalls = Instantiate(GridPrefab);
                     otherWalls.name = "ExtraWall";
                     otherWalls.transform.parent = transform.Find("Decoration");
                     otherWalls.transform.localPosition = new Vector3(currentTile.x + 1, wallSize, currentTile.y - i);
@@ -372,10 +372,10 @@ public class GenerateEditor : MonoBehaviour {
 
         switch (currentTile.objectLayer) {
             case (int)VariableManager.MechanicEnum.PAINTER:
-                currentObject = Instantiate(PainterPrefab) as GameObject;
+                currentObject = Instantiate(PainterPrefab);
                 currentObject.name = "Painter";
                 currentObject.transform.parent = transform.Find("Objects");
-                currentObject.transform.localPosition = new Vector3(currentTile.x, exitHeight, currentTile.y);
+                currentObject.transform.localPosition = new Vector3(currentTile.x, painterHeight, currentTile.y);
                 currentObject.transform.localPosition += (Vector3.left * ((mapWidth - 1) * 0.5f)) + (Vector3.back * ((mapHeight - 1) * 0.5f));
 
                 PainterEditor pe = currentObject.GetComponent<PainterEditor>();
@@ -383,7 +383,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.DROP:
-                currentObject = Instantiate(ExitPrefab) as GameObject;
+                currentObject = Instantiate(ExitPrefab);
                 currentObject.name = "Exit";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, exitDepth, currentTile.y);
@@ -394,7 +394,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.WALL:
-                currentObject = Instantiate(GridPrefab) as GameObject;
+                currentObject = Instantiate(GridPrefab);
                 currentObject.name = "Wall";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, wallSize, currentTile.y);
@@ -402,7 +402,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.BLOCKER_DOWN:
-                currentObject = Instantiate(BlockerDownPrefab) as GameObject;
+                currentObject = Instantiate(BlockerDownPrefab);
                 currentObject.name = "BlockerDown";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, downBlockerHeight, currentTile.y);
@@ -410,7 +410,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.BLOCKER_UP:
-                currentObject = Instantiate(BlockerUpPrefab) as GameObject;
+                currentObject = Instantiate(BlockerUpPrefab);
                 currentObject.name = "BlockerUp";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, upBlockerHeight, currentTile.y);
@@ -418,7 +418,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.BLOCKER_UPDOWN:
-                currentObject = Instantiate(BlockerUpDownPrefab) as GameObject;
+                currentObject = Instantiate(BlockerUpDownPrefab);
                 currentObject.name = "BlockerUpDown";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, upDownBlockerHeight, currentTile.y);
@@ -426,7 +426,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.SEESAW:
-                currentObject = Instantiate(SeesawPrefab) as GameObject;
+                currentObject = Instantiate(SeesawPrefab);
                 currentObject.name = "Seesaw";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, seesawHeight, currentTile.y);
@@ -450,7 +450,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.TARPIT:
-                currentObject = Instantiate(TarpitPrefab) as GameObject;
+                currentObject = Instantiate(TarpitPrefab);
                 currentObject.name = "Tarpit";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, exitDepth, currentTile.y);
@@ -459,7 +459,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.TELEPORTER:
-                currentObject = Instantiate(TeleporterPrefab) as GameObject;
+                currentObject = Instantiate(TeleporterPrefab);
                 currentObject.name = "Teleporter";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, teleporterHeight, currentTile.y);
@@ -471,7 +471,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.REBOUND:
-                currentObject = Instantiate(ReboundPrefab) as GameObject;
+                currentObject = Instantiate(ReboundPrefab);
                 currentObject.name = "Rebound";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, reboundHeight, currentTile.y);
@@ -482,7 +482,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.BOOST:
-                currentObject = Instantiate(BoostPrefab) as GameObject;
+                currentObject = Instantiate(BoostPrefab);
                 currentObject.name = "Boost";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, boostHeight, currentTile.y);
@@ -493,7 +493,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.PAINTGRATE:
-                currentObject = Instantiate(PaintGratePrefab) as GameObject;
+                currentObject = Instantiate(PaintGratePrefab);
                 currentObject.name = "PaintGrate";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, paintGrateHeight, currentTile.y);
@@ -505,7 +505,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.FLIPFLOP:
-                currentObject = Instantiate(FlipFlopPrefab) as GameObject;
+                currentObject = Instantiate(FlipFlopPrefab);
                 currentObject.name = "FlipFlop";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, flipflopHeight, currentTile.y);
@@ -516,7 +516,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.PUSHER:
-                currentObject = Instantiate(PusherPrefab) as GameObject;
+                currentObject = Instantiate(PusherPrefab);
                 currentObject.name = "Pusher";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, pusherHeight, currentTile.y);
@@ -527,7 +527,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.PATHER:
-                currentObject = Instantiate(PatherPrefab) as GameObject;
+                currentObject = Instantiate(PatherPrefab);
                 currentObject.name = "Pather";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, patherHeight, currentTile.y);
@@ -538,7 +538,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.PATROL:
-                currentObject = Instantiate(PatrolPrefab) as GameObject;
+                currentObject = Instantiate(PatrolPrefab);
                 currentObject.name = "Patrol";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, patrolHeight, currentTile.y);
@@ -549,7 +549,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.BREAKAWAY:
-                currentObject = Instantiate(BreakawayPrefab) as GameObject;
+                currentObject = Instantiate(BreakawayPrefab);
                 currentObject.name = "Breakaway";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, breakawayHeight, currentTile.y);
@@ -558,7 +558,7 @@ public class GenerateEditor : MonoBehaviour {
                 break;
 
             case (int)VariableManager.MechanicEnum.LASER:
-                currentObject = Instantiate(LaserPrefab) as GameObject;
+                currentObject = Instantiate(LaserPrefab);
                 currentObject.name = "Laser";
                 currentObject.transform.parent = transform.Find("Objects");
                 currentObject.transform.localPosition = new Vector3(currentTile.x, laserHeight, currentTile.y);
@@ -1205,19 +1205,19 @@ public class GenerateEditor : MonoBehaviour {
 
         if (selectedObject.name == "Seesaw")
         {
-            int option2 = 0;
+            int partnerOption = 0;
 
             if (value.Length == 1)
             {
-                option2 = int.Parse(value + value);
+                partnerOption = int.Parse(value + value);
             }
             if(value.Length == 2)
             {
-                option2 = int.Parse(value[0].ToString());
+                partnerOption = int.Parse(value[0].ToString());
             }
 
-            int i2 = 0;
-            int j2 = 0;
+            int clearedX = 0;
+            int clearedY = 0;
             bool hasLink = false;
 
             for (int i = 0; i < mapWidth; i++)
@@ -1233,8 +1233,8 @@ public class GenerateEditor : MonoBehaviour {
                     {
                         if (currentTile.obj != selectedObject)
                         {
-                            i2 = i;
-                            j2 = j;
+                            clearedX = i;
+                            clearedY = j;
                             hasLink = true;
                             ClearTile(currentTile.obj);
                         }
@@ -1255,9 +1255,9 @@ public class GenerateEditor : MonoBehaviour {
                         if (i == 0 || j == 0 || i == mapWidth - 1 || j == mapHeight - 1)
                             continue;
 
-                        TileData currentTile2 = TileMap[i, j];
+                        TileData partnerTile = TileMap[i, j];
 
-                        if(currentTile2.objectLayer == (int)VariableManager.MechanicEnum.SEESAW && currentTile2.optionsLayer == option2)
+                        if(partnerTile.objectLayer == (int)VariableManager.MechanicEnum.SEESAW && partnerTile.optionsLayer == partnerOption)
                         {
                             foundSeesaw = true;
                             break;
@@ -1267,7 +1267,7 @@ public class GenerateEditor : MonoBehaviour {
 
                 if (!foundSeesaw)
                 {
-                    AddTile(TileMap[i2, j2].obj, (int)VariableManager.MechanicEnum.SEESAW, option2);
+                    AddTile(TileMap[clearedX, clearedY].obj, (int)VariableManager.MechanicEnum.SEESAW, partnerOption);
                 }               
             }
 
