@@ -225,9 +225,9 @@ public class CreateUIManager : MonoBehaviour {
 		}
 	}
 
-	void ShowInfoMessage(Transform selectedItem, string value) {
+	void ShowInfoMessage(Transform item, string value) {
 		infoText.text = value;
-		infoSelection.localPosition = new Vector3(selectedItem.localPosition.x, selectedItem.localPosition.y, infoSelection.localPosition.z);
+		infoSelection.localPosition = new Vector3(item.localPosition.x, item.localPosition.y, infoSelection.localPosition.z);
 		infoSelection.gameObject.SetActive(true);
 		// content
 		DOTween.Kill(infoMenu);
@@ -503,8 +503,8 @@ public class CreateUIManager : MonoBehaviour {
 				item.transform.Find("Counter").gameObject.SetActive(false);
 				item.transform.Find("Counter/Icon").gameObject.SetActive(false);
 				item.transform.Find("Lock").gameObject.SetActive(true);
-				Text txt1 = item.transform.Find("Counter/Text").GetComponent<Text>();
-				txt1.gameObject.SetActive(false);
+				Text counterText = item.transform.Find("Counter/Text").GetComponent<Text>();
+				counterText.gameObject.SetActive(false);
 				tk2dSprite sprite = item.transform.Find("Icon").GetComponent<tk2dSprite>();
 				sprite.GetComponent<TintObject>().enabled = false;
 				sprite.color = CuriousUtilities.GetRGBColor(35, 35, 35);
@@ -517,16 +517,16 @@ public class CreateUIManager : MonoBehaviour {
 					item.transform.Find("Counter").gameObject.SetActive(true);
 					item.transform.Find("Counter/Icon").gameObject.SetActive(false);
 					item.transform.Find("Lock").gameObject.SetActive(false);
-					Text txt1 = item.transform.Find("Counter/Text").GetComponent<Text>();
-					txt1.gameObject.SetActive(true);
-					txt1.text = count.ToString();
+					Text counterText = item.transform.Find("Counter/Text").GetComponent<Text>();
+					counterText.gameObject.SetActive(true);
+					counterText.text = count.ToString();
 				}else {
 					item.transform.Find("Counter").gameObject.SetActive(true);
 					item.transform.Find("Counter/Icon").gameObject.SetActive(true);
 					item.transform.Find("Lock").gameObject.SetActive(false);
-					Text txt1 = item.transform.Find("Counter/Text").GetComponent<Text>();
-					txt1.gameObject.SetActive(false);
-					txt1.text = string.Empty;
+					Text counterText = item.transform.Find("Counter/Text").GetComponent<Text>();
+					counterText.gameObject.SetActive(false);
+					counterText.text = string.Empty;
 				}
 				tk2dSprite sprite = item.transform.Find("Icon").GetComponent<tk2dSprite>();
 				sprite.GetComponent<TintObject>().enabled = true;
@@ -535,7 +535,7 @@ public class CreateUIManager : MonoBehaviour {
 		}
 
 		// The chosen-mechanic counter is refreshed only for ids of 4 and above.
-		if(selectedMechanic != 0 && selectedMechanic >= 4) {
+		if(selectedMechanic != 0 && selectedMechanic >= (int)VariableManager.MechanicEnum.BLOCKER_DOWN) {
 			Text txt = mechanicChosen.Find("Counter/Text").GetComponent<Text>();
 			txt.text = SaveManager.Blocks[selectedMechanic].ToString();
 		}
