@@ -393,15 +393,15 @@ public class EditorWinManager : EndScreen {
 	/// must have all of these children.
 	/// </summary>
 	void FadeButton(Transform t, float alpha){
-		tk2dSlicedSprite shareSprite = t.GetComponent<tk2dSlicedSprite>();
-		tk2dSprite shareIcon = t.Find("Icon").GetComponent<tk2dSprite>();
-		tk2dSlicedSprite shareFillBlack = t.Find("Fill-Black").GetComponent<tk2dSlicedSprite>();
-		tk2dSlicedSprite shareFillColor = t.Find("Fill-Color").GetComponent<tk2dSlicedSprite>();
+		tk2dSlicedSprite sprite = t.GetComponent<tk2dSlicedSprite>();
+		tk2dSprite icon = t.Find("Icon").GetComponent<tk2dSprite>();
+		tk2dSlicedSprite fillBlack = t.Find("Fill-Black").GetComponent<tk2dSlicedSprite>();
+		tk2dSlicedSprite fillColor = t.Find("Fill-Color").GetComponent<tk2dSlicedSprite>();
 
-		DOTween.ToAlpha(()=> shareSprite.color, x=> shareSprite.color = x, alpha, 0.25f).SetEase(Ease.OutCubic);
-		DOTween.ToAlpha(()=> shareIcon.color, x=> shareIcon.color = x, alpha, 0.25f).SetEase(Ease.OutCubic);
-		DOTween.ToAlpha(()=> shareFillBlack.color, x=> shareFillBlack.color = x, alpha, 0.25f).SetEase(Ease.OutCubic);
-		DOTween.ToAlpha(()=> shareFillColor.color, x=> shareFillColor.color = x, alpha, 0.25f).SetEase(Ease.OutCubic);
+		DOTween.ToAlpha(()=> sprite.color, x=> sprite.color = x, alpha, 0.25f).SetEase(Ease.OutCubic);
+		DOTween.ToAlpha(()=> icon.color, x=> icon.color = x, alpha, 0.25f).SetEase(Ease.OutCubic);
+		DOTween.ToAlpha(()=> fillBlack.color, x=> fillBlack.color = x, alpha, 0.25f).SetEase(Ease.OutCubic);
+		DOTween.ToAlpha(()=> fillColor.color, x=> fillColor.color = x, alpha, 0.25f).SetEase(Ease.OutCubic);
 	}
 
 	void ResetScale(Transform t){
