@@ -286,20 +286,20 @@ public class EndManager : EndScreen {
 
 		Text plays = transform.Find("Info/Plays/Text").GetComponent<Text>();
 		if(SaveManager.LevelData.plays >= 1000){
-			float plays2 = (float)SaveManager.LevelData.plays / 1000f;
-			plays.GetComponent<Text>().text = plays2.ToString("0.0")+"k";
+			float thousands = SaveManager.LevelData.plays / 1000f;
+			plays.GetComponent<Text>().text = thousands.ToString("0.0")+"k";
 		}else{
 			plays.GetComponent<Text>().text = SaveManager.LevelData.plays.ToString();
 		}
 	}
 
 	void UpdateLikes(){
-		Text plays = transform.Find("Info/Likes/Text").GetComponent<Text>();
+		Text likes = transform.Find("Info/Likes/Text").GetComponent<Text>();
 		if(SaveManager.LevelData.likes >= 1000){
-			float plays2 = (float)SaveManager.LevelData.likes / 1000f;
-			plays.GetComponent<Text>().text = plays2.ToString("0.0")+"k";
+			float thousands = SaveManager.LevelData.likes / 1000f;
+			likes.GetComponent<Text>().text = thousands.ToString("0.0")+"k";
 		}else{
-			plays.GetComponent<Text>().text = SaveManager.LevelData.likes.ToString();
+			likes.GetComponent<Text>().text = SaveManager.LevelData.likes.ToString();
 		}
 	}
 
@@ -683,7 +683,7 @@ public class EndManager : EndScreen {
 		// The date field is read as seconds since the Unix epoch, in UTC.
 		System.DateTime createdDate = new System.DateTime(1970,1,1,0,0,0,0).AddSeconds(data["date"].AsInt);
 		
-		UploadData levelData2 = new UploadData(
+		UploadData randomLevel = new UploadData(
 			data["id"].AsInt,
 			data["username"].Value,
 			data["userid"].AsInt,
@@ -705,15 +705,15 @@ public class EndManager : EndScreen {
 		// scene.
 		SaveManager.MakePlayingLevel = Application.loadedLevelName == "Make";
 		
-		SaveManager.LevelData = levelData2;
-		SaveManager.LoadID = levelData2.levelid;
-		SaveManager.LoadData = levelData2.json;
+		SaveManager.LevelData = randomLevel;
+		SaveManager.LoadID = randomLevel.levelid;
+		SaveManager.LoadData = randomLevel.json;
 		SaveManager.TestingLevel = false;
 
 		PersistantUI.instance.LoadScene("Game");
 
 		// Achievement progress only counts for levels made by someone else.
-		if(levelData2.userid != NetworkManager.loggedInUserID){
+		if(randomLevel.userid != NetworkManager.loggedInUserID){
 			SaveManager.UpdateAchievement("achievement4",1);
 			SaveManager.UpdateAchievement("achievement5",1);
 			SaveManager.UpdateAchievement("achievement6",1);
